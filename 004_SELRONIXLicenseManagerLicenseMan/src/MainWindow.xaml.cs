@@ -82,6 +82,13 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
             // whatever sits there without removing it. The index must be updated if rows are added
             // or reordered above it.
             if (!AcceptExtraInfo) upGrid.RowDefinitions[2].Height = new GridLength(0);
+            // The control has no path grid; the other settings and the extra-data hook go to it.
+            licManagerControl.LicenseRequestPath = LicenseRequestPath;
+            licManagerControl.LicenseInstallationPath = LicenseInstallationPath;
+            licManagerControl.UseOnlyIPAddress = UseOnlyIPAddress;
+            licManagerControl.UseOnlyMachineInformation = UseOnlyMachineInformation;
+            licManagerControl.AcceptExtraInfo = AcceptExtraInfo;
+            licManagerControl.PrepareExtraInformationHandler = RequestExtraInfo;
         }
         /// <summary>
         /// Passes the current ExtraDataFilePath out through the event args; if nothing has set it,

@@ -25,7 +25,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
             }
         }
         
-        public object DynEventData
+        public dynamic DynEventData
         {
             get
             {

@@ -1,10 +1,8 @@
 using SELRONIX.JCOBridge.C2JBridge;
 using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
-using SELRONIX.JNI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static SELRONIX.JCOBridge.C2JBridge.VMBridge;
 
 namespace SELRONIX.JCOBridge.C2JBridge
 {

@@ -48,20 +48,20 @@ namespace SELRONIX.JCOBridge.C2JBridge
 
             LicencePath = licencePath;
 
-            // On the first attempt this is true, so ignoreTimeout is TrialExpiration; timeout is
-            // one hour (3,600,000 ms).
+            // On the first attempt this is true, so trialExpirationPeriod is TrialExpiration;
+            // checkLicenseTime is one hour (3,600,000 ms).
             bool defaultLicense = true;
             try
             {
-                LicenseManager.Common.LicenseManagerWrapper.Initialize(licencePath, JVMWrapper._initializedWrapper, headerInfo: true, messageInfo: true, trailerInfo: true, timeout: (int)TimeSpan.FromHours(1).TotalMilliseconds, ignoreTimeout: defaultLicense ? TrialExpiration : (int)TimeSpan.FromMinutes(1).TotalMilliseconds, out _);
+                LicenseManager.Common.LicenseManagerWrapper.Initialize(licencePath, JVMWrapper._initializedWrapper, reportMissingLicense: true, fallbackInTrial: true, closeAfterTrial: true, checkLicenseTime: (int)TimeSpan.FromHours(1).TotalMilliseconds, trialExpirationPeriod: defaultLicense ? TrialExpiration : (int)TimeSpan.FromMinutes(1).TotalMilliseconds, out _);
             }
             catch (LicenseManager.Common.MissingLicenseException)
             {
                 // Only a missing licence triggers the trial check; other exceptions propagate. If
-                // the trial terms could not be confirmed, ignoreTimeout drops to one minute. The
-                // header is not printed again on the retry.
+                // the trial terms could not be confirmed, trialExpirationPeriod drops to one minute.
+                // The retry does not report the missing licence again.
                 defaultLicense = ManageTrialLicense();
-                LicenseManager.Common.LicenseManagerWrapper.Initialize(licencePath, JVMWrapper._initializedWrapper, headerInfo: false, messageInfo: true, trailerInfo: true, timeout: (int)TimeSpan.FromHours(1).TotalMilliseconds, ignoreTimeout: defaultLicense ? TrialExpiration : (int)TimeSpan.FromMinutes(1).TotalMilliseconds, out _);
+                LicenseManager.Common.LicenseManagerWrapper.Initialize(licencePath, JVMWrapper._initializedWrapper, reportMissingLicense: false, fallbackInTrial: true, closeAfterTrial: true, checkLicenseTime: (int)TimeSpan.FromHours(1).TotalMilliseconds, trialExpirationPeriod: defaultLicense ? TrialExpiration : (int)TimeSpan.FromMinutes(1).TotalMilliseconds, out _);
             }
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Runtime;
 using System.Runtime.InteropServices;
@@ -47,6 +48,82 @@ namespace SELRONIX.JCOBridge.C2JBridge
 
                 return globalWrapper;
             }
+        }
+
+        /// <summary>
+        /// Creates the global <see cref="IJVMWrapper"/> from the settings of <paramref name="wrapper"/>
+        /// </summary>
+        /// <param name="wrapper">The executor in charge to acquire parameters; any valid instance of <see cref="SetupJVMWrapper"/></param>
+        /// <param name="javaMachine">The resulting <see cref="IJVMWrapper"/></param>
+        /// <param name="useCache">Enable any cache implementation <see langword="true"/> to activate it. Reserved for internal usage.</param>
+        /// <param name="destinationPath">The folder where the embedded jar and native library are extracted, <see langword="null"/> for a temporary folder of the process</param>
+        internal static void CreateVM(this ISetupJVMWrapper wrapper, ref IJVMWrapper javaMachine, bool useCache, string destinationPath = null)
+        {
+            lock (lockObj)
+            {
+                destinationPath = Path.GetFullPath(destinationPath ?? Path.Combine(Path.GetTempPath(), $"JCOBridge_{Environment.ProcessId}"));
+                wrapper.SaveResources(destinationPath);
+                var jar = Path.Combine(destinationPath, JVMHelperJarEmbeddedResource);
+                var nativeLibrary = Path.Combine(destinationPath, string.Format(JVMHelperDllEmbeddedResource, Environment.Is64BitProcess ? "x64" : "x86"));
+                // [DllImport("J2CBridge_<arch>")] of this assembly and the Java side (System.load) use the extracted native library
+                NativeLibrary.SetDllImportResolver(typeof(JVMWrapperHelper).Assembly, (name, assembly, searchPath) => name == getLibraryName() ? NativeLibrary.Load(nativeLibrary) : IntPtr.Zero);
+
+                var classPath = string.IsNullOrEmpty(wrapper.ClassPath) ? jar : jar + getPlatformClassPathSeparator() + wrapper.ClassPath;
+                var options = new List<JavaOption>
+                {
+                    new JavaOption("-Djava.class.path=" + classPath),
+                    new JavaOption("-Dorg.selronix.jcobridge.nativeLibrary=" + nativeLibrary),
+                };
+                // Options given without value (--JVMOption:) are passed as they are, the others (--JVMKVOption:) as system properties
+                foreach (var option in wrapper.JVMOptions ?? Array.Empty<KeyValuePair<string, string>>())
+                {
+                    options.Add(new JavaOption(option.Value == null ? option.Key : $"-D{option.Key}={option.Value}"));
+                }
+                if (!string.IsNullOrEmpty(wrapper.JNIVerbosity)) options.Add(new JavaOption("-verbose:" + wrapper.JNIVerbosity));
+                if (!string.IsNullOrEmpty(wrapper.JNIOutputFile))
+                {
+                    // The JVM writes its messages through the vfprintf hook of the native library, which appends them to the file
+                    var j2cBridge = new J2CJNIBridge(nativeLibrary);
+                    j2cBridge.OpenFilename(Path.GetFullPath(wrapper.JNIOutputFile));
+                    options.Add(new JavaOption("vfprintf", j2cBridge.GetProcAddressFromJ2CBridge<J2CBridge_vfprintf>()));
+                }
+
+                javaMachine = CreateVm(wrapper, attemptVmReuse: true, useCache: useCache, options: options);
+                foreach (var package in wrapper.JVMPackages ?? Array.Empty<string>())
+                {
+                    javaMachine.ImportPackage(package);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The file name of the JVM library on the current platform
+        /// </summary>
+        internal static string JVMLibraryName => OperatingSystem.IsWindows() ? "jvm.dll" : OperatingSystem.IsMacOS() ? "libjvm.dylib" : "libjvm.so";
+
+        /// <summary>
+        /// Finds the JVM library from <see cref="ISetupJVMWrapper.JVMPath"/>, <see cref="ISetupJVMWrapper.JDKHome"/> or JAVA_HOME, else from the java executable found in PATH
+        /// </summary>
+        /// <param name="wrapper">The settings, may be <see langword="null"/></param>
+        /// <returns>The full path of the JVM library</returns>
+        /// <exception cref="FileNotFoundException">No JVM library was found</exception>
+        internal static string FindJVMLibrary(ISetupJVMWrapper wrapper)
+        {
+            var javaOnPath = (Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(Path.PathSeparator)
+                                .Select(dir => Path.Combine(dir, OperatingSystem.IsWindows() ? "java.exe" : "java")).FirstOrDefault(File.Exists);
+            // java is in <home>/bin, often reached through links (e.g. /usr/bin/java)
+            var homeOfJavaOnPath = javaOnPath == null ? null : Path.GetDirectoryName(Path.GetDirectoryName(new FileInfo(javaOnPath).ResolveLinkTarget(true)?.FullName ?? javaOnPath));
+            foreach (var location in new[] { wrapper?.JVMPath, wrapper?.JDKHome, Environment.GetEnvironmentVariable("JAVA_HOME"), homeOfJavaOnPath })
+            {
+                if (string.IsNullOrEmpty(location)) continue;
+                if (File.Exists(location)) return Path.GetFullPath(location);
+                foreach (var folder in new[] { "", "lib/server", "jre/lib/server", "jre/lib/amd64/server", "bin/server", "jre/bin/server" })
+                {
+                    var library = Path.Combine(location, folder, JVMLibraryName);
+                    if (File.Exists(library)) return Path.GetFullPath(library);
+                }
+            }
+            throw new FileNotFoundException($"Unable to find {JVMLibraryName}: use {SetupJVMWrapper.JVMPathString}, {SetupJVMWrapper.JDKHomeString} or JAVA_HOME.");
         }
 
         /// <summary>

@@ -241,7 +241,8 @@ namespace SELRONIX.LicenseManager.Common
                                 using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                                 {
                                     var plainTextBytes = new byte[cipherTextBytes.Length];
-                                    cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                                    // One Read may stop before the last block, so the stream is read to its end.
+                                    cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
 
                                     return plainTextBytes;
                                 }
@@ -536,15 +537,15 @@ namespace SELRONIX.LicenseManager.Common
                     .ExtractArrayInfo(out verifyDataBuffer)
                     .ExtractArrayInfo(out extraInfoArray)
                     ;
+                // Only bits 8 to 15 of the header select the type; the low byte and the high bytes do
+                // not affect the branch.
+                licenseType = (DataLicenseType)(BitConverter.ToInt32(verifyHeaderBuffer, 0) & 0xff00);
+                expirationDt = GetExpirationInfo(expirationBuffer);
             }
             catch
             {
                 throw new CorruptedLicenseFileException("Invalid or corrupted license file data");
             }
-            // Only bits 8 to 15 of the header select the type; the low byte and the high bytes do
-            // not affect the branch.
-            licenseType = (DataLicenseType)(BitConverter.ToInt32(verifyHeaderBuffer, 0) & 0xff00);
-            expirationDt = GetExpirationInfo(expirationBuffer);
             // Compared against local time, and before the signature check, so an expired licence
             // is reported as expired even when its signature would also fail.
             if (DateTime.Now > expirationDt)

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 
@@ -55,6 +56,12 @@ namespace SELRONIX.LicenseManager.Common
         /// </summary>
         private void TestForVirtualInterface()
         {
+            // Host-side adapters of hypervisors and containers are known by their name; an adapter
+            // without a hardware address cannot bind a licence. The MAC prefix is not used, so the
+            // paravirtual card of a guest (virtio, vmxnet, locally administered MAC) stays usable.
+            var name = (NetworkInterfaceName ?? string.Empty).ToLowerInvariant();
+            IsVirtualInterface = MACAddress == null || MACAddress.All(b => b == 0)
+                || new[] { "veth", "virtualbox", "vmware", "vmnet", "vboxnet", "docker", "virbr", "br-", "lxcbr", "tap" }.Any(name.StartsWith);
         }
     }
 }

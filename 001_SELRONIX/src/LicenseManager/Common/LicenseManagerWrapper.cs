@@ -1,4 +1,3 @@
-using Java.Code;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -19,6 +18,11 @@ namespace SELRONIX.LicenseManager.Common
         /// Unique version of the licensed product
         /// </summary>
         public const string LicensedProductVersion = "2.4.6.0";
+        /// <summary>
+        /// The licensed product name and version under the names LicenseManagerUI shows them by.
+        /// </summary>
+        public const string ApplicationName = LicensedProductName;
+        public const string ApplicationVersion = LicensedProductVersion;
 
         /// <summary>
         /// Passes straight through to CheckLicenseInformation; every member of this class delegates

@@ -1,5 +1,5 @@
 using System;
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using System.IO;
 using System.Reflection;
 

@@ -306,7 +306,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         {
             // A zero pointer means no logger and is ignored, so no log target is registered.
             if (jlogger == IntPtr.Zero) return;
-            JCLogger.RegisterLogger(Wrapper.GetObject(jlogger));
+            JCLogger.RegisterLogger(Wrapper.GetObject(jlogger, true));
         }
 
         public void AddPath(string path)

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;

@@ -1,4 +1,4 @@
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 
 namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 {

@@ -1,4 +1,3 @@
-using SELRONIX.JNI;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 {

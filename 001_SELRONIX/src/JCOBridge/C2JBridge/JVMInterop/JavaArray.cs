@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 {
@@ -590,6 +590,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
             return boxClass.NewObjectArray(retArray);
         }
+
+        public T ToPrimitive<T>() => (T)ToPrimitive();
 
         public object ToArray()
         {

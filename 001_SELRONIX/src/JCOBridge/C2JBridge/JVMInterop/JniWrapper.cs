@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using static SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 {

@@ -91,6 +91,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
             GetEnv,
             AttachCurrentThreadAsDaemon
         }
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, Delegate> _delegates = new System.Collections.Concurrent.ConcurrentDictionary<Type, Delegate>();
+
+        /// <summary>
+        /// The invoke table starts with 3 reserved slots; the entry is found by the name of the delegate type.
+        /// </summary>
+        public T GetDelegate<T>() where T : class
+        {
+            IntPtr functions = _functions;
+            return _delegates.GetOrAdd(typeof(T), t => Marshal.GetDelegateForFunctionPointer(Marshal.ReadIntPtr(functions, IntPtr.Size * (3 + (int)Enum.Parse(typeof(JniInvokeInterfaceTable), t.Name))), t)) as T;
+        }
     }
 
     /// <summary>
@@ -362,6 +373,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
             /// be added at the end.
             /// </summary>
             GetObjectRefType
+        }
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, Delegate> _delegates = new System.Collections.Concurrent.ConcurrentDictionary<Type, Delegate>();
+
+        /// <summary>
+        /// The function table starts with 4 reserved slots; the entry is found by the name of the delegate type.
+        /// </summary>
+        public T GetDelegate<T>() where T : class
+        {
+            IntPtr functions = _functions;
+            return _delegates.GetOrAdd(typeof(T), t => Marshal.GetDelegateForFunctionPointer(Marshal.ReadIntPtr(functions, IntPtr.Size * (4 + (int)Enum.Parse(typeof(JniInterfaceTable), t.Name))), t)) as T;
         }
     }
 

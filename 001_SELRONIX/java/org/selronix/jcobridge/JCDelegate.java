@@ -1,0 +1,28 @@
+package org.selronix.jcobridge;
+
+/** Java code given to .NET as a delegate; the .NET delegate type must return void. */
+public abstract class JCDelegate {
+    private final String delegateTypeName;
+    private final JCType delegateType;
+
+    /** @param delegateTypeName assembly-qualified name of the .NET delegate type */
+    public JCDelegate(String delegateTypeName) {
+        this.delegateTypeName = delegateTypeName;
+        this.delegateType = null;
+    }
+
+    public JCDelegate(JCType delegateType) {
+        this.delegateTypeName = null;
+        this.delegateType = delegateType;
+    }
+
+    public String getDelegateTypeName() {
+        return delegateTypeName;
+    }
+
+    public JCType getDelegateType() {
+        return delegateType;
+    }
+
+    public abstract Object DelegateInvoked(Object... args);
+}

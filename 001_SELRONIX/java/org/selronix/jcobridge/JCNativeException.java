@@ -1,0 +1,15 @@
+package org.selronix.jcobridge;
+
+/** A .NET exception raised in a call from Java; the message names the .NET type. */
+public class JCNativeException extends JCException {
+    private final Object clrException;
+
+    public JCNativeException(Object clrException, String message) {
+        super(message);
+        this.clrException = clrException;
+    }
+
+    public Object getCLRException() {
+        return clrException;
+    }
+}

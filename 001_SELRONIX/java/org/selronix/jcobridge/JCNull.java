@@ -1,0 +1,5 @@
+package org.selronix.jcobridge;
+
+/** Marks a .NET null. */
+public final class JCNull {
+}

@@ -1,0 +1,5 @@
+package org.selronix.jcobridge;
+
+/** Marks a .NET void result. */
+public final class JCVoid {
+}

@@ -1,0 +1,132 @@
+using SELRONIX.JCOBridge.C2JBridge;
+using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
+using System;
+using System.Linq;
+
+namespace C2JExample
+{
+    /// <summary>
+    /// The bridge of the program: its constructor reads the JCOBridge switches of the command line, runs the licence check and creates the JVM
+    /// </summary>
+    class ExampleJVM : SetupJVMWrapper
+    {
+    }
+
+    static class Program
+    {
+        /// <summary>
+        /// Runs the parts named by the program's own arguments, in order (all the parts when none is named):
+        /// start, calls, arrays, exceptions, prop:NAME (a Java system property), class:NAME (the Java class found for NAME)
+        /// </summary>
+        static void Main()
+        {
+            var jvm = new ExampleJVM();
+            Console.WriteLine($"FilteredArgs: [{string.Join(", ", jvm.FilteredArgs)}]");
+            var parts = jvm.FilteredArgs.Where(arg => !arg.StartsWith("--")).ToArray();
+            foreach (var part in parts.Length == 0 ? new[] { "start", "calls", "arrays", "exceptions" } : parts)
+            {
+                var value = part.Substring(part.IndexOf(':') + 1);
+                switch (part.Split(':')[0])
+                {
+                    case "start": Start(jvm); break;
+                    case "calls": Calls(jvm); break;
+                    case "arrays": Arrays(jvm); break;
+                    case "exceptions": Exceptions(jvm); break;
+                    case "prop": Console.WriteLine($"prop {value} = {jvm.JVM.GetClass("java.lang.System").Invoke<string>("getProperty", value) ?? "null"}"); break;
+                    case "class": Console.WriteLine($"class {value} = {jvm.JVM.GetClass(value).Name}"); break;
+                    default: Console.WriteLine($"unknown part {part}"); break;
+                }
+            }
+        }
+
+        static void Start(ExampleJVM jvm)
+        {
+            Console.WriteLine($"java.version = {jvm.DynJVM.java.lang.System.getProperty("java.version")}");
+            Console.WriteLine($"maxMemory = {jvm.DynJVM.java.lang.Runtime.getRuntime().maxMemory() / (1024 * 1024)} MiB");
+            try
+            {
+                Console.WriteLine($"globalized = {JCOBridge.Global == jvm}");
+            }
+            catch (InvalidOperationException e)
+            {
+                Console.WriteLine($"globalized = False ({e.Message})");
+            }
+        }
+
+        static void Calls(ExampleJVM jvm)
+        {
+            var integer = jvm.JVM.GetClass("java.lang.Integer");
+            Console.WriteLine($"Integer.MAX_VALUE = {integer.GetField<int>("MAX_VALUE")}");
+            Console.WriteLine($"Integer.toHexString(255) = {integer.Invoke("toHexString", 255)}");
+
+            // Overloads: the most specific Java method for the .NET arguments
+            var math = jvm.JVM.GetClass("java.lang.Math");
+            foreach (var args in new object[][] { new object[] { 3, 7 }, new object[] { 3L, 7L }, new object[] { 3.5, 7.25 }, new object[] { 1.5f, 0.5f } })
+            {
+                var max = math.Invoke("max", args);
+                Console.WriteLine($"Math.max({args[0]}, {args[1]}) = {max} ({max.GetType().Name})");
+            }
+            var stringClass = jvm.JVM.GetClass("java.lang.String");
+            foreach (var arg in new object[] { 'x', true, (short)12, (byte)7, "text" })
+            {
+                Console.WriteLine($"String.valueOf({arg.GetType().Name}) = {stringClass.Invoke("valueOf", arg)}");
+            }
+            Console.WriteLine($"Character.toUpperCase('a') = {jvm.JVM.GetClass("java.lang.Character").Invoke("toUpperCase", 'a')}");
+
+            // Instances, strings and null both ways
+            var list = jvm.JVM.New("java.util.ArrayList") as IJavaObject;
+            list.Invoke("add", "one");
+            list.Invoke("add", 2);
+            list.Invoke("add", (object)null);
+            Console.WriteLine($"list = {list.Invoke("toString")}, size {list.Invoke<int>("size")}, get(0) = {list.Invoke("get", 0)}, get(2) is null = {list.Invoke("get", 2) == null}");
+            Console.WriteLine($"Objects.toString(null, \"none\") = {jvm.JVM.GetClass("java.util.Objects").Invoke("toString", null, "none")}");
+            Console.WriteLine($"System.getProperty(\"no.such.property\") is null = {jvm.DynJVM.java.lang.System.getProperty("no.such.property") == null}");
+            dynamic builder = jvm.JVM.New("java.lang.StringBuilder", "héllo");
+            builder.append(' ').append("wörld").append(1).append(2.5);
+            Console.WriteLine($"StringBuilder = {builder.toString()}");
+
+            // Instance fields
+            var point = jvm.JVM.New("java.awt.Point", 1, 2) as IJavaObject;
+            point.SetField("y", 5);
+            Console.WriteLine($"Point = x {point.GetField<int>("x")}, y {point.GetField("y")}");
+        }
+
+        static void Arrays(ExampleJVM jvm)
+        {
+            var arrays = jvm.JVM.GetClass("java.util.Arrays");
+            var numbers = jvm.JVM.NewArray(3, 1, 2);
+            arrays.Invoke("sort", numbers);
+            Console.WriteLine($"sorted int[] = {string.Join(", ", numbers.Cast<object>())}, as .NET {numbers.ToArray().GetType().Name}, length {numbers.Length}");
+            var words = jvm.JVM.NewArray("java.lang.String", "b", "a");
+            Console.WriteLine($"Arrays.toString(String[]) = {arrays.Invoke("toString", words)}");
+
+            var text = jvm.JVM.New("java.lang.String", "x,y,z") as IJavaObject;
+            var parts = text.Invoke("split", ",") as IJavaArray;
+            Console.WriteLine($"split = {string.Join("|", parts.Cast<object>())} ({parts.ToArray().GetType().Name})");
+            Console.WriteLine($"toCharArray = {new string(text.Invoke("toCharArray") as char[] ?? (char[])(text.Invoke("toCharArray") as IJavaArray).ToArray())}");
+        }
+
+        static void Exceptions(ExampleJVM jvm)
+        {
+            try
+            {
+                jvm.JVM.GetClass("java.lang.Integer").Invoke("parseInt", "x");
+            }
+            catch (SELRONIX.JCOBridge.C2JBridge.Exceptions.NumberFormatException e)
+            {
+                Console.WriteLine($"{e.GetType().FullName}: {e.Message}");
+                Console.WriteLine($"  Java stack: {e.StackTrace.Split('\n')[0].Trim()}");
+            }
+            try
+            {
+                dynamic list = jvm.JVM.New("java.util.ArrayList");
+                list.noSuchMethod();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"binding error: {e.GetType().Name}");
+            }
+            Console.WriteLine($"LastBindingException: {string.Join(" | ", jvm.LastBindingException.InnerExceptions.Select(e => $"{e.GetType().Name}: {e.Message}"))}");
+        }
+    }
+}
