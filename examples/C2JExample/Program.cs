@@ -97,13 +97,13 @@ namespace C2JExample
             var numbers = jvm.JVM.NewArray(3, 1, 2);
             arrays.Invoke("sort", numbers);
             Console.WriteLine($"sorted int[] = {string.Join(", ", numbers.Cast<object>())}, as .NET {numbers.ToArray().GetType().Name}, length {numbers.Length}");
-            var words = jvm.JVM.NewArray("java.lang.String", "b", "a");
-            Console.WriteLine($"Arrays.toString(String[]) = {arrays.Invoke("toString", words)}");
+            Console.WriteLine($"Arrays.toString(String[]) = {arrays.Invoke("toString", jvm.JVM.NewArray<string>("b", "a"))}");
+            Console.WriteLine($"Arrays.toString(Integer[]) = {arrays.Invoke("toString", jvm.JVM.NewArray("java.lang.Integer", 5, 6))}");
 
             var text = jvm.JVM.New("java.lang.String", "x,y,z") as IJavaObject;
             var parts = text.Invoke("split", ",") as IJavaArray;
             Console.WriteLine($"split = {string.Join("|", parts.Cast<object>())} ({parts.ToArray().GetType().Name})");
-            Console.WriteLine($"toCharArray = {new string(text.Invoke("toCharArray") as char[] ?? (char[])(text.Invoke("toCharArray") as IJavaArray).ToArray())}");
+            Console.WriteLine($"toCharArray = {new string((char[])(text.Invoke("toCharArray") as IJavaArray).ToArray())}");
         }
 
         static void Exceptions(ExampleJVM jvm)

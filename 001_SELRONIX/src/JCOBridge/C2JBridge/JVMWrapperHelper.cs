@@ -61,7 +61,14 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             lock (lockObj)
             {
-                destinationPath = Path.GetFullPath(destinationPath ?? Path.Combine(Path.GetTempPath(), $"JCOBridge_{Environment.ProcessId}"));
+                if (destinationPath == null)
+                {
+                    // A folder of this process, removed when it exits (where files in use can be deleted)
+                    destinationPath = Path.Combine(Path.GetTempPath(), $"JCOBridge_{Environment.ProcessId}");
+                    var temporaryPath = destinationPath;
+                    AppDomain.CurrentDomain.ProcessExit += (sender, e) => { try { Directory.Delete(temporaryPath, true); } catch { } };
+                }
+                destinationPath = Path.GetFullPath(destinationPath);
                 wrapper.SaveResources(destinationPath);
                 var jar = Path.Combine(destinationPath, JVMHelperJarEmbeddedResource);
                 var nativeLibrary = Path.Combine(destinationPath, string.Format(JVMHelperDllEmbeddedResource, Environment.Is64BitProcess ? "x64" : "x86"));
@@ -79,10 +86,11 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     options.Add(new JavaOption(option.Value == null ? option.Key : $"-D{option.Key}={option.Value}"));
                 }
-                if (!string.IsNullOrEmpty(wrapper.JNIVerbosity)) options.Add(new JavaOption("-verbose:" + wrapper.JNIVerbosity));
                 if (!string.IsNullOrEmpty(wrapper.JNIOutputFile))
                 {
-                    // The JVM writes its messages through the vfprintf hook of the native library, which appends them to the file
+                    // The JNI messages (JNIVerbosity has a default) are produced only when they have a file to go to: the JVM writes
+                    // its messages through the vfprintf hook of the native library, which appends them to the file
+                    if (!string.IsNullOrEmpty(wrapper.JNIVerbosity)) options.Add(new JavaOption("-verbose:" + wrapper.JNIVerbosity));
                     var j2cBridge = new J2CJNIBridge(nativeLibrary);
                     j2cBridge.OpenFilename(Path.GetFullPath(wrapper.JNIOutputFile));
                     options.Add(new JavaOption("vfprintf", j2cBridge.GetProcAddressFromJ2CBridge<J2CBridge_vfprintf>()));

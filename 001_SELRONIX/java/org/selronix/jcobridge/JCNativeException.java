@@ -9,6 +9,11 @@ public class JCNativeException extends JCException {
         this.clrException = clrException;
     }
 
+    /** Used by JNI ThrowNew when .NET raises an exception in a call from Java. */
+    public JCNativeException(String message) {
+        this(null, message);
+    }
+
     public Object getCLRException() {
         return clrException;
     }

@@ -43,13 +43,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
         }
 
+        /// <summary>
+        /// ThrowNew needs a constructor taking the message: without it the JVM would raise its own NoSuchMethodError
+        /// </summary>
         static bool throwNew(IntPtr env, JniEnv jniEnv, string className, string message)
         {
             var clazz = jniEnv.GetDelegate<FindClass>()(env, className);
             if (clazz == IntPtr.Zero) return false;
             try
             {
-                return jniEnv.GetDelegate<ThrowNew>()(env, clazz, message) == 0;
+                return jniEnv.GetDelegate<GetMethodID>()(env, clazz, "<init>", "(Ljava/lang/String;)V") != IntPtr.Zero
+                    && jniEnv.GetDelegate<ThrowNew>()(env, clazz, message) == 0;
             }
             finally
             {

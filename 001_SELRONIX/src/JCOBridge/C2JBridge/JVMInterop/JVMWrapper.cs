@@ -35,7 +35,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         public JVMWrapper(ISetupJVMWrapper setup, bool attemptVmReuse, bool useCache, IEnumerable<JavaOption> options, bool attachToCurrent)
         {
             _jniWrapper = new JniWrapper(setup, JVMWrapperHelper.FindJVMLibrary(setup), attemptVmReuse, useCache, options);
-            Setup(attachToCurrent);
+            if (!attachToCurrent) InitializeCallbacks();
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         public JVMWrapper(IntPtr javaVM, bool useCache, bool demonized = false, bool attachToCurrent = true)
         {
             _jniWrapper = new JniWrapper(javaVM, useCache, demonized);
-            Setup(attachToCurrent);
+            if (!attachToCurrent) InitializeCallbacks();
         }
 
         /// <summary>
@@ -60,19 +60,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         {
             // The JVM library is already loaded by the process hosting the JVM: its plain name gives the loaded one
             _jniWrapper = new JniWrapper(null, JVMWrapperHelper.JVMLibraryName, true, useCache, null);
-            Setup(attachToCurrent);
+            if (!attachToCurrent) InitializeCallbacks();
         }
 
         /// <summary>
-        /// A wrapper of the current thread attaches it now; the global wrapper is the one the Java side calls back: it registers the callbacks of the native library
+        /// The global wrapper is the one the Java side calls back: it gives the native library the callbacks of the J2C wrappers
         /// </summary>
-        void Setup(bool attachToCurrent)
+        void InitializeCallbacks()
         {
-            if (attachToCurrent)
-            {
-                _ = _jniWrapper.JniEnvLocal;
-                return;
-            }
             JCOBridgeWrapper.CallbackInitializer(this);
             JCObjectWrapper.CallbackInitializer(this);
             JCTypeWrapper.CallbackInitializer(this);
@@ -125,7 +120,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         /// <summary>
         /// The Java listener (a JCListener) knows the key of its .NET listener
         /// </summary>
-        public ICLRListener GetListener(IJavaObject eventListener) => GetListener(eventListener.Invoke("getKey") as string);
+        public ICLRListener GetListener(IJavaObject eventListener) => GetListener(eventListener.Invoke<string>("getKey"));
 
         public ICLRListener GetListener(string eventListenerKey)
         {

@@ -156,8 +156,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                             array = _vm.GetArray(_arrayPtr);
 
                             // The nested wrapper takes a global reference of its own to the
-                            // element.
+                            // element, so the element reference is released too.
                             ret = new JavaArray(_vm, array[index], memberAsArray, true);
+                            _vm.DeleteRef(array[index]);
                         }
                         finally
                         {
@@ -193,6 +194,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         // For a null element the declared member class is passed, since no runtime
                         // class can be read from a null pointer.
                         ret = new JavaObject(_vm, ptr, (ptr == IntPtr.Zero) ? (JavaClass)_arrayType.MemberType : null, true);
+                        _vm.DeleteRef(ptr);
                     }
 
                     return ret;
@@ -430,7 +432,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
                                 foreach (IntPtr objPtr in array)
                                 {
-                                    string element = _vm.GetString(objPtr);
+                                    string element = objPtr == IntPtr.Zero ? null : _vm.GetString(objPtr);
                                     stringOut.Add(element);
                                 }
 

@@ -28,5 +28,25 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         public virtual void SetDeclaredField(string fieldName, object val) => throw new NotSupportedException();
 
         public virtual void Dispose() { }
+
+        /// <summary>
+        /// The .NET string of a local java.lang.String reference, which is deleted; <see langword="null"/> for a null reference
+        /// </summary>
+        internal static string TakeString(IJniWrapper vm, IntPtr str)
+        {
+            if (str == IntPtr.Zero) return null;
+            try { return vm.GetString(str); }
+            finally { vm.DeleteLocalRef(str); }
+        }
+
+        /// <summary>
+        /// The element references of a local object array reference, which is deleted; the caller owns the elements
+        /// </summary>
+        internal static IntPtr[] TakeArray(IJniWrapper vm, IntPtr array)
+        {
+            if (array == IntPtr.Zero) return new IntPtr[0];
+            try { return vm.GetArray(array); }
+            finally { vm.DeleteLocalRef(array); }
+        }
     }
 }

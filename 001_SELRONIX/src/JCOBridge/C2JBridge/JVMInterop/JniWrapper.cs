@@ -712,9 +712,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     else
                     {
                         // RecursiveBuildException deletes the exception reference in its own
-                        // finally, and the finally below passes the same pointer to DeleteRef
-                        // again.
-                        throw RecursiveBuildException(exception);
+                        // finally, so the finally below gets zero.
+                        IntPtr built = exception;
+                        exception = IntPtr.Zero;
+                        throw RecursiveBuildException(built);
                     }
                 }
                 finally
@@ -951,6 +952,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             {
                 throw new ArgumentNullException("Can't retrieve SuperClass without valid name of superclass.");
             }
+            DeleteRef(jSuperclass);
             return subclass;
         }
         #endregion

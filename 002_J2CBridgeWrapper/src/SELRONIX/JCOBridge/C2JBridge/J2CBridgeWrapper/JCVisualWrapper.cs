@@ -370,6 +370,54 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 wrapper.m_lastException = e;
             }
         }
+
+        /// <summary>
+        /// The window is built on the first call, when ContainerHWND is already set. It is owned by
+        /// the container, not a WS_CHILD, so it is placed in screen coordinates: x and y are
+        /// relative to the Java top-level window including its borders, which is the origin of
+        /// GetWindowRect.
+        /// </summary>
+        void PositionAndResize(JCVisualWrapper wrapper, bool isShowing, int x, int y, int width, int height)
+        {
+            try
+            {
+                if (wrapper.m_HwndSource == null)
+                {
+                    CreateWindow(wrapper);
+                    if (wrapper.m_lastException != null) return;
+                }
+                JCCommonVisual.RECT container;
+                JCCommonVisual.GetWindowRect(wrapper.m_Containerhwnd, out container);
+                JCCommonVisual.SetWindowPos(wrapper.m_hwnd, IntPtr.Zero, container.Left + x, container.Top + y, width, height,
+                    JCCommonVisual.SWP_NOZORDER | JCCommonVisual.SWP_NOACTIVATE | (isShowing ? JCCommonVisual.SWP_SHOWWINDOW : JCCommonVisual.SWP_HIDEWINDOW));
+                Resize(wrapper, width, height);
+            }
+            catch (Exception e)
+            {
+                wrapper.m_lastException = e;
+            }
+        }
+
+        public void PositionAndResize(bool isShowing, int x, int y, int width, int height)
+        {
+            if (!ThreadStarted) throw new InvalidOperationException("Windowing system not started");
+            if (m_FrameworkElement == null)
+                throw new InvalidOperationException(string.Format("{0} not yet allocated", this.m_controlType));
+            s_Application.Dispatcher.Invoke(new Action<JCVisualWrapper, bool, int, int, int, int>(this.PositionAndResize), this, isShowing, x, y, width, height);
+            if (m_lastException != null)
+            {
+                try
+                {
+                    if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+
+                    throw this.m_lastException;
+                }
+                finally
+                {
+                    this.m_lastException = null;
+                }
+            }
+        }
         #region Invoke
 
         /// <summary>
