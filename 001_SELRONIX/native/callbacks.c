@@ -5,6 +5,9 @@
 #include <jni.h>
 #include <stdatomic.h>
 #include <stdint.h>
+#ifdef _WIN32
+#include <jawt_md.h>
+#endif
 
 static void not_registered(JNIEnv *env)
 {
@@ -61,8 +64,21 @@ static void not_registered(JNIEnv *env)
 #define T(C, M) C##_##M##_t
 #define SET(C, M, p) atomic_store_explicit(&g_##C##_##M, p, memory_order_release)
 
-/* JCOBridge (15) */
-FWDV(JCOBridge, initializeNative, S_s)
+/* JCOBridge (15). initializeNative: while nothing is registered, a Java program hosts the bridge and
+   J2CBridge_startDotnet (hosting.c) starts .NET, which registers the callbacks. */
+int J2CBridge_startDotnet(JNIEnv *env, jstring licencePath);
+typedef void (*JCOBridge_initializeNative_t) CB_TYPES(jstring);
+static _Atomic(JCOBridge_initializeNative_t) g_JCOBridge_initializeNative;
+JNIEXPORT void JNICALL Java_org_selronix_jcobridge_JCOBridge_initializeNative(JNIEnv *env, jobject self, jstring s)
+{
+    JCOBridge_initializeNative_t cb = atomic_load_explicit(&g_JCOBridge_initializeNative, memory_order_acquire);
+    if (!cb) {
+        if (J2CBridge_startDotnet(env, s) != 0) return; /* its exception is pending */
+        cb = atomic_load_explicit(&g_JCOBridge_initializeNative, memory_order_acquire);
+        if (!cb) { not_registered(env); return; }
+    }
+    cb(env, self, s);
+}
 FWD(JCOBridge, createNew, jlong, S_s)
 FWDV(JCOBridge, registerJVMGlobal, S_so)
 FWDV(JCOBridge, unregisterJVMGlobal, S_s)
@@ -197,9 +213,28 @@ JNIEXPORT void JNICALL JCObjectIterator_initCallback(T(JCObjectIterator, hashCod
     SET(JCObjectIterator, nextNative, p5); SET(JCObjectIterator, release, p6);
 }
 
-/* Window handle of an AWT component: only Windows has one (JAWT); elsewhere 0 means "skip this paint". */
+/* Window handle of an AWT component: only Windows has one (JAWT); elsewhere, or while the
+   component has no drawing surface yet, 0 means "skip this paint". */
 JNIEXPORT jlong JNICALL Java_org_selronix_jcobridge_JCGraphicContainer_getHWNDNative(JNIEnv *env, jobject component)
 {
+    jlong hwnd = 0;
+#ifdef _WIN32
+    JAWT awt;
+    awt.version = JAWT_VERSION_1_4;
+    if (!JAWT_GetAWT(env, &awt)) return 0;
+    JAWT_DrawingSurface *ds = awt.GetDrawingSurface(env, component);
+    if (!ds) return 0;
+    if ((ds->Lock(ds) & JAWT_LOCK_ERROR) == 0) {
+        JAWT_DrawingSurfaceInfo *dsi = ds->GetDrawingSurfaceInfo(ds);
+        if (dsi) {
+            hwnd = (jlong)(intptr_t)((JAWT_Win32DrawingSurfaceInfo *)dsi->platformInfo)->hwnd;
+            ds->FreeDrawingSurfaceInfo(dsi);
+        }
+        ds->Unlock(ds);
+    }
+    awt.FreeDrawingSurface(ds);
+#else
     (void)env; (void)component;
-    return 0;
+#endif
+    return hwnd;
 }

@@ -1,6 +1,8 @@
 using SELRONIX.JCOBridge.C2JBridge;
 using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace C2JExample
@@ -10,13 +12,50 @@ namespace C2JExample
     /// </summary>
     class ExampleJVM : SetupJVMWrapper
     {
+        /// <summary>
+        /// Without --JVMClassPath: the class path is the example's own Java classes, C2JExample.jar beside the program
+        /// </summary>
+        public override string ClassPath => base.ClassPath ?? Path.Combine(AppContext.BaseDirectory, "C2JExample.jar");
+
+        /// <summary>
+        /// Starts the Java side of the bridge (Java's JCOBridge.InitializeFromRemote), which Java code needs to reach .NET; the first management call (globals, listeners) does it as well
+        /// </summary>
+        public IJavaType JavaToDotNet(string className)
+        {
+            InitializeRemote();
+            return JVM.GetClass(className);
+        }
+    }
+
+    /// <summary>
+    /// A .NET class that the example's Java code (java/org/selronix/example/UseDotNet.java) creates and uses
+    /// </summary>
+    public class Counter
+    {
+        public string Name;
+        public int Count { get; set; }
+        public DayOfWeek Day { get; set; }
+        public List<string> Items { get; } = new List<string>();
+        public event EventHandler Changed;
+        public event Func<object, string, object> Asked;
+
+        public Counter(string name) { Name = name; }
+        public int Add(string item) { Items.Add(item); Count++; Changed?.Invoke(this, EventArgs.Empty); return Count; }
+        public object Ask(string question) => Asked?.Invoke(this, question);
+        public bool TryDouble(int value, out int doubled) { doubled = 2 * value; return true; }
+        public void ForEach(Action<string> action) => Items.ForEach(action);
+        public object Apply(Func<object, object> function, object value) => function(value);
+        public void Fail(string message) => throw new InvalidOperationException($"Fail called {message}");
+        public override string ToString() => $"Counter {Name}";
     }
 
     static class Program
     {
         /// <summary>
         /// Runs the parts named by the program's own arguments, in order (all the parts when none is named):
-        /// start, calls, arrays, exceptions, prop:NAME (a Java system property), class:NAME (the Java class found for NAME)
+        /// start, calls, arrays, exceptions, prop:NAME (a Java system property), class:NAME (the Java class found for NAME),
+        /// globals, dotnet:FOLDER:TYPE (Java uses .NET, loads the assembly of the assembly-qualified TYPE from FOLDER), dotnetexceptions,
+        /// action, change, property, awt, calculator (Java events at .NET listeners)
         /// </summary>
         static void Main()
         {
@@ -34,9 +73,32 @@ namespace C2JExample
                     case "exceptions": Exceptions(jvm); break;
                     case "prop": Console.WriteLine($"prop {value} = {jvm.JVM.GetClass("java.lang.System").Invoke<string>("getProperty", value) ?? "null"}"); break;
                     case "class": Console.WriteLine($"class {value} = {jvm.JVM.GetClass(value).Name}"); break;
+                    case "globals": Globals(jvm); break;
+                    case "dotnet": Console.Write(jvm.JavaToDotNet(UseDotNet).Invoke("use", value.Split(':')[0], value.Split(':')[1])); break;
+                    case "dotnetexceptions": Console.Write(jvm.JavaToDotNet(UseDotNet).Invoke("exceptions")); break;
+                    case "action": Listeners.Action(jvm); break;
+                    case "change": Listeners.Change(jvm); break;
+                    case "property": Listeners.Property(jvm); break;
+                    case "awt": Listeners.AWT(jvm); break;
+                    case "calculator": Listeners.Calculator(jvm); break;
                     default: Console.WriteLine($"unknown part {part}"); break;
                 }
             }
+        }
+
+        const string UseDotNet = "org.selronix.example.UseDotNet";
+
+        /// <summary>
+        /// Globals both ways: .NET registers "k", the example's Java code reads it and registers "fromJava"
+        /// </summary>
+        static void Globals(ExampleJVM jvm)
+        {
+            jvm.RegisterCLRGlobal("k", new Version(1, 2, 3));
+            var useDotNet = jvm.JVM.GetClass(UseDotNet);
+            Console.WriteLine($"Java getCLRGlobal(k) = {useDotNet.Invoke("globals", "k")}");
+            Console.WriteLine($"GetJVMGlobal(fromJava) = {jvm.GetJVMGlobal("fromJava").Invoke("toString")}");
+            jvm.UnregisterCLRGlobal("k");
+            Console.WriteLine($"after UnregisterCLRGlobal: Java getCLRGlobal(k) = {useDotNet.Invoke("globals", "k")}");
         }
 
         static void Start(ExampleJVM jvm)

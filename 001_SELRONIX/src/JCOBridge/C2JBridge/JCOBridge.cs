@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Text;
 using System.Threading;
@@ -182,6 +183,47 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // returned.
             UseCache = useCache;
             return JVMWrapperHelper.CreateWrapper(useCache);
+        }
+
+        /// <summary>
+        /// The <see cref="CreateWrapperHandler"/> the native library calls after it started .NET in a Java process (a Java program hosts the bridge):
+        /// runs the licence check, then creates the global wrapper on the running JVM, which registers the callbacks in the native library
+        /// beside this assembly, the file Java loaded
+        /// </summary>
+        /// <param name="jvmModule">The handle of the loaded JVM library</param>
+        /// <param name="nativeLicensePath">The licence path (UTF-8), or zero</param>
+        /// <returns>0, or the HResult of the exception that stopped it (its type and message go to the standard error)</returns>
+        public static unsafe int CreateWrapper(IntPtr jvmModule, IntPtr nativeLicensePath)
+        {
+            try
+            {
+                // As SetupJVMWrapper: the trial fallback and a missing licence file are only reported
+                try
+                {
+                    Initialize(Marshal.PtrToStringUTF8(nativeLicensePath) ?? "");
+                }
+                catch (LicenseManager.Common.FallbackInTrialModeException e)
+                {
+                    Console.WriteLine("FallbackInTrialModeException: {0}", e.Message);
+                }
+                catch (LicenseManager.Common.MissingLicenseFileException e)
+                {
+                    Console.WriteLine("MissingLicenseFileException: {0}", e.Message);
+                }
+                var library = Path.Combine(Path.GetDirectoryName(typeof(JCOBridge).Assembly.Location), JVMWrapperHelper.getFullLibraryName());
+                NativeLibrary.SetDllImportResolver(typeof(JCOBridge).Assembly, (name, assembly, searchPath) => name == JVMWrapperHelper.getLibraryName() ? NativeLibrary.Load(library) : IntPtr.Zero);
+                IntPtr javaVM;
+                int count;
+                var getCreatedJavaVMs = (delegate* unmanaged<IntPtr*, int, int*, int>)NativeLibrary.GetExport(jvmModule, "JNI_GetCreatedJavaVMs");
+                if (getCreatedJavaVMs(&javaVM, 1, &count) != 0 || count == 0) throw new InvalidOperationException("No JVM in the process.");
+                JVMWrapperHelper.CreateWrapper(javaVM, UseCache);
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("{0}: {1}", e.GetType().Name, e.Message);
+                return e.HResult;
+            }
         }
 
         private static IJVMBridgeCore _globalWrapper = null;

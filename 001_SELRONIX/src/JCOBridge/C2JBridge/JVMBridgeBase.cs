@@ -468,6 +468,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     if (type == null) throw new ArgumentNullException(nameof(type));
                     // A missing or Java-null object returns null without creating anything.
                     if (javaObject == null || (javaObject.IsNull == true)) return null;
+                    // An interface is swapped for the wrapper class registered for it.
+                    if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 
                     // Must be set before CreateInstance so the JVMBridgeBase<TClass> constructor
                     // returns early instead of creating a new Java object.

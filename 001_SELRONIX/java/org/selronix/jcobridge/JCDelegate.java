@@ -1,6 +1,6 @@
 package org.selronix.jcobridge;
 
-/** Java code given to .NET as a delegate; the .NET delegate type must return void. */
+/** Java code given to .NET as a delegate; the .NET delegate type returns object, the value of DelegateInvoked. */
 public abstract class JCDelegate {
     private final String delegateTypeName;
     private final JCType delegateType;

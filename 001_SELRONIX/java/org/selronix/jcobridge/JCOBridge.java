@@ -12,6 +12,11 @@ public final class JCOBridge {
     private JCOBridge() {
     }
 
+    /** Called by a Java program: starts the bridge, and .NET in this process when it does not run yet (native side). */
+    public static void Initialize(String licencePath) throws URISyntaxException {
+        InitializeFromRemote(licencePath);
+    }
+
     /** Called by .NET after it has started the JVM; initializes the Java side once. */
     public static synchronized void InitializeFromRemote(String licencePath) throws URISyntaxException {
         if (bridgeRef != 0) {

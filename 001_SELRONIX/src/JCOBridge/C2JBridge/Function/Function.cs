@@ -215,9 +215,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.Function
     public interface IntToDoubleFunction : IJVMBridgeBase
     {
         /// <summary>
-        /// Takes an int as its input.
+        /// Maps an int to a double.
         /// </summary>
-        long ApplyAsLong(int o);
+        double ApplyAsDouble(int o);
     }
 
     /// <summary>

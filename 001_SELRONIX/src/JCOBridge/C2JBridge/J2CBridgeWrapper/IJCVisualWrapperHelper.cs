@@ -117,12 +117,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
 
         /// <summary>
-        /// Forwards to DispatcherInvoke with three arguments; the DispatcherInvoke overload that
-        /// gets chosen decides what is done with fieldName.
+        /// Forwards to DispatcherGet, which reads fieldName on the dispatcher thread.
         /// </summary>
         public static object DispatcherGet(Type targetType, object targetObject, string fieldName)
         {
-            return JCVisualWrapper.InvokeMember("DispatcherInvoke",
+            return JCVisualWrapper.InvokeMember("DispatcherGet",
                                             BindingFlags.Static |
                                             BindingFlags.Public |
                                             BindingFlags.InvokeMethod,
@@ -132,11 +131,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
 
         /// <summary>
-        /// Forwards to DispatcherInvoke with the value as a fourth argument.
+        /// Forwards to DispatcherSet, which writes value to fieldName on the dispatcher thread.
         /// </summary>
         public static void DispatcherSet(Type targetType, object targetObject, string fieldName, object value)
         {
-            JCVisualWrapper.InvokeMember("DispatcherInvoke",
+            JCVisualWrapper.InvokeMember("DispatcherSet",
                                             BindingFlags.Static |
                                             BindingFlags.Public |
                                             BindingFlags.InvokeMethod,

@@ -70,9 +70,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             var mi = handlerType.GetMethod("Invoke");
             var pi = mi.GetParameters();
 
-            // Only delegates with a void return are accepted; the message text says the opposite
-            // of the check.
-            if (mi.ReturnType != null && mi.ReturnType != typeof(void))
+            // The delegate returns what Java's DelegateInvoked returns, so it must have a return type (object binds to EmitDelegateInvokedN).
+            if (mi.ReturnType == null || mi.ReturnType == typeof(void))
                 throw new InvalidOperationException(string.Format("Event {0} needs a return type.",
                     handlerType.FullName));
 

@@ -52,8 +52,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             var mi = handlerType.GetMethod("Invoke");
             var pi = mi.GetParameters();
 
-            // Handlers must return void; the wording of the message is reversed.
-            if (mi.ReturnType != null && mi.ReturnType != typeof(void))
+            // The handler returns what Java's EventRaised returns, so the event must have a return type (object binds to EmitEventN).
+            if (mi.ReturnType == null || mi.ReturnType == typeof(void))
                 throw new InvalidOperationException(string.Format("Event {0} needs a return type.",
                     eventName));
 
