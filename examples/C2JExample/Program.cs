@@ -55,7 +55,7 @@ namespace C2JExample
         /// Runs the parts named by the program's own arguments, in order (all the parts when none is named):
         /// start, calls, arrays, exceptions, prop:NAME (a Java system property), class:NAME (the Java class found for NAME),
         /// globals, dotnet:FOLDER:TYPE (Java uses .NET, loads the assembly of the assembly-qualified TYPE from FOLDER), dotnetexceptions,
-        /// action, change, property, awt, calculator (Java events at .NET listeners)
+        /// action, change, property, awt, calculator (Java events at .NET listeners), visual (Java components in .NET windows and .NET controls in Java ones: Windows only)
         /// </summary>
         static void Main()
         {
@@ -81,12 +81,24 @@ namespace C2JExample
                     case "property": Listeners.Property(jvm); break;
                     case "awt": Listeners.AWT(jvm); break;
                     case "calculator": Listeners.Calculator(jvm); break;
+                    case "visual": Visual(jvm); break;
                     default: Console.WriteLine($"unknown part {part}"); break;
                 }
             }
         }
 
         const string UseDotNet = "org.selronix.example.UseDotNet";
+
+        /// <summary>
+        /// A Java component hosted by .NET (GetJCGraphicContainer) and a .NET control hosted by Java (JCControl): both need the
+        /// WPF part C2JBridgeDesktop, so elsewhere than on Windows each ends with the error that stops it
+        /// </summary>
+        static void Visual(ExampleJVM jvm)
+        {
+            try { jvm.GetJCGraphicContainer("javax.swing.JButton", true); }
+            catch (Exception e) { Console.WriteLine($"GetJCGraphicContainer: {e.GetType().Name}: {e.Message}"); }
+            Console.WriteLine($"JCControl: {jvm.JavaToDotNet(UseDotNet).Invoke<string>("control", "System.Windows.Controls.Button, PresentationFramework")}");
+        }
 
         /// <summary>
         /// Globals both ways: .NET registers "k", the example's Java code reads it and registers "fromJava"

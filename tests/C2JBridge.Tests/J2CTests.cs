@@ -76,5 +76,16 @@ namespace C2JBridge.Tests
                 "Java getCLRGlobal(k) = 1.2.3, Major 1");
             Assert.Matches(@"JCDelegate as Action<string>: CLRExceptionFromJVM \[System.InvalidOperationException\]\|Event System.Action`1\[\[System.String, .*\]\] needs a return type.\|\n", run.output);
         }
+
+        /// <summary>Issue 9 (Windows only): a Java component in a .NET window stops at the JVM's missing display here; a .NET control in a
+        /// Java JCControl goes through the native callbacks to the loading of C2JBridgeDesktop, which cannot load WPF here.</summary>
+        [Fact]
+        public void Visual_StopsAtDisplayAndAtLoadingTheWpfPart()
+        {
+            var run = Example.Run(dir, "visual");
+            AssertLines(run, "GetJCGraphicContainer: JavaException: ", "No X11 DISPLAY variable was set,");
+            Assert.Contains("JCControl: CLRExceptionFromJVM [System.Reflection.TargetInvocationException]|Exception has been thrown by the target of an invocation.|" +
+                "System.IO.FileLoadException: Could not load file or assembly 'PresentationFramework", run.output);
+        }
     }
 }

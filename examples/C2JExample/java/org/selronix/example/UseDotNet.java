@@ -85,6 +85,15 @@ public class UseDotNet {
         return out.toString();
     }
 
+    /** Hosts the .NET control typeName in a Java JCControl; gives the JCNativeException of a failed start, a line. */
+    public static String control(String typeName) {
+        try {
+            return new JCControl(JCOBridge.getBridgeReference(), typeName).toString();
+        } catch (JCNativeException e) {
+            return e.getMessage().replace('\n', '|');
+        }
+    }
+
     /** Calls .NET members that throw; each JCNativeException is caught here and described. */
     public static String exceptions() {
         long b = JCOBridge.getBridgeReference();
