@@ -1,7 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
+using static C2JBridge.Tests.Programs;
 
 namespace C2JBridge.Tests
 {
@@ -14,25 +14,12 @@ namespace C2JBridge.Tests
         readonly string dir = Directory.CreateTempSubdirectory("bridge").FullName;
         public void Dispose() => Directory.Delete(dir, true);
 
-        const string Jdk17 = "/usr/lib/jvm/java-17-openjdk-amd64", Jdk25 = "/usr/lib/jvm/temurin-25-jdk-amd64";
-        const string JVMPath = "--JVMPath:" + Jdk17 + "/lib/server/libjvm.so";
+        const string Jdk25 = "/usr/lib/jvm/temurin-25-jdk-amd64";
 
-        /// <summary>Runs the example (same configuration and layout as the tests, also with --artifacts-path) in the temp folder,
-        /// with <paramref name="path"/> as PATH when given; gives its exit code and its output (stdout then stderr).</summary>
-        (int code, string output) Run(string path, params string[] args)
-        {
-            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "C2JBridge.Tests"), Path.Combine("examples", "C2JBridge.Tests")).Replace("C2JBridge.Tests", "C2JExample"), "C2JExample.dll");
-            var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
-            psi.ArgumentList.Add(dll);
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            psi.Environment.Remove("JAVA_HOME");
-            if (path != null) psi.Environment["PATH"] = path;
-            using var p = Process.Start(psi);
-            var error = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(30000)) p.Kill(true);
-            return (p.ExitCode, output.Result + error.Result);
-        }
+        /// <summary>Runs the example in the temp folder, without JAVA_HOME, with <paramref name="path"/> as PATH when given;
+        /// gives its exit code and its output (stdout then stderr).</summary>
+        (int code, string output) Run(string path, params string[] args) =>
+            Programs.Dotnet("examples/C2JExample/C2JExample", dir, args, e => { e.Remove("JAVA_HOME"); if (path != null) e["PATH"] = path; });
 
         [Fact]
         public void Start_SwitchesTakeEffect_OwnArgumentsStay()

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace C2JBridge.Tests
@@ -16,21 +14,10 @@ namespace C2JBridge.Tests
         public void Dispose() => Directory.Delete(dir, true);
 
         /// <summary>The output folder of C2JBridge (also with --artifacts-path): C2JBridge.dll, its runtimeconfig, JCOBridge.jar, the native library</summary>
-        static readonly string Library = AppContext.BaseDirectory.Replace(Path.Combine("tests", "C2JBridge.Tests"), "001_SELRONIX").Replace("C2JBridge.Tests", "C2JBridge");
-
-        static string Example([CallerFilePath] string test = "") => Path.Combine(Path.GetDirectoryName(test), "..", "..", "examples", "J2CExample", "J2CExample.java");
+        static readonly string Library = Programs.Output("001_SELRONIX/C2JBridge");
 
         /// <summary>Runs the example with the single-file source launcher of the JDK in the temp folder; gives its exit code and output (stdout then stderr)</summary>
-        (int code, string output) Run(string jar)
-        {
-            var psi = new ProcessStartInfo("java") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var a in new[] { "-cp", jar, Example() }) psi.ArgumentList.Add(a);
-            using var p = Process.Start(psi);
-            var error = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(30000)) p.Kill(true);
-            return (p.ExitCode, output.Result + error.Result);
-        }
+        (int code, string output) Run(string jar) => Programs.Run("java", dir, new[] { "-cp", jar, Path.Combine(Programs.Root, "examples", "J2CExample", "J2CExample.java") });
 
         [Fact]
         public void JavaProgram_StartsDotnet_UsesItsObjectsInTrial()

@@ -1,32 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
 namespace C2JBridge.Tests
 {
-    /// <summary>
-    /// Runs README's bridge example (examples/C2JExample) on the JDK 17 JVM as a child process in <c>dir</c>, bounded well under
-    /// the trial's minute, with DOTNET_EnableAlternateStackCheck=1 (README, Linux); gives its exit code and output (stdout then stderr).
-    /// </summary>
-    static class Example
-    {
-        internal static (int code, string output) Run(string dir, params string[] args)
-        {
-            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "C2JBridge.Tests"), Path.Combine("examples", "C2JBridge.Tests")).Replace("C2JBridge.Tests", "C2JExample"), "C2JExample.dll");
-            var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
-            psi.ArgumentList.Add(dll);
-            psi.ArgumentList.Add("--JVMPath:/usr/lib/jvm/java-17-openjdk-amd64/lib/server/libjvm.so");
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            psi.Environment["DOTNET_EnableAlternateStackCheck"] = "1";
-            using var p = Process.Start(psi);
-            var error = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(30000)) p.Kill(true);
-            return (p.ExitCode, output.Result + error.Result);
-        }
-    }
-
     /// <summary>
     /// Issue 6: Java code of the example (examples/C2JExample/java) uses .NET through org.selronix.jcobridge.
     /// </summary>

@@ -1,6 +1,5 @@
 using SELRONIX.LicenseManager.Common;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -27,22 +26,8 @@ namespace C2JBridge.Tests
         const string IpGen = "003_SELRONIXLicenseManagerIpAddressI/IpAddressIdGenerator", Viewer = "005_SELRONIXLicenseManagerLicenseVie/LicenseViewer";
 
         /// <summary>Runs a built program (same configuration as the tests) in the temp folder, which is also HOME.</summary>
-        string Run(string program, params string[] args)
-        {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "SELRONIX.slnx"))) root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
-            var config = Path.GetRelativePath(Path.Combine(root, "tests/C2JBridge.Tests/bin"), AppContext.BaseDirectory);
-            var dll = Path.Combine(root, Path.GetDirectoryName(program), "bin", config, Path.GetFileName(program) + ".dll");
-            var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true };
-            psi.ArgumentList.Add(dll);
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            psi.Environment["HOME"] = dir;
-            psi.Environment.Remove("XDG_CONFIG_HOME");
-            using var p = Process.Start(psi);
-            var output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output;
-        }
+        string Run(string program, params string[] args) =>
+            Programs.Dotnet(program, dir, args, e => { e["HOME"] = dir; e.Remove("XDG_CONFIG_HOME"); }).output;
 
         #region The code's own non-public members, reached by reflection
         static readonly Type Cli = typeof(LicenseManagerWrapper).Assembly.GetType("SELRONIX.LicenseManager.Common.CheckLicenseInformation");

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -66,23 +65,8 @@ namespace C2JBridge.Tests
             return Fields(request[1], 5);
         }
 
-        static string Run(string workDir, params string[] args)
-        {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "SELRONIX.slnx"))) root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
-            var configuration = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name;
-            var psi = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                WorkingDirectory = workDir,
-                RedirectStandardOutput = true,
-            };
-            psi.ArgumentList.Add(Path.Combine(root, "006_SELRONIXLicenseManagerMachineIdG", "bin", configuration, "net10.0", "MachineIdGenerator.dll"));
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            using var p = Process.Start(psi);
-            var output = p.StandardOutput.ReadToEnd();
-            Assert.True(p.WaitForExit(60000));
-            return output;
-        }
+        static string Run(string workDir, params string[] args) =>
+            Programs.Dotnet("006_SELRONIXLicenseManagerMachineIdG/MachineIdGenerator", workDir, args, timeout: 60000).output;
 
         [Fact]
         public void NativeLibrary_GivesPersistentMachineValues()

@@ -1,7 +1,6 @@
 using SELRONIX.JCOBridge.C2JBridge;
 using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -16,22 +15,13 @@ namespace C2JBridge.Tests
         readonly string dir = Directory.CreateTempSubdirectory("wrappers").FullName;
         public void Dispose() => Directory.Delete(dir, true);
 
-        static readonly string exampleDir = AppContext.BaseDirectory.Replace(Path.Combine("tests", "C2JBridge.Tests"), Path.Combine("examples", "C2JBridge.Tests")).Replace("C2JBridge.Tests", "C2JWrappers");
+        static readonly string exampleDir = Programs.Output("examples/C2JWrappers/C2JWrappers");
 
         /// <summary>Runs the example with the JDK 17 JVM and <paramref name="args"/>; gives its output (stdout then stderr) once it exited with 0.</summary>
         string Run(params string[] args)
         {
-            var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
-            psi.ArgumentList.Add(Path.Combine(exampleDir, "C2JWrappers.dll"));
-            psi.ArgumentList.Add("--JVMPath:/usr/lib/jvm/java-17-openjdk-amd64/lib/server/libjvm.so");
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            psi.Environment["DOTNET_EnableAlternateStackCheck"] = "1";
-            using var p = Process.Start(psi);
-            var error = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(30000)) p.Kill(true);
-            var all = output.Result + error.Result;
-            Assert.True(p.ExitCode == 0, all);
+            var (code, all) = Programs.Bridge("C2JWrappers", dir, args);
+            Assert.True(code == 0, all);
             return all;
         }
 
