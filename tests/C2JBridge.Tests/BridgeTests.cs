@@ -14,8 +14,6 @@ namespace C2JBridge.Tests
         readonly string dir = Directory.CreateTempSubdirectory("bridge").FullName;
         public void Dispose() => Directory.Delete(dir, true);
 
-        const string Jdk25 = "/usr/lib/jvm/temurin-25-jdk-amd64";
-
         /// <summary>Runs the example in the temp folder, without JAVA_HOME, with <paramref name="path"/> as PATH when given;
         /// gives its exit code and its output (stdout then stderr).</summary>
         (int code, string output) Run(string path, params string[] args) =>
@@ -57,12 +55,12 @@ namespace C2JBridge.Tests
         }
 
         [Theory]
-        [InlineData("/usr/bin:/bin", null, "java.version = 17.")]
-        [InlineData("/usr/bin:/bin", "--JDKHome:" + Jdk25, "java.version = 25")]
-        [InlineData("", null, "System.IO.FileNotFoundException: Unable to find libjvm.so: use --JVMPath:, --JDKHome: or JAVA_HOME.")]
-        public void Start_WithoutJVMPath_JDKHomeElseJavaOnPath(string path, string jdkHome, string expected)
+        [InlineData("/usr/bin:/bin", false, "java.version = 17.")]
+        [InlineData("", true, "java.version = 17.")]
+        [InlineData("", false, "System.IO.FileNotFoundException: Unable to find libjvm.so: use --JVMPath:, --JDKHome: or JAVA_HOME.")]
+        public void Start_WithoutJVMPath_JDKHomeElseJavaOnPath(string path, bool jdkHome, string expected)
         {
-            var (_, output) = Run(path, jdkHome == null ? new[] { "start" } : new[] { jdkHome, "start" });
+            var (_, output) = Run(path, jdkHome ? new[] { "--JDKHome:" + Programs.JavaHome, "start" } : new[] { "start" });
             Assert.Contains(expected, output);
         }
 

@@ -10,7 +10,10 @@ namespace C2JBridge.Tests
     /// <summary>The built programs of the repository, run as child processes as a user runs them.</summary>
     static class Programs
     {
-        internal const string JVMPath = "--JVMPath:/usr/lib/jvm/java-17-openjdk-amd64/lib/server/libjvm.so";
+        /// <summary>The JDK of the java found in PATH (the machine's JDK 17), whose folder --JVMPath: takes.</summary>
+        internal static readonly string JavaHome = Path.GetDirectoryName(Path.GetDirectoryName(Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator)
+            .Select(dir => new FileInfo(Path.Combine(dir, "java"))).First(java => java.Exists).ResolveLinkTarget(true)?.FullName));
+        internal static readonly string JVMPath = "--JVMPath:" + JavaHome;
 
         static readonly string Tests = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
         static string Up(string dir) => dir == null || File.Exists(Path.Combine(dir, "SELRONIX.slnx")) ? dir : Up(Path.GetDirectoryName(dir));
