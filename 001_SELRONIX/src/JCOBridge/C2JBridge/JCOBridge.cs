@@ -210,8 +210,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     Console.WriteLine("MissingLicenseFileException: {0}", e.Message);
                 }
-                var library = Path.Combine(Path.GetDirectoryName(typeof(JCOBridge).Assembly.Location), JVMWrapperHelper.getFullLibraryName());
-                NativeLibrary.SetDllImportResolver(typeof(JCOBridge).Assembly, (name, assembly, searchPath) => name == JVMWrapperHelper.getLibraryName() ? NativeLibrary.Load(library) : IntPtr.Zero);
+                JVMWrapperHelper.UseNativeLibrary(Path.Combine(Path.GetDirectoryName(typeof(JCOBridge).Assembly.Location), JVMWrapperHelper.getFullLibraryName()));
                 IntPtr javaVM;
                 int count;
                 var getCreatedJavaVMs = (delegate* unmanaged<IntPtr*, int, int*, int>)NativeLibrary.GetExport(jvmModule, "JNI_GetCreatedJavaVMs");

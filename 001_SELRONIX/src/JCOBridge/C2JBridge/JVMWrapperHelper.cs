@@ -73,7 +73,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 var jar = Path.Combine(destinationPath, JVMHelperJarEmbeddedResource);
                 var nativeLibrary = Path.Combine(destinationPath, string.Format(JVMHelperDllEmbeddedResource, Environment.Is64BitProcess ? "x64" : "x86"));
                 // [DllImport("J2CBridge_<arch>")] of this assembly and the Java side (System.load) use the extracted native library
-                NativeLibrary.SetDllImportResolver(typeof(JVMWrapperHelper).Assembly, (name, assembly, searchPath) => name == getLibraryName() ? NativeLibrary.Load(nativeLibrary) : IntPtr.Zero);
+                UseNativeLibrary(nativeLibrary);
 
                 var classPath = string.IsNullOrEmpty(wrapper.ClassPath) ? jar : jar + getPlatformClassPathSeparator() + wrapper.ClassPath;
                 var options = new List<JavaOption>
@@ -103,6 +103,12 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 }
             }
         }
+
+        /// <summary>
+        /// Makes the [DllImport("J2CBridge_&lt;arch&gt;")] of this assembly load <paramref name="nativeLibrary"/>, the file the Java side loads too
+        /// </summary>
+        internal static void UseNativeLibrary(string nativeLibrary)
+            => NativeLibrary.SetDllImportResolver(typeof(JVMWrapperHelper).Assembly, (name, assembly, searchPath) => name == getLibraryName() ? NativeLibrary.Load(nativeLibrary) : IntPtr.Zero);
 
         /// <summary>
         /// The file name of the JVM library on the current platform
