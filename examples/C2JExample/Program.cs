@@ -43,6 +43,9 @@ namespace C2JExample
         public int Add(string item) { Items.Add(item); Count++; Changed?.Invoke(this, EventArgs.Empty); return Count; }
         public object Ask(string question) => Asked?.Invoke(this, question);
         public bool TryDouble(int value, out int doubled) { doubled = 2 * value; return true; }
+        public void Reverse(ref int[] values) => Array.Reverse(values);
+        public void Rename(ref Counter other) => other.Name += " and " + Name;
+        public IEnumerable<string> Shouted => Items.Select(item => item.ToUpperInvariant());
         public void ForEach(Action<string> action) => Items.ForEach(action);
         public object Apply(Func<object, object> function, object value) => function(value);
         public void Fail(string message) => throw new InvalidOperationException($"Fail called {message}");
@@ -173,6 +176,11 @@ namespace C2JExample
             Console.WriteLine($"sorted int[] = {string.Join(", ", numbers.Cast<object>())}, as .NET {numbers.ToArray().GetType().Name}, length {numbers.Length}");
             Console.WriteLine($"Arrays.toString(String[]) = {arrays.Invoke("toString", jvm.JVM.NewArray<string>("b", "a"))}");
             Console.WriteLine($"Arrays.toString(Integer[]) = {arrays.Invoke("toString", jvm.JVM.NewArray("java.lang.Integer", 5, 6))}");
+            Console.WriteLine($"Short[] as .NET = {string.Join(", ", (short[])jvm.JVM.NewArray("java.lang.Short", (short)7, (short)8).ToArray())}");
+            var words = jvm.JVM.NewArray<string>("b", "a");
+            words.Set(0, "c");
+            words.Set(1, null);
+            Console.WriteLine($"after Set(0, c), Set(1, null): {arrays.Invoke("toString", words)}");
 
             var text = jvm.JVM.New("java.lang.String", "x,y,z") as IJavaObject;
             var parts = text.Invoke("split", ",") as IJavaArray;
@@ -199,6 +207,15 @@ namespace C2JExample
             catch (Exception e)
             {
                 Console.WriteLine($"binding error: {e.GetType().Name}");
+            }
+            try
+            {
+                jvm.JVM.GetClass(UseDotNet).Invoke("fail", "thrown by Java");
+                Console.WriteLine("UseDotNet.fail: no exception");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"UseDotNet.fail: {e.GetType().Name}: {e.Message}");
             }
             Console.WriteLine($"LastBindingException: {string.Join(" | ", jvm.LastBindingException.InnerExceptions.Select(e => $"{e.GetType().Name}: {e.Message}"))}");
         }

@@ -20,7 +20,7 @@ namespace C2JWrappers
         /// <summary>
         /// Handler of UnwrapOn/UnwrapAndDemonizeOn: runs on a new thread attached to the JVM, on the WrappersJVM made there
         /// </summary>
-        public void Work(object arg)
+        internal void Work(object arg)
         {
             ImportPackage("wrappers");
             var thread = JVM.GetClass("java.lang.Thread").Invoke<IJavaObject>("currentThread");
@@ -87,7 +87,7 @@ namespace C2JWrappers
     {
         /// <summary>
         /// Runs the parts named by the program's own arguments (the JCOBridge switches filtered out), in order:
-        /// wrappers, enumerate, main:ARG,ARG… (wrappers.Hello), classpath, convert, threads
+        /// wrappers, enumerate, main:ARG,ARG… (wrappers.Hello), mainof:CLASS:ARG,ARG… (the main of CLASS, through a JVMBridgeMain of another wrapper), classpath, convert, threads
         /// </summary>
         static void Main(string[] args)
         {
@@ -104,6 +104,7 @@ namespace C2JWrappers
                     case "wrappers": Wrappers(jvm); break;
                     case "enumerate": Enumerate(); break;
                     case "main": JVMBridgeRunner<HelloMain>.Run(value.Split(',')); break;
+                    case "mainof": new JVMBridgeMain<Counter>(value.Split(':')[0]).Execute(value.Split(':')[1].Split(',')); break;
                     case "classpath": ClassPath(jvm); break;
                     case "convert": Convert(jvm); break;
                     case "threads": Threads(jvm); break;
@@ -121,6 +122,8 @@ namespace C2JWrappers
             Console.WriteLine($"new Upper().Apply(abc) = {new Upper().Apply("abc")}");
             var wrapped = (Function<string, string>)JVMBridgeBase.Wraps(typeof(Function<string, string>), jvm.JVM.New("wrappers.Upper") as IJavaObject);
             Console.WriteLine($"Wraps(Function): {wrapped.GetType().Name}.Apply(x) = {wrapped.Apply("x")}");
+            var typed = JVMBridgeBase.Wraps<Function<string, string>>(typeof(Function<string, string>), jvm.JVM.New("wrappers.Upper") as IJavaObject);
+            Console.WriteLine($"Wraps<Function>(Function): {typed.GetType().Name}.Apply(y) = {typed.Apply("y")}");
             var prefixer = counter.Prefixer();
             Console.WriteLine($"Prefixer(): {prefixer.GetType().Name}.Apply(x) = {prefixer.Apply("x")}");
             var half = Counter.Half();

@@ -107,6 +107,8 @@ namespace C2JBridge.Tests
             Assert.Contains("sorted int[] = 1, 2, 3, as .NET Int32[], length 3\n", output);
             Assert.Contains("Arrays.toString(String[]) = [b, a]\n", output);
             Assert.Contains("Arrays.toString(Integer[]) = [5, 6]\n", output);
+            Assert.Contains("Short[] as .NET = 7, 8\n", output);
+            Assert.Contains("after Set(0, c), Set(1, null): [c, null]\n", output);
             Assert.Contains("split = x|y|z (String[])\n", output);
             Assert.Contains("toCharArray = x,y,z\n", output);
         }
@@ -118,6 +120,7 @@ namespace C2JBridge.Tests
             Assert.Equal(0, code);
             Assert.Contains("SELRONIX.JCOBridge.C2JBridge.Exceptions.NumberFormatException: For input string: \"x\"\n", output);
             Assert.Contains("  Java stack: java.base/java.lang.NumberFormatException.forInputString(NumberFormatException.java:", output);
+            Assert.Contains("UseDotNet.fail: JavaException: thrown by Java\n", output);
             Assert.Matches(@"LastBindingException: .*noSuchMethod", output);
         }
     }

@@ -35,7 +35,8 @@ namespace C2JBridge.Tests
                 "EventLog: Creating object for C2JExample.Counter", "newObject: Counter java",
                 "Changed raised by Counter java\nChanged raised by Counter java\nAdd(b) = 2", "Count = 10, Name = renamed", "Math.Max(3, 7) = 7",
                 "getEnum: System.DayOfWeek Sunday|Monday|Tuesday|Wednesday|Thursday|Friday|Saturday", "Day = Friday",
-                "TryDouble(21, out) = true, out 42", "Items: a b", "JCVoidDelegate got a\nJCVoidDelegate got b",
+                "TryDouble(21, out) = true, out 42", "TryDouble(5, out) from an empty JCRefOut: out 10", "Reverse(ref int[]) = [3, 2, 1]",
+                "Rename(ref Counter) = Counter other and renamed", "Items: a b\nShouted: A B", "JCVoidDelegate got a\nJCVoidDelegate got b",
                 "Asked raised by Counter renamed: question\nAsk(question) = answer from Java", "Apply(JCDelegate, 20) = 21",
                 $"FusionLog: Added {dir}/plugins as repository.", "addReference(xunit.assert) = JCAssembly 1", "getType(Xunit.Assert, xunit.assert) = Xunit.Assert");
         }

@@ -32,6 +32,7 @@ namespace C2JBridge.Tests
             Assert.Contains("Counter c1: count 50, default name default, created 2, Twice(ab) = abab\n", output);
             Assert.Contains("new Upper().Apply(abc) = ABC\n", output);
             Assert.Contains("Wraps(Function): Upper.Apply(x) = X\n", output);
+            Assert.Contains("Wraps<Function>(Function): Upper.Apply(y) = Y\n", output);
             Assert.Contains("Prefixer(): Upper.Apply(x) = c1:x\n", output);
             Assert.Contains("Half(): JIntToDoubleFunction.ApplyAsDouble(5) = 2.5\n", output);
         }
@@ -47,7 +48,8 @@ namespace C2JBridge.Tests
         [Fact]
         public void Main_RunnerCallsJavaMainWithTheArguments()
         {
-            Assert.Contains("Hello.main(a, b c) on thread main\n", Run("main:a,b c"));
+            var output = Run("main:a,b c", "mainof:wrappers.Hello:d");
+            Assert.Contains("Hello.main(a, b c) on thread main\nHello.main(d) on thread main\n", output);
         }
 
         [Fact]
@@ -88,6 +90,8 @@ namespace C2JBridge.Tests
             builder.Add("b.jar");
             Assert.Equal($"{dir}/a.jar:/opt/classes:b.jar", builder.Build());
             Assert.Throws<DirectoryNotFoundException>(() => new ClassPathBuilder(Path.Combine(dir, "none", "*.jar")).Build());
+            // A wildcard without a folder: the jars of the current folder
+            Assert.Equal(string.Join(":", Directory.GetFiles(".", "*.jar")), new ClassPathBuilder("*.jar").Build());
         }
 
         [Fact]

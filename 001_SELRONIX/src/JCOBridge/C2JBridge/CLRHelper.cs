@@ -84,9 +84,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
             {
                 if (HasExtraData)
                 {
-                    if (index > ExtraDataLength)
+                    if (index >= ExtraDataLength)
                     {
-                        throw new ArgumentOutOfRangeException(string.Format("Maximum value can be {0}", ExtraDataLength));
+                        throw new ArgumentOutOfRangeException(string.Format("Maximum value can be {0}", ExtraDataLength - 1));
                     }
                     IJavaObject retVal = (actionReference.Invoke("extraData") as IJavaArray).Get(index) as IJavaObject;
                     if (retVal != null && !retVal.IsNull)
@@ -134,9 +134,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             if (HasExtraData)
             {
-                if (index > ExtraDataLength)
+                if (index >= ExtraDataLength)
                 {
-                    throw new ArgumentOutOfRangeException(string.Format("Maximum value can be {0}", ExtraDataLength));
+                    throw new ArgumentOutOfRangeException(string.Format("Maximum value can be {0}", ExtraDataLength - 1));
                 }
                 IJavaObject retVal = ExtraData.Get(index) as IJavaObject;
                 if (retVal != null && !retVal.IsNull)
@@ -313,9 +313,11 @@ namespace SELRONIX.JCOBridge.C2JBridge
 
         void ICLRListenerInternal.Initialize(IJVMWrapper wrapper)
         {
-            System.Threading.Interlocked.Increment(ref index);
+            // The value Increment returns is this listener's own, even when another listener
+            // increments index at the same time.
+            long listenerIndex = System.Threading.Interlocked.Increment(ref index);
             Wrapper = wrapper;
-            key = string.Format("CLRListener_{0}", index);
+            key = string.Format("CLRListener_{0}", listenerIndex);
             // The wrapper is registered under key before the Java object is created and given that
             // same key.
             listenerWrapper = new CLRListenerWrapper(this);

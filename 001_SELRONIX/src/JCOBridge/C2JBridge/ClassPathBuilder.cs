@@ -71,7 +71,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
         private string expandWildCharElement(string classpathElement)
         {
             string element = string.Empty;
-            string dir = Path.GetDirectoryName(classpathElement);
+            // An element without a folder, such as "*.jar", is looked up in the current folder.
+            string dir = Path.GetDirectoryName(classpathElement) is { Length: > 0 } folder ? folder : ".";
             string filePattern = Path.GetFileName(classpathElement);
             string[] jarFiles = Directory.GetFiles(dir, filePattern, SearchOption.TopDirectoryOnly);
             foreach (string jarFile in jarFiles)

@@ -566,6 +566,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     if (type == null) throw new ArgumentNullException(nameof(type));
                     // A missing or Java-null object yields default(TReturn).
                     if (javaObject == null || (javaObject.IsNull == true)) return default;
+                    // An interface is swapped for the wrapper class registered for it.
+                    if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 
                     // Must be set before CreateInstance so the JVMBridgeBase<TClass> constructor
                     // skips creating its own Java object.
@@ -678,6 +680,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     // A null or Java-null object still goes through the converter, which then
                     // receives null.
                     if (javaObject == null || (javaObject.IsNull == true)) return new TConverter().Convert(null);
+                    // An interface is swapped for the wrapper class registered for it.
+                    if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 
                     // Must be set before CreateInstance so the JVMBridgeBase<TClass> constructor
                     // skips creating its own Java object.

@@ -62,7 +62,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         }
 
         /// <summary>
-        /// Fixed at construction; it is not used for the Execute lookup.
+        /// Fixed at construction; Execute runs the main of this class.
         /// </summary>
         private readonly string className;
         /// <summary>
@@ -88,7 +88,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // The cast to object passes args as a single Java array argument instead of spreading
             // it over params.
-            Clazz.Invoke("main", (object)args);
+            JCOBridge.Global.JVM.GetClass(className).Invoke("main", (object)args);
         }
     }
 }

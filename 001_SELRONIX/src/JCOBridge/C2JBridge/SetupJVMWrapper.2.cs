@@ -1,6 +1,7 @@
 using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using System;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using static SELRONIX.JCOBridge.C2JBridge.JVMInterop.JVMWrapper;
 
@@ -18,6 +19,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// </summary>
         private static object wrappedInstanceLock = new object();
         private static T wrappedInstance = default;
+        private static ExceptionDispatchInfo wrappedException = null;
 
         /// <summary>
         /// Unwrap the class <typeparamref name="T"/> on the target thread specified
@@ -50,7 +52,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 if (handler.Method.IsGenericMethod || handler.Method.IsAbstract || handler.Method.IsStatic)
                     throw new InvalidOperationException("Method cannot be used.");
 
-                var waitUnwrap = new ManualResetEvent(false);
+                using var waitUnwrap = new ManualResetEvent(false);
                 Thread thdUnwrap = new Thread(Unwrap);
                 // Apartment state is only applied on Windows; on other platforms STA cannot be set
                 // on a thread.
@@ -59,9 +61,12 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     thdUnwrap.SetApartmentState(apartment);
                 }
                 // The array order here must match the indexes read in Unwrap.
+                wrappedException = null;
                 thdUnwrap.Start(new object[] { typeof(T), waitUnwrap, demonized, handler, arg });
-                // Blocks until the worker has created the instance and attached to the JVM.
+                // Blocks until the worker has created the instance and attached to the JVM, or
+                // failed to, and then throws what it failed with.
                 waitUnwrap.WaitOne();
+                wrappedException?.Throw();
                 return wrappedInstance;
             }
         }
@@ -75,28 +80,42 @@ namespace SELRONIX.JCOBridge.C2JBridge
             var handler = args[3] as ParameterizedThreadStart;
             var initArg = args[4];
 
-            wrappedInstance = Activator.CreateInstance(type) as T;
-            wrappedInstance.AttachThread(demonized);
-
-            // Signals before running handler, so createAndUnwrap returns while handler is still
-            // executing.
-            wait.Set();
+            // The worker keeps its own instance: a later createAndUnwrap may replace
+            // wrappedInstance while handler still runs here.
+            T instance;
+            try
+            {
+                instance = Activator.CreateInstance(type) as T;
+                instance.AttachThread(demonized);
+                wrappedInstance = instance;
+            }
+            catch (Exception e)
+            {
+                wrappedException = ExceptionDispatchInfo.Capture(e);
+                return;
+            }
+            finally
+            {
+                // Signals before running handler, so createAndUnwrap returns while handler is
+                // still executing.
+                wait.Set();
+            }
 
             try
             {
-                // The lookup adds Public or NonPublic to match the handler's visibility.
+                // The lookup adds Public, or NonPublic for any other visibility.
                 // InvokeMember then picks the overload by name and the single initArg argument.
                 var flags = BindingFlags.InvokeMethod | BindingFlags.Instance;
                 if (handler.Method.IsPublic)
                 {
                     flags |= BindingFlags.Public;
                 }
-                if (handler.Method.IsPrivate)
+                else
                 {
                     flags |= BindingFlags.NonPublic;
                 }
 
-                type.InvokeMember(handler.Method.Name, flags, null, wrappedInstance, new object[] { initArg });
+                type.InvokeMember(handler.Method.Name, flags, null, instance, new object[] { initArg });
 
             }
             catch { }
@@ -106,7 +125,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // threw.
                 try
                 {
-                    if (wrappedInstance.JVM is IJVMWrapperLow jvm) jvm.DetachThread();
+                    if (instance.JVM is IJVMWrapperLow jvm) jvm.DetachThread();
                 }
                 catch { }
             }

@@ -274,26 +274,26 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     var args = arg.Remove(0, JVMKVOptionString.Length);
                     // Splits at the first '=': "a=b=c" gives key "a" and value "b=c". Text with no
-                    // '=' becomes a key with a null value.
+                    // '=' becomes a key with a null value. A repeated key keeps the last value.
                     int indexOfAssign = args.IndexOf('=');
                     if (indexOfAssign < 0)
                     {
-                        jvmKVOptions.Add(args, null);
+                        jvmKVOptions[args] = null;
                     }
                     else
                     { 
                         string key = args.Substring(0, indexOfAssign);
                         string value = args.Remove(0, indexOfAssign + 1);
-                        jvmKVOptions.Add(key, value);
+                        jvmKVOptions[key] = value;
                     }
                     commandLineArgs.Remove(arg);
                 }
                 else if (arg.ToLowerInvariant().StartsWith(JVMOptionString.ToLowerInvariant()))
                 {
                     var args = arg.Remove(0, JVMOptionString.Length);
-                    // Plain options share the dictionary as keys with null values. A repeated
-                    // option or key makes Add throw ArgumentException, which is not caught here.
-                    jvmKVOptions.Add(args, null);
+                    // Plain options share the dictionary as keys with null values; a repeated
+                    // option is kept once.
+                    jvmKVOptions[args] = null;
                     commandLineArgs.Remove(arg);
                 }
             }
@@ -577,6 +577,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         private static object wrappedInstanceLock = new object();
 
         private static SetupJVMWrapper wrappedInstance = null;
+        private static System.Runtime.ExceptionServices.ExceptionDispatchInfo wrappedException = null;
 
         /// <summary>
         /// Creates a T on a new thread attached to the JVM and runs handler there. Returns once the
@@ -599,7 +600,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // The handler must be a non-generic, non-abstract instance method. It is invoked
                 // by name on the new T instance, not on the delegate's own target.
                 if (handler.Method.IsGenericMethod || handler.Method.IsAbstract || handler.Method.IsStatic) throw new InvalidOperationException("Method cannot be used.");
-                ManualResetEvent waitCreation = new ManualResetEvent(false);
+                using ManualResetEvent waitCreation = new ManualResetEvent(false);
                 Thread wrapped = new Thread(Unwrap);
 #pragma warning disable CA1416 // 'Thread.SetApartmentState(ApartmentState)' is unsupported on: 'linux', 'macOS/OSX'
                 // SetApartmentState is supported only on Windows; elsewhere the apartment argument
@@ -610,10 +611,12 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 }
 #pragma warning restore CA1416
 
+                wrappedException = null;
                 wrapped.Start(new object[] { typeof(T), waitCreation, demonized, handler, arg });
                 // Blocks until the worker has created and attached the instance, so
-                // wrappedInstance is set before it is read.
+                // wrappedInstance is set before it is read, or has failed, which is thrown here.
                 waitCreation.WaitOne();
+                wrappedException?.Throw();
                 return wrappedInstance as T;
             }
         }
@@ -627,25 +630,41 @@ namespace SELRONIX.JCOBridge.C2JBridge
             var handler = args[3] as ParameterizedThreadStart;
             var handlerArgs = args[4];
 
-            // T needs a public parameterless constructor.
-            wrappedInstance = Activator.CreateInstance(type) as SetupJVMWrapper;
-
-            // Attaches before signalling, so the caller receives an instance already bound to this
-            // thread.
-            wrappedInstance.AttachThread(demonized);
-            mre.Set();
+            // The worker keeps its own instance: a later createAndUnwrap may replace
+            // wrappedInstance while handler still runs here.
+            SetupJVMWrapper instance;
             try
             {
-                // The flags follow the method's visibility. InvokeMember looks the name up on T,
-                // so T must declare a matching method taking one object argument.
+                // T needs a public parameterless constructor.
+                instance = Activator.CreateInstance(type) as SetupJVMWrapper;
+
+                // Attaches before signalling, so the caller receives an instance already bound to
+                // this thread.
+                instance.AttachThread(demonized);
+                wrappedInstance = instance;
+            }
+            catch (Exception e)
+            {
+                wrappedException = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e);
+                return;
+            }
+            finally
+            {
+                mre.Set();
+            }
+            try
+            {
+                // The flags follow the method's visibility: Public, or NonPublic for any other
+                // one. InvokeMember looks the name up on T, so T must declare a matching method
+                // taking one object argument.
                 var flags = BindingFlags.Instance | BindingFlags.InvokeMethod;
                 if (handler.Method.IsPublic)
                     flags |= BindingFlags.Public;
-                if (handler.Method.IsPrivate)
+                else
                     flags |= BindingFlags.NonPublic;
 
                 // Exceptions from the handler are discarded.
-                type.InvokeMember(handler.Method.Name, flags, null, wrappedInstance, new object[] { handlerArgs });
+                type.InvokeMember(handler.Method.Name, flags, null, instance, new object[] { handlerArgs });
             }
             catch
             {
@@ -657,7 +676,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // detaching are discarded too.
                 try
                 {
-                    IJVMWrapperLow unWrapper = wrappedInstance.JVM as IJVMWrapperLow;
+                    IJVMWrapperLow unWrapper = instance.JVM as IJVMWrapperLow;
                     if (unWrapper != null) unWrapper.DetachThread();
                 }
                 catch

@@ -73,10 +73,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
 
         /// <summary>
-        /// Runs under the repository lock and tries the cache, memory and path search first.
+        /// Runs under the cache lock, then the repository lock, the order every other path takes
+        /// them in, and tries the cache, memory and path search first.
         /// </summary>
         protected static Assembly OnAssemblyResolve(AssemblyLoadContext assemblyLoadContext, AssemblyName assemblyName)
         {
+            lock (InternalAssemblyCache)
             lock (repositoryListLock)
             {
                 Assembly assembly = AppDomainAssemblyResolve(null, new ResolveEventArgs(assemblyName.Name, null));
@@ -343,6 +345,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             try
             {
+                // The assembly cache is taken first, as Remove takes them, since the lookup below
+                // adds assemblies.
+                Monitor.Enter(InternalAssemblyCache);
                 Monitor.Enter(InternalTypeCache);
                 if (InternalTypeCache.ContainsKey(typeName)) return InternalTypeCache[typeName].Assembly;
 
@@ -353,6 +358,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             finally
             {
                 Monitor.Exit(InternalTypeCache);
+                Monitor.Exit(InternalAssemblyCache);
             }
         }
 
@@ -458,7 +464,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
 
             // Repositories are searched in the order they were added, and the first existing file
-            // wins.
+            // wins; AddRepository waits meanwhile.
+            lock (repositoryListLock)
             foreach (var path in repositoryPathList)
             {
                 JCLogger.EmitFusionLog($"Trying Path {path} for assembly with name {assName}.");

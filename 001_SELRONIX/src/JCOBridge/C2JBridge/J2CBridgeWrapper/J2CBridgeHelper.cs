@@ -245,10 +245,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 {
                     hasRefOut |= bertrue;
                     usedObj = refObj.MyRefOutObj;
-                    // A JCObject held in a ref/out slot is unwrapped to its inner reference. That
-                    // reference is cast to JCObject, so any other kind of inner value becomes
-                    // null.
-                    if (usedObj is JCObject) { usedObj = (usedObj as JCObject).MyObjectRef as JCObject; }
+                    // A JCObject held in a ref/out slot is unwrapped to its inner reference.
+                    if (usedObj is JCObject) { usedObj = (usedObj as JCObject).MyObjectRef; }
                 }
 
                 outParams.Add(usedObj);
@@ -262,8 +260,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             if (!JVMWrapperInternal.Initialized) throw new InvalidOperationException("Library was not initialized.");
 
             // Relies on results lining up index by index with param, so results must be at least
-            // as long as param. Primitives and arrays are written back on the Java side; a
-            // JCObject is updated in place on the .NET side; other kinds are left unchanged.
+            // as long as param. Primitives and arrays, and any value of an empty holder, are
+            // written back on the Java side; a JCObject is updated in place on the .NET side;
+            // other kinds are left unchanged.
             for (int j = 0; j < param.Length; j++)
             {
                 if (param[j] is JCRefOut)
@@ -271,7 +270,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     JCRefOut refObj = param[j] as JCRefOut;
                     object resObj = results[j];
 
-                    if (refObj.MyJRefOutObj.JVMType.IsPrimitiveConvertible)
+                    if (refObj.MyJRefOutObj == null || refObj.MyJRefOutObj.JVMType.IsPrimitiveConvertible)
                     {
                         refObj.MyJReflectedObj.Invoke("setObject", resObj);
                     }
@@ -316,10 +315,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 var outRes = result.ToArray();
                 var array = outRes as object[];
 
-                // Only arrays whose first element is a Java object are converted element by
-                // element. Primitive arrays, empty arrays and arrays starting with null are
-                // returned as they are.
-                if (array != null && array.Length > 0 && (array[0] is IJavaObjectBase))
+                // Only arrays holding a Java object are converted element by element. Primitive
+                // arrays, empty arrays and arrays of nulls are returned as they are.
+                if (array != null && Array.Exists(array, element => element is IJavaObjectBase))
                 {
                     object[] outArray = new object[array.Length];
 
@@ -382,12 +380,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 }
                 else if (res.JVMType.IsArray)
                 {
-                    // Unlike the plain array branch, the value returned by ToArray is converted a
-                    // second time.
-                    outObj = ((IJavaObjectBase)res.ToArray()).ToArray();
+                    outObj = res.ToArray();
 
                     var array = outObj as object[];
-                    if (array != null && array.Length > 0 && ((array[0] is IJavaObjectBase)))
+                    if (array != null && Array.Exists(array, element => element is IJavaObjectBase))
                     {
                         object[] newArray = new object[array.Length];
 
@@ -430,7 +426,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
                     currentClass = currentClass.SuperClass;
                 }
-                while (currentClass.Name != ObjectClass);
+                while (currentClass != null && currentClass.Name != ObjectClass);
             }
 
             throw new InvalidOperationException($"Cannot manage {result.JniClassName} directly.");

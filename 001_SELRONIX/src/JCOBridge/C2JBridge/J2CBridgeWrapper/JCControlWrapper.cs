@@ -459,14 +459,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 try
                 {
                     // Buildparam reports whether any parameters need copying back after the call,
-                    // for example by-reference values. Unbuildparam then writes them into the
-                    // wrapped array.
+                    // for example by-reference values. The call gets the built ones, and
+                    // Unbuildparam then writes them into the wrapped array.
                     bool checkBuildAtEnd = false;
                     var lparams = J2CBridgeHelper.Buildparam(wrappedParams, ref checkBuildAtEnd);
                     // The lock is taken after the parameters are built, and it is released in
                     // finally even if the dispatched call throws.
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    result = IJCVisualWrapperHelper.DispatcherInvoke(jclass.MyTypeRef, jclass.MyObjectRef, methodName, wrappedParams);
+                    result = IJCVisualWrapperHelper.DispatcherInvoke(jclass.MyTypeRef, jclass.MyObjectRef, methodName, lparams);
                     if (checkBuildAtEnd) J2CBridgeHelper.Unbuildparam(wrappedParams, lparams);
                     result = currentBridge.BoxIfNeeded(result);
                 }

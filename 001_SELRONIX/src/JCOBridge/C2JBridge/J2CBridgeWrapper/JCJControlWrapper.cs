@@ -306,7 +306,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 try
                 {
                     ow.Lock();
-                    ow.Invoke(methodName, param);
+                    result = ow.Invoke(methodName, param);
                     // BoxIfNeeded goes through a fresh bridge lookup by bridgeRef rather than the
                     // local bridge variable.
                     result = J2CBridgeHelper.Get(bridgeRef).BoxIfNeeded(result);

@@ -398,9 +398,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 enumerator = enumerable.GetEnumerator();
                 enumerConut = Interlocked.Increment(ref m_internalCounter);
                 m_enumerators.Add(enumerConut, enumerator);
-                // Reset runs after the enumerator is stored; if it throws, the entry is kept under
-                // the new handle.
-                enumerator.Reset();
+                // A new enumerator already stands before its first element, so one that cannot
+                // Reset (an iterator method, a query) is used as it is.
+                try { enumerator.Reset(); } catch (NotSupportedException) { }
             }
             finally
             {
@@ -410,14 +410,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
 
         /// <summary>
-        /// Removing an unknown handle does nothing.
+        /// Removing an unknown handle does nothing; a removed enumerator is disposed.
         /// </summary>
         public void ReleaseEnumerator(long enumRef)
         {
             try
             {
                 Monitor.Enter(m_lock);
-                m_enumerators.Remove(enumRef);
+                if (m_enumerators.Remove(enumRef, out IEnumerator enumerator)) (enumerator as IDisposable)?.Dispose();
             }
             finally
             {
@@ -493,7 +493,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             ICloneable cloneable = m_objectRef as ICloneable;
             if (cloneable == null)
             {
-                throw new InvalidCastException(String.Format("{0} does not support ICloneable", this.m_typeRef.FullName));
+                throw new InvalidCastException(String.Format("{0} does not support ICloneable", this.m_typeRef?.FullName));
             }
             obj = cloneable.Clone();
             var bridge = J2CBridgeHelper.Get(this.MyBridgeRef);
@@ -505,7 +505,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             var bridge = J2CBridgeHelper.Get(this.MyBridgeRef);
             // The argument is unwrapped first so a wrapper compares equal to the object it wraps.
             object toCompare = bridge.UnboxIfNeeded(obj);
-            return MyObjectRef.Equals(toCompare);
+            return Equals(MyObjectRef, toCompare);
         }
 
         // Helper method to figure out which method to call

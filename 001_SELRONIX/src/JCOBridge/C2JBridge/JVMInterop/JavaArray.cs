@@ -293,6 +293,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         JavaObject jObject = (value as JavaObject);
                         this._vm.SetArray(this._arrayPtr, index, jObject.Pointer);
                     }
+                    else
+                    {
+                        // null, a string, a boxed primitive or a .NET array go in as a new local reference.
+                        var temps = new List<IntPtr>();
+                        try { this._vm.SetArray(this._arrayPtr, index, JavaClass.ToJObject(_vm, value, _arrayType.MemberType, temps)); }
+                        finally { temps.ForEach(_vm.DeleteRef); }
+                    }
                 }
                 catch (JavaException jex)
                 {
@@ -391,7 +398,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                 else if (_arrayType.MemberType is JavaClass memberAsClass)
                 {
                     // The boxed types are tried in a fixed order and the first assignable one
-                    // wins; Short has no branch here and falls to the error below.
+                    // wins.
                     if (memberAsClass.IsPrimitiveConvertible)
                     {
                         if (memberAsClass.IsAssignableFrom(PrimitiveType.Boolean(_vm)))
@@ -421,6 +428,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         else if (memberAsClass.IsAssignableFrom(PrimitiveType.Long(_vm)))
                         {
                             ret = GetArrayOf<long>(_vm, _arrayPtr);
+                        }
+                        else if (memberAsClass.IsAssignableFrom(PrimitiveType.Short(_vm)))
+                        {
+                            ret = GetArrayOf<short>(_vm, _arrayPtr);
                         }
                         else if (memberAsClass.IsAssignableFrom(_vm.GetClassByName(@"java/lang/String")))
                         {

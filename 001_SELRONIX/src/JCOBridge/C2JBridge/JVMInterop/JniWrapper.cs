@@ -54,7 +54,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         #endregion
 
-        [DllImport("coredll.dll", EntryPoint = "GetModuleHandleW", SetLastError = true)]
+        [DllImport("kernel32.dll", EntryPoint = "GetModuleHandleW", SetLastError = true, CharSet = CharSet.Unicode)]
         public static extern IntPtr GetModuleHandle(string moduleName);
 
         internal static IntPtr WrapperLoadLibrary(String name)
@@ -191,11 +191,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                 IntPtr foundedPtr = IntPtr.Zero;
                 if (!classesPtr.TryGetValue(className, out foundedPtr))
                 {
-                    foundedPtr = ExceptionCheckedJniCall<string, IntPtr>(_env.GetDelegate<FindClass>().Invoke, className);
-                    // Only the global reference is kept in the cache. The local reference from
-                    // FindClass is not deleted here. Entries live until Clear runs on
-                    // DetachThread.
-                    foundedPtr = NewGlobalRef(foundedPtr);
+                    IntPtr localPtr = ExceptionCheckedJniCall<string, IntPtr>(_env.GetDelegate<FindClass>().Invoke, className);
+                    // Only the global reference is kept in the cache, and the local reference
+                    // from FindClass is deleted. Entries live until Clear runs on DetachThread.
+                    foundedPtr = NewGlobalRef(localPtr);
+                    DeleteRef(localPtr);
                     classesPtr.Add(className, foundedPtr);
                 }
                 return foundedPtr;
@@ -389,9 +389,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             var stringChars = ExceptionCheckedJniCall<IntPtr, IntPtr, IntPtr>(_env.GetDelegate<GetStringChars>().Invoke, stringPointer, IntPtr.Zero);
             try
             {
-                // PtrToStringUni stops at the first NUL. The length of the Java string is not used
-                // here.
-                return Marshal.PtrToStringUni(stringChars);
+                // The chars are not zero-terminated, so the Java length bounds the read.
+                return Marshal.PtrToStringUni(stringChars, ExceptionCheckedJniCall<IntPtr, int>(_env.GetDelegate<GetStringLength>().Invoke, stringPointer));
             }
             finally
             {
@@ -692,22 +691,18 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     string causeAttachedMessage = throwableClass.GetMessage(exception);
                     causeAttachedMessage = AppendCause(causeAttachedMessage, exception, throwableClass);
 
-                    // A JCNativeException carrying a CLR exception is rebuilt as that CLR type.
-                    // Any other JCNativeException falls through, and the call returns ret as if no
-                    // exception had occurred.
-                    if (exceptionType == "org.selronix.jcobridge.JCNativeException")
+                    // A JCNativeException carrying a CLR exception is rebuilt as that CLR type;
+                    // any other exception, a JCNativeException of Java's own too, is built below.
+                    if (exceptionType == "org.selronix.jcobridge.JCNativeException" && causeAttachedMessage.StartsWith("CLRExceptionFromJVM "))
                     {
                         // The expected message form is "CLRExceptionFromJVM
                         // ...[Some.Clr.Type]...". The text between the first '[' and the next ']'
                         // is taken as the assembly-qualified type name.
-                        if (causeAttachedMessage.StartsWith("CLRExceptionFromJVM "))
-                        {
-                            string clrExceptionType = causeAttachedMessage.Remove(0, causeAttachedMessage.IndexOf('[') + 1);
-                            clrExceptionType = clrExceptionType.Substring(0, clrExceptionType.IndexOf(']'));
-                            // The type must have a public constructor that takes one string. The
-                            // whole message, including appended causes, is passed to it.
-                            throw Activator.CreateInstance(Type.GetType(clrExceptionType), new object[] { causeAttachedMessage }) as Exception;
-                        }
+                        string clrExceptionType = causeAttachedMessage.Remove(0, causeAttachedMessage.IndexOf('[') + 1);
+                        clrExceptionType = clrExceptionType.Substring(0, clrExceptionType.IndexOf(']'));
+                        // The type must have a public constructor that takes one string. The
+                        // whole message, including appended causes, is passed to it.
+                        throw Activator.CreateInstance(Type.GetType(clrExceptionType), new object[] { causeAttachedMessage }) as Exception;
                     }
                     else
                     {
@@ -720,8 +715,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                 }
                 finally
                 {
-                    // This runs on both the throw and the fall-through paths. When no exception
-                    // was read, the pointer is zero.
+                    // This runs on every path. When no exception was read, or it went to
+                    // RecursiveBuildException, the pointer is zero.
                     DeleteRef(exception);
                 }
             }
@@ -845,8 +840,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
                 // Only these two proxies are disposed. The rest are just dropped, and all of them
                 // are recreated lazily by their properties on next use.
-                _JClassClass.Dispose();
-                _JClassLoaderClass.Dispose();
+                _JClassClass?.Dispose();
+                _JClassLoaderClass?.Dispose();
 
                 _JClassClass = null;
                 _JClassLoaderClass = null;
@@ -917,8 +912,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         }
 
         /// <summary>
-        /// The subclass is looked up or created under the lock. The superclass lookup and insert
-        /// below run outside the lock, so they are not guarded against concurrent callers.
+        /// The subclass, and below the superclass, are looked up or created under the lock.
         /// </summary>
         public IJavaType GetSuperclass(string className)
         {
@@ -942,6 +936,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             if (!string.IsNullOrEmpty(name))
             {
                 var superName = name.Replace('.', '/');
+                lock (javaClassDictLock)
                 if (!javaClassDict.TryGetValue(superName, out subclass))
                 {
                     subclass = new JavaClass(this, IntPtr.Zero, jSuperclass, null);

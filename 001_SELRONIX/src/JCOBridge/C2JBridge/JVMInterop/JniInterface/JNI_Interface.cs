@@ -526,10 +526,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
     internal delegate void ReleaseStringChars(IntPtr env, IntPtr str, IntPtr chars);
 
     [UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-    internal delegate void ReleaseStringCritical(IntPtr env, IntPtr str, [MarshalAs(UnmanagedType.LPStr)] string cstring);
+    internal delegate void ReleaseStringCritical(IntPtr env, IntPtr str, IntPtr carray);
 
     [UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-    internal delegate void ReleaseStringUTFChars(IntPtr env, IntPtr str, [MarshalAs(UnmanagedType.LPArray)] ushort[] chars);
+    internal delegate void ReleaseStringUTFChars(IntPtr env, IntPtr str, IntPtr chars);
 
     /// <summary>
     /// SizeParamIndex 3 makes l the count of elements sent. Each byte is one Java boolean, with 0

@@ -388,12 +388,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
     internal delegate IntPtr GetStringChars(IntPtr env, IntPtr str, IntPtr isCopy);
 
     /// <summary>
-    /// Marshalling the result as LPStr has the runtime read it as a narrow null-terminated string
-    /// and then free it with the COM allocator, although the JVM returns UTF-16 that must be handed
-    /// back through ReleaseStringCritical.
+    /// Returns the JVM's own UTF-16 buffer (not zero-terminated), which must be handed back through
+    /// ReleaseStringCritical; isCopy is a raw pointer, as in GetStringChars.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.LPStr)]
-    internal delegate String GetStringCritical(IntPtr env, IntPtr str, [MarshalAs(UnmanagedType.U1)] ref Boolean isCopy);
+    internal delegate IntPtr GetStringCritical(IntPtr env, IntPtr str, IntPtr isCopy);
 
     internal delegate Int32 GetStringLength(IntPtr env, IntPtr str);
 

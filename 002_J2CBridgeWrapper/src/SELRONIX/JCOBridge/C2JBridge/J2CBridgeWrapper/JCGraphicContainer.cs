@@ -148,7 +148,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     if (Environment.Is64BitProcess) handled = (bool)this.m_RemoteContainer.Invoke("wndProcHandler", hwnd.ToInt64(), msg, wParam.ToInt64(), lParam.ToInt64(), handled);
                     else handled = (bool)this.m_RemoteContainer.Invoke("wndProcHandler", hwnd.ToInt32(), msg, wParam.ToInt32(), lParam.ToInt32(), handled);
                 }
-                return this.m_RemoteWindow;
+                // A message the Java side did not handle goes on to the host's own handling.
+                return handled ? IntPtr.Zero : base.WndProc(hwnd, msg, wParam, lParam, ref handled);
             }
 
             protected override bool HasFocusWithinCore()

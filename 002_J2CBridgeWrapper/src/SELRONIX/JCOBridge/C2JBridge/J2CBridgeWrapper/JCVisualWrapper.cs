@@ -120,7 +120,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             // Passing true makes an unknown type name throw here, before any thread is started.
             this.m_controlType = Type.GetType(objType, true);
             // Only the first wrapper starts the dispatcher thread; later wrappers reuse
-            // s_Application.
+            // s_Application. The global lock makes a concurrent wrapper wait for that start.
+            lock (s_globalLock)
             if (!ThreadStarted)
             {
                 this.m_startEvent.Reset();
@@ -225,7 +226,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             try
             {
                 wrapper.m_FrameworkElement = null;
-                wrapper.m_HwndSource.RootVisual = null;
+                // A wrapper whose window was never created has no HwndSource.
+                if (wrapper.m_HwndSource != null) wrapper.m_HwndSource.RootVisual = null;
                 Interlocked.Decrement(ref s_countingObject);
             }
             catch (Exception e)

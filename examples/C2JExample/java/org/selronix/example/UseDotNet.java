@@ -1,6 +1,7 @@
 package org.selronix.example;
 
 import java.util.ArrayList;
+import java.util.Arrays;
 import java.util.List;
 import org.selronix.jcobridge.*;
 
@@ -61,8 +62,22 @@ public class UseDotNet {
         JCRefOut doubled = new JCRefOut(0, false);
         Object done = JCObject.invoke(b, c, false, "TryDouble", new Object[] { 21, doubled });
         out.append("TryDouble(21, out) = ").append(done).append(", out ").append(doubled.getObject()).append('\n');
+        JCRefOut empty = new JCRefOut(null, false);
+        JCObject.invoke(b, c, false, "TryDouble", new Object[] { 5, empty });
+        out.append("TryDouble(5, out) from an empty JCRefOut: out ").append(empty.getObject()).append('\n');
+        JCRefOut values = new JCRefOut(new int[] { 1, 2, 3 }, true);
+        JCObject.invoke(b, c, false, "Reverse", new Object[] { values });
+        out.append("Reverse(ref int[]) = ").append(Arrays.toString((int[]) values.getObject())).append('\n');
+        JCObject other = (JCObject) JCOBridge.newObject(b, "C2JExample.Counter, C2JExample", new Object[] { "other" });
+        JCObject.invoke(b, c, false, "Rename", new Object[] { new JCRefOut(other, true) });
+        out.append("Rename(ref Counter) = ").append(other).append('\n');
         out.append("Items:");
         for (Object item : (JCObject) JCObject.get(b, c, false, false, "Items")) {
+            out.append(' ').append(item);
+        }
+        out.append('\n');
+        out.append("Shouted:");
+        for (Object item : (JCObject) JCObject.get(b, c, false, false, "Shouted")) {
             out.append(' ').append(item);
         }
         out.append('\n');
@@ -92,6 +107,11 @@ public class UseDotNet {
         } catch (JCNativeException e) {
             return e.getMessage().replace('\n', '|');
         }
+    }
+
+    /** Throws a JCNativeException of its own, as Java code may */
+    public static void fail(String message) {
+        throw new JCNativeException(message);
     }
 
     /** Calls .NET members that throw; each JCNativeException is caught here and described. */
