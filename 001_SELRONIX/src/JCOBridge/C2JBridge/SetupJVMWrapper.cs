@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 
@@ -577,7 +578,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         private static object wrappedInstanceLock = new object();
 
         private static SetupJVMWrapper wrappedInstance = null;
-        private static System.Runtime.ExceptionServices.ExceptionDispatchInfo wrappedException = null;
+        private static ExceptionDispatchInfo wrappedException = null;
 
         /// <summary>
         /// Creates a T on a new thread attached to the JVM and runs handler there. Returns once the
@@ -645,7 +646,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
             }
             catch (Exception e)
             {
-                wrappedException = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e);
+                wrappedException = ExceptionDispatchInfo.Capture(e);
                 return;
             }
             finally

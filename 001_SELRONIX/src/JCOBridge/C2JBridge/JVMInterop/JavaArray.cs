@@ -298,7 +298,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         // null, a string, a boxed primitive or a .NET array go in as a new local reference.
                         var temps = new List<IntPtr>();
                         try { this._vm.SetArray(this._arrayPtr, index, JavaClass.ToJObject(_vm, value, _arrayType.MemberType, temps)); }
-                        finally { temps.ForEach(_vm.DeleteRef); }
+                        finally { temps.ForEach(_vm.DeleteLocalRef); }
                     }
                 }
                 catch (JavaException jex)

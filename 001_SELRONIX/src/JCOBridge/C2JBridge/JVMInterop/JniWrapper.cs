@@ -214,9 +214,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         public IntPtr ToReflectedField(IntPtr cls, IntPtr fieldID, bool isStatic) => ExceptionCheckedJniCall<IntPtr, IntPtr, bool, IntPtr>(_env.GetDelegate<ToReflectedField>().Invoke, cls, fieldID, isStatic);
 
-        public int Throw(IntPtr obj) => ExceptionCheckedJniCall<IntPtr, int>(_env.GetDelegate<Throw>().Invoke, obj);
+        // Throw and ThrowNew leave their exception pending for the Java caller, so they are the
+        // two calls not checked.
+        public int Throw(IntPtr obj) => _env.GetDelegate<Throw>()(JniEnvLocal, obj);
 
-        public int ThrowNew(IntPtr clazz, string msg) => ExceptionCheckedJniCall<IntPtr, string, int>(_env.GetDelegate<ThrowNew>().Invoke, clazz, msg);
+        public int ThrowNew(IntPtr clazz, string msg) => _env.GetDelegate<ThrowNew>()(JniEnvLocal, clazz, msg);
 
         public IntPtr ExceptionOccurred() => ExceptionCheckedJniCall<IntPtr>(_env.GetDelegate<ExceptionOccurred>().Invoke);
 
