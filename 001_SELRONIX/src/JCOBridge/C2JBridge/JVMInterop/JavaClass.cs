@@ -8,7 +8,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 {
     /// <summary>
     /// A Java class: finds its constructors, methods and fields by reflection, picks the overload with
-    /// <see cref="MethodSpeficityInfo"/> and calls it through JNI; it also converts values between .NET and Java
+    /// <see cref="MethodSpecificityInfo"/> and calls it through JNI; it also converts values between .NET and Java
     /// </summary>
     internal class JavaClass : JavaType
     {
@@ -43,7 +43,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         /// <summary>
         /// With <see cref="IJniWrapperExtension.UseCache"/>, the overload chosen for a name and the argument types
         /// </summary>
-        readonly Dictionary<Tuple<string, IEnumerable<string>>, Tuple<MethodSpeficityInfo, JavaMember>> _resolved = new Dictionary<Tuple<string, IEnumerable<string>>, Tuple<MethodSpeficityInfo, JavaMember>>(new MethodComparer());
+        readonly Dictionary<Tuple<string, IEnumerable<string>>, Tuple<MethodSpecificityInfo, JavaMember>> _resolved = new Dictionary<Tuple<string, IEnumerable<string>>, Tuple<MethodSpecificityInfo, JavaMember>>(new MethodComparer());
         IntPtr _valueOf;
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             var temps = new List<IntPtr>();
             try
             {
-                JavaMember ctor = Resolve("<init>", false, declared, ref args, out MethodSpeficityInfo info);
+                JavaMember ctor = Resolve("<init>", false, declared, ref args, out MethodSpecificityInfo info);
                 IntPtr ptr = _vm.NewObject(_jniClass, ctor.Id, ToJValues(info, args, temps));
                 temps.Add(ptr);
                 return new JavaObject(_vm, ptr, this, true);
@@ -142,7 +142,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             var temps = new List<IntPtr>();
             try
             {
-                JavaMember method = Resolve(methodName, obj != IntPtr.Zero, declared, ref args, out MethodSpeficityInfo info);
+                JavaMember method = Resolve(methodName, obj != IntPtr.Zero, declared, ref args, out MethodSpecificityInfo info);
                 JValue[] values = ToJValues(info, args, temps);
                 bool s = method.IsStatic;
                 IntPtr target = s ? _jniClass : obj;
@@ -273,16 +273,16 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         /// <summary>
         /// Picks the overload of <paramref name="name"/> applicable to <paramref name="args"/> as Java does: first by fixed arity without
-        /// boxing, then with boxing, then by variable arity; among them the most specific one by <see cref="MethodSpeficityInfo.CompareTo"/>.
+        /// boxing, then with boxing, then by variable arity; among them the most specific one by <see cref="MethodSpecificityInfo.CompareTo"/>.
         /// Static methods only unless <paramref name="instance"/>; a <see langword="null"/> <paramref name="args"/> is no argument.
         /// </summary>
-        JavaMember Resolve(string name, bool instance, bool declared, ref object[] args, out MethodSpeficityInfo info)
+        JavaMember Resolve(string name, bool instance, bool declared, ref object[] args, out MethodSpecificityInfo info)
         {
             args = args ?? new object[0];
             bool constructor = name == "<init>";
             JavaType[] argTypes = args.Select(a => TypeOf(_vm, a)).ToArray();
             var key = new MethodComparer((declared ? "declared " : "") + (instance ? "" : "static ") + name, argTypes);
-            Tuple<MethodSpeficityInfo, JavaMember> chosen;
+            Tuple<MethodSpecificityInfo, JavaMember> chosen;
             if (_vm.UseCache)
             {
                 lock (_membersLock)
@@ -294,7 +294,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     }
                 }
             }
-            var applicable = new List<Tuple<int, MethodSpeficityInfo, JavaMember>>();
+            var applicable = new List<Tuple<int, MethodSpecificityInfo, JavaMember>>();
             foreach (JavaMember m in Members(constructor, declared).Where(m => m.Name == name && (constructor || instance || m.IsStatic)))
             {
                 JavaType[] parameters = m.Parameters;
@@ -303,14 +303,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                 if (n == argTypes.Length && parameters.Zip(argTypes, (p, a) => p.IsAssignableFrom(a)).All(b => b))
                 {
                     bool strict = parameters.Zip(argTypes, (p, a) => (p is PrimitiveType) == (a is PrimitiveType)).All(b => b);
-                    applicable.Add(Tuple.Create(strict ? 1 : 2, new MethodSpeficityInfo(m.Id, needBoxing, parameters, m.IsVarArgs, n, null, null, m.IsVarArgs), m));
+                    applicable.Add(Tuple.Create(strict ? 1 : 2, new MethodSpecificityInfo(m.Id, needBoxing, parameters, m.IsVarArgs, n, null, null, m.IsVarArgs), m));
                 }
                 else if (m.IsVarArgs && argTypes.Length >= n - 1 && parameters.Take(n - 1).Zip(argTypes, (p, a) => p.IsAssignableFrom(a)).All(b => b))
                 {
                     JavaType varArgType = ((ArrayType)parameters[n - 1]).MemberType;
                     JavaType[] extra = argTypes.Skip(n - 1).ToArray();
                     if (extra.All(varArgType.IsAssignableFrom))
-                        applicable.Add(Tuple.Create(3, new MethodSpeficityInfo(m.Id, needBoxing.Take(n - 1).ToArray(), parameters, true, n, varArgType, extra.Select(a => !(varArgType is PrimitiveType) && a is PrimitiveType).ToArray(), false), m));
+                        applicable.Add(Tuple.Create(3, new MethodSpecificityInfo(m.Id, needBoxing.Take(n - 1).ToArray(), parameters, true, n, varArgType, extra.Select(a => !(varArgType is PrimitiveType) && a is PrimitiveType).ToArray(), false), m));
                 }
             }
             if (applicable.Count == 0)
@@ -325,9 +325,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         }
 
         /// <summary>
-        /// The JNI arguments of a call: for a variable arity call the trailing arguments are packed in an array of <see cref="MethodSpeficityInfo.VarArgType"/>
+        /// The JNI arguments of a call: for a variable arity call the trailing arguments are packed in an array of <see cref="MethodSpecificityInfo.VarArgType"/>
         /// </summary>
-        JValue[] ToJValues(MethodSpeficityInfo info, object[] args, List<IntPtr> temps)
+        JValue[] ToJValues(MethodSpecificityInfo info, object[] args, List<IntPtr> temps)
         {
             JavaType[] parameters = info.ParameterTypes;
             int n = parameters.Length;

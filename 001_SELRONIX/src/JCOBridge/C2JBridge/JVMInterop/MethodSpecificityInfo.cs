@@ -10,7 +10,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
     /// Holds one candidate overload with its parameter types and boxing needs, ordered by how
     /// specific its parameters are.
     /// </summary>
-    internal class MethodSpeficityInfo : IComparable<MethodSpeficityInfo>
+    internal class MethodSpecificityInfo : IComparable<MethodSpecificityInfo>
     {
         private readonly IntPtr _methodPointer;
 
@@ -31,7 +31,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         /// <summary>
         /// Copies fields, but the arrays are shared with the source, not cloned.
         /// </summary>
-        public MethodSpeficityInfo(MethodSpeficityInfo reference)
+        public MethodSpecificityInfo(MethodSpecificityInfo reference)
         {
             this._methodPointer = reference._methodPointer;
             this._needBoxing = reference._needBoxing;
@@ -43,7 +43,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             this._lastMatchFormalType = reference._lastMatchFormalType;
         }
 
-        public MethodSpeficityInfo(IntPtr methodPointer, bool[] needBoxing, JavaType[] parameterTypes, bool isVarArgs, int paramCount, JavaType varArgType, bool[] varArgNeedBoxing, bool lastMatchFormalType)
+        public MethodSpecificityInfo(IntPtr methodPointer, bool[] needBoxing, JavaType[] parameterTypes, bool isVarArgs, int paramCount, JavaType varArgType, bool[] varArgNeedBoxing, bool lastMatchFormalType)
         {
             this._methodPointer = methodPointer;
             this._needBoxing = needBoxing;
@@ -74,7 +74,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         public bool LastMatchFormalType => this._lastMatchFormalType;
 
-        public int CompareTo(MethodSpeficityInfo other)
+        public int CompareTo(MethodSpecificityInfo other)
         {
             // Candidates with an unresolved parameter type cannot be ordered and count as equal.
             if (_parameterTypes.Any(t => t == null) || other._parameterTypes.Any(t => t == null))
