@@ -46,15 +46,15 @@ namespace SELRONIX.LicenseManager.IpAddressIdGenerator
                     var ips = CheckLicenseInformation.UsableIpAddress();
                     // The widest interface name sets the Name column width so the rows line up;
                     // with no usable addresses it stays 0 and only the header prints.
-                    var longestnWicName = 0;
+                    var longestNicName = 0;
                     foreach (var value in ips)
                     {
-                        if (value.NetworkInterfaceName.Length > longestnWicName) longestnWicName = value.NetworkInterfaceName.Length;
+                        if (value.NetworkInterfaceName.Length > longestNicName) longestNicName = value.NetworkInterfaceName.Length;
                     }
-                    Console.WriteLine("{0} {1} {2} {3}", "Type".PadRight(15), "Name".PadRight(longestnWicName + 1), "Family".PadRight(15), "IP".PadRight(20));
+                    Console.WriteLine("{0} {1} {2} {3}", "Type".PadRight(15), "Name".PadRight(longestNicName + 1), "Family".PadRight(15), "IP".PadRight(20));
                     foreach (var value in ips)
                     {
-                        Console.WriteLine("{0} {1} {2} {3}", value.NetworkInterfaceType.ToString().PadRight(15, ' '), value.NetworkInterfaceName.PadRight(longestnWicName + 1, ' '), value.IPAddress.AddressFamily.ToString().PadRight(15, ' '), value.IPAddress.ToString().PadRight(20, ' '));
+                        Console.WriteLine("{0} {1} {2} {3}", value.NetworkInterfaceType.ToString().PadRight(15, ' '), value.NetworkInterfaceName.PadRight(longestNicName + 1, ' '), value.IPAddress.AddressFamily.ToString().PadRight(15, ' '), value.IPAddress.ToString().PadRight(20, ' '));
                     }
                 }
             }
