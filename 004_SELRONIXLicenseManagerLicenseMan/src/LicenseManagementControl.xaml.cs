@@ -380,7 +380,7 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
             extra = null;
             // Only null falls back to the installation path. An empty string is used as given.
             if (filePath == null) filePath = LicenseInstallationPath;
-            // Check license file existance
+            // Check license file existence
             if (File.Exists(licenseFilename(filePath)))
             {
                 try
@@ -414,7 +414,7 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
             // This returns the library's reason text, or null when the file is missing or the
             // query throws. In both of those cases an error box is shown first.
             if (filePath == null) filePath = LicenseInstallationPath;
-            // Check license file existance
+            // Check license file existence
             if (File.Exists(licenseFilename(filePath)))
             {
                 try
@@ -448,7 +448,6 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
 
                 DataLicenseType requestType = LicenseType;
                 string licenseRequestPathToUse = LicenseRequestPath;
-                Guid licenseRequestUUID;
 
                 // A fresh GUID-named folder under the temp path keeps the generated request apart
                 // from any earlier one. The user then picks the final location from the save
@@ -456,7 +455,7 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
                 if (AskLicenseRequestPath == true)
                 {
                     // I'll use a temp dir to store the license request
-                    licenseRequestPathToUse = Path.Combine(Path.GetTempPath(), (licenseRequestUUID = Guid.NewGuid()).ToString());
+                    licenseRequestPathToUse = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                     if (Directory.Exists(licenseRequestPathToUse) == false) Directory.CreateDirectory(licenseRequestPathToUse);
                 }
 

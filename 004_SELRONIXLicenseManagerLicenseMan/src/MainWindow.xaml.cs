@@ -94,7 +94,7 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
         /// Passes the current ExtraDataFilePath out through the event args; if nothing has set it,
         /// the registered default of an empty string is what gets passed.
         /// </summary>
-        private void RequestExtraInfo(object sender, SELRONIX.LicenseManager.Common.ExtraInformationEventArgs args)
+        private void RequestExtraInfo(object sender, ExtraInformationEventArgs args)
         {
             args.ExtraDataFilePath = ExtraDataFilePath;
         }
