@@ -14,19 +14,19 @@ namespace SELRONIX.LicenseManager.MachineIdGenerator
                 // With no arguments the request is written to the configured default folder.
                 if (args.Length == 0)
                 {
-                    string generatedFile = Common.CheckLicenseInformation.LicenseByMachineId(MachineIdGeneratorConfiguration.LicenseRequestPath, null);
+                    string generatedFile = CheckLicenseInformation.LicenseByMachineId(MachineIdGeneratorConfiguration.LicenseRequestPath, null);
                     Console.WriteLine("License request generated in: {0}", generatedFile);
                     return;
                 }
                 else if (args.Length == 1 && Directory.Exists(args[0]))
                 {
-                    string generatedFile = Common.CheckLicenseInformation.LicenseByMachineId(args[0], null);
+                    string generatedFile = CheckLicenseInformation.LicenseByMachineId(args[0], null);
                     Console.WriteLine("License request generated in: {0}", generatedFile);
                     return;
                 }
                 else if (MachineIdGeneratorConfiguration.AcceptExtraInfo && args.Length == 2 && Directory.Exists(args[0]) && File.Exists(args[1]))
                 {
-                    string generatedFile = Common.CheckLicenseInformation.LicenseByMachineId(args[0], args[1]);
+                    string generatedFile = CheckLicenseInformation.LicenseByMachineId(args[0], args[1]);
                     Console.WriteLine("License request generated in: {0}", generatedFile);
                     return;
                 }
