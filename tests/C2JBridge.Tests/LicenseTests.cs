@@ -23,7 +23,7 @@ namespace C2JBridge.Tests
         static readonly IPMacPair Local = LicenseManagerWrapper.UsableIpAddress()
             .First(p => !p.IsVirtualInterface && p.IPAddress.AddressFamily == AddressFamily.InterNetwork);
 
-        const string IpGen = "SELRONIX.LicenseManager.IpAddressIdGenerator/IpAddressIdGenerator", Viewer = "005_SELRONIXLicenseManagerLicenseVie/LicenseViewer";
+        const string IpGen = "SELRONIX.LicenseManager.IpAddressIdGenerator/IpAddressIdGenerator", Viewer = "SELRONIX.LicenseManager.LicenseViewer/LicenseViewer";
 
         /// <summary>Runs a built program (same configuration as the tests) in the temp folder, which is also HOME.</summary>
         string Run(string program, params string[] args) =>
