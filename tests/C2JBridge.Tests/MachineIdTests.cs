@@ -66,7 +66,7 @@ namespace C2JBridge.Tests
         }
 
         static string Run(string workDir, params string[] args) =>
-            Programs.Dotnet("006_SELRONIXLicenseManagerMachineIdG/MachineIdGenerator", workDir, args, timeout: 60000).output;
+            Programs.Dotnet("SELRONIX.LicenseManager.MachineIdGenerator/MachineIdGenerator", workDir, args, timeout: 60000).output;
 
         [Fact]
         public void NativeLibrary_GivesPersistentMachineValues()
