@@ -148,7 +148,7 @@ namespace SELRONIX.LicenseManager.Common
             var dataLength = BitConverter.ToInt32(array, 0);
 
             result = new byte[dataLength];
-            Array.Copy(array, 4, result, 0, dataLength);
+            Array.Copy(array, dataInfoLength, result, 0, dataLength);
 
             var originalLength = array.Length - dataInfoLength - dataLength;
             var arrayToReturn = new byte[originalLength];
@@ -165,7 +165,7 @@ namespace SELRONIX.LicenseManager.Common
             var dataLength = BitConverter.ToInt32(array, 0);
 
             var result = new byte[dataLength];
-            Array.Copy(array, 4, result, 0, dataLength);
+            Array.Copy(array, dataInfoLength, result, 0, dataLength);
             resultString = Encoding.UTF8.GetString(result);
 
             var originalLength = array.Length - dataInfoLength - dataLength;
