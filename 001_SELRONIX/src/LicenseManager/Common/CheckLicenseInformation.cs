@@ -1107,7 +1107,7 @@ namespace SELRONIX.LicenseManager.Common
             }
             #endregion
             #region Management fallback
-            private const string UseSystemManagementFallback = "UseSystemManagementFallback";
+            private const string SystemManagementFallbackMarker = "UseSystemManagementFallback";
             private static Assembly systemManagement = null;
             private static Type managementObjectSearcherType = null;
             private static Type managementExceptionType = null;
@@ -1136,20 +1136,20 @@ namespace SELRONIX.LicenseManager.Common
             /// </summary>
             private static string GetSingleInformation(InfoToRequest infoToRequest)
             {
-                if (CheckLicenseInformation.UseSystemManagementFallback) return UseSystemManagementFallback;
-                IntPtr pNativePath;
+                if (CheckLicenseInformation.UseSystemManagementFallback) return SystemManagementFallbackMarker;
+                IntPtr pInformation;
                 var platformId = (int)Environment.OSVersion.Platform;
                 var procArch = RuntimeInformation.ProcessArchitecture;
                 switch (procArch)
                 {
-                    case Architecture.X86: pNativePath = LicenseManager_x86_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
-                    case Architecture.X64: pNativePath = LicenseManager_x64_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
-                    case Architecture.Arm: pNativePath = LicenseManager_Arm_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
-                    case Architecture.Arm64: pNativePath = LicenseManager_Arm64_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
+                    case Architecture.X86: pInformation = LicenseManager_x86_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
+                    case Architecture.X64: pInformation = LicenseManager_x64_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
+                    case Architecture.Arm: pInformation = LicenseManager_Arm_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
+                    case Architecture.Arm64: pInformation = LicenseManager_Arm64_GetSingleInformation((int)infoToRequest, platformId, (int)procArch, IntPtr.Zero, 0); break;
                     default: throw new InvalidOperationException($"Unable to find entry point for {procArch}. Check installation or contact vendor.");
                 }
-                if (pNativePath == IntPtr.Zero) throw new InvalidOperationException($"Unable to get information for {infoToRequest} on {Environment.OSVersion.Platform}");
-                return Marshal.PtrToStringAnsi(pNativePath);
+                if (pInformation == IntPtr.Zero) throw new InvalidOperationException($"Unable to get information for {infoToRequest} on {Environment.OSVersion.Platform}");
+                return Marshal.PtrToStringAnsi(pInformation);
             }
             #endregion
 
@@ -1199,7 +1199,7 @@ namespace SELRONIX.LicenseManager.Common
             public static byte[] GetSerialNumber()
             {
                 var result = GetSingleInformation(InfoToRequest.SerialNumber);
-                if (result.Equals(UseSystemManagementFallback))
+                if (result.Equals(SystemManagementFallbackMarker))
                 {
                     result = GetSingleInformation("Win32_baseboard", "SerialNumber", null);
                 }
@@ -1212,7 +1212,7 @@ namespace SELRONIX.LicenseManager.Common
             public static byte[] GetDiskSignature()
             {
                 var result = GetSingleInformation(InfoToRequest.DiskSignature);
-                if (result.Equals(UseSystemManagementFallback))
+                if (result.Equals(SystemManagementFallbackMarker))
                 {
                     result = GetSingleInformation("Win32_DiskDrive", "SerialNumber", null);
                 }
@@ -1225,7 +1225,7 @@ namespace SELRONIX.LicenseManager.Common
             public static byte[] GetHostName()
             {
                 var result = GetSingleInformation(InfoToRequest.HostName);
-                if (result.Equals(UseSystemManagementFallback))
+                if (result.Equals(SystemManagementFallbackMarker))
                 {
                     result = Dns.GetHostName();
                 }
@@ -1238,7 +1238,7 @@ namespace SELRONIX.LicenseManager.Common
             public static byte[] GetProcessorId()
             {
                 var result = GetSingleInformation(InfoToRequest.ProcessorId);
-                if (result.Equals(UseSystemManagementFallback))
+                if (result.Equals(SystemManagementFallbackMarker))
                 {
                     result = GetSingleInformation("Win32_Processor", "ProcessorId", null);
                 }
@@ -1259,22 +1259,22 @@ namespace SELRONIX.LicenseManager.Common
                     if (managementExceptionType == null) managementExceptionType = systemManagement.GetType("System.Management.ManagementException", true);
 
                     object objectSearcher = Activator.CreateInstance(managementObjectSearcherType, $"select {property} from {managedObject}");
-                    Type moStudType = null;
-                    Type mpStudType = null;
-                    foreach (var moStud in (IEnumerable)managementObjectSearcherType.InvokeMember(@"Get", BindingFlags.InvokeMethod, null, objectSearcher, null))
+                    Type managementObjectType = null;
+                    Type propertyDataType = null;
+                    foreach (var managementObject in (IEnumerable)managementObjectSearcherType.InvokeMember(@"Get", BindingFlags.InvokeMethod, null, objectSearcher, null))
                     {
-                        if (moStudType == null) moStudType = moStud.GetType();
-                        foreach (var item in (IEnumerable)moStudType.InvokeMember(@"get_Properties", BindingFlags.InvokeMethod, null, moStud, null))
+                        if (managementObjectType == null) managementObjectType = managementObject.GetType();
+                        foreach (var item in (IEnumerable)managementObjectType.InvokeMember(@"get_Properties", BindingFlags.InvokeMethod, null, managementObject, null))
                         {
                             if (item == null) continue;
-                            if (mpStudType == null) mpStudType = item.GetType();
-                            if (mpStudType.InvokeMember(@"Name", BindingFlags.GetProperty, null, item, null).Equals(property))
+                            if (propertyDataType == null) propertyDataType = item.GetType();
+                            if (propertyDataType.InvokeMember(@"Name", BindingFlags.GetProperty, null, item, null).Equals(property))
                             {
                                 // Array-valued properties are skipped, since ToString would not
                                 // give their contents.
-                                if ((bool)mpStudType.InvokeMember(@"IsArray", BindingFlags.GetProperty, null, item, null)) continue;
+                                if ((bool)propertyDataType.InvokeMember(@"IsArray", BindingFlags.GetProperty, null, item, null)) continue;
 
-                                var res = mpStudType.InvokeMember(@"Value", BindingFlags.GetProperty, null, item, null);
+                                var res = propertyDataType.InvokeMember(@"Value", BindingFlags.GetProperty, null, item, null);
                                 if (infos != null) infos.Add($"{managedObject} - {property} - {res}");
                                 return res != null ? res.ToString() : string.Empty;
                             }
