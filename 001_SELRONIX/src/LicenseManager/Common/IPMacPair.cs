@@ -13,13 +13,13 @@ namespace SELRONIX.LicenseManager.Common
         /// <summary>
         /// Built only inside this assembly; the virtual interface test runs once, here.
         /// </summary>
-        internal IPMacPair(OperationalStatus operationalStatus, NetworkInterfaceType networkInterfaceType, string networkInterfaceName, IPAddress iPAddress, byte[] mACAddress)
+        internal IPMacPair(OperationalStatus operationalStatus, NetworkInterfaceType networkInterfaceType, string networkInterfaceName, IPAddress ipAddress, byte[] macAddress)
         {
             OperationalStatus = operationalStatus;
             NetworkInterfaceType = networkInterfaceType;
             NetworkInterfaceName = networkInterfaceName;
-            IPAddress = iPAddress;
-            MACAddress = mACAddress;
+            IPAddress = ipAddress;
+            MACAddress = macAddress;
 
             // Runs after the fields are set, because the test reads them.
             TestForVirtualInterface();
