@@ -34,7 +34,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         /// </summary>
         private const int _jniVersion = 0x00010006;
 
-        #region Users of IJniWrapper are responsable of releasing these JNI references after using them.
+        #region Users of IJniWrapper are responsible for releasing these JNI references after using them.
 
         private long _LocalRefCount;
         private long _GlobalRefCount;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
 {
-    #region Prototipes
+    #region Prototypes
     /// <summary>
     /// Native JNI function-table prototypes. The first IntPtr is always the JNIEnv pointer for the
     /// calling thread and may not be shared across threads.
