@@ -78,7 +78,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             classesPtr = new Dictionary<string, IntPtr>();
             javaClassDictLock = new object();
             javaClassDict = new Dictionary<string, JavaClass>();
-            javaClassDictByjniClass = new Dictionary<IntPtr, JavaClass>();
+            javaClassDictByJniClass = new Dictionary<IntPtr, JavaClass>();
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         private object javaClassDictLock;
         private Dictionary<string, JavaClass> javaClassDict;
-        private Dictionary<IntPtr, JavaClass> javaClassDictByjniClass;
+        private Dictionary<IntPtr, JavaClass> javaClassDictByJniClass;
 
         public bool UseCache { get { return _useCache; } }
         public long LocalRefCount { get { return _LocalRefCount; } }
@@ -188,17 +188,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             }
             lock (classesPtrLock)
             {
-                IntPtr foundedPtr = IntPtr.Zero;
-                if (!classesPtr.TryGetValue(className, out foundedPtr))
+                IntPtr foundPtr = IntPtr.Zero;
+                if (!classesPtr.TryGetValue(className, out foundPtr))
                 {
                     IntPtr localPtr = ExceptionCheckedJniCall<string, IntPtr>(_env.GetDelegate<FindClass>().Invoke, className);
                     // Only the global reference is kept in the cache, and the local reference
                     // from FindClass is deleted. Entries live until Clear runs on DetachThread.
-                    foundedPtr = NewGlobalRef(localPtr);
+                    foundPtr = NewGlobalRef(localPtr);
                     DeleteRef(localPtr);
-                    classesPtr.Add(className, foundedPtr);
+                    classesPtr.Add(className, foundPtr);
                 }
-                return foundedPtr;
+                return foundPtr;
             }
         }
 
@@ -535,14 +535,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         }
 
         /// <summary>
-        /// The array is created with a null initial element. len actually holds the new array
-        /// reference, not a length.
+        /// The array is created with a null initial element.
         /// </summary>
         public IntPtr NewObjectArray(IntPtr classP, IntPtr[] elements)
         {
-            var len = ExceptionCheckedJniCall<int, IntPtr, IntPtr, IntPtr>(_env.GetDelegate<NewObjectArray>().Invoke, elements.Length, classP, IntPtr.Zero);
-            for (int i = 0; i < elements.Length; i++) ExceptionCheckedJniCallA<IntPtr, int, IntPtr>(_env.GetDelegate<SetObjectArrayElement>().Invoke, len, i, elements[i]);
-            return len;
+            var ret = ExceptionCheckedJniCall<int, IntPtr, IntPtr, IntPtr>(_env.GetDelegate<NewObjectArray>().Invoke, elements.Length, classP, IntPtr.Zero);
+            for (int i = 0; i < elements.Length; i++) ExceptionCheckedJniCallA<IntPtr, int, IntPtr>(_env.GetDelegate<SetObjectArrayElement>().Invoke, ret, i, elements[i]);
+            return ret;
         }
 
         /// <summary>
@@ -833,11 +832,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     }
                     javaClassDict.Clear();
 
-                    foreach (var c in javaClassDictByjniClass)
+                    foreach (var c in javaClassDictByJniClass)
                     {
                         c.Value.Dispose();
                     }
-                    javaClassDictByjniClass.Clear();
+                    javaClassDictByJniClass.Clear();
                 }
 
                 // Only these two proxies are disposed. The rest are just dropped, and all of them
