@@ -138,10 +138,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         float CallStaticFloatMethod(IntPtr classP, IntPtr methodId, params JValue[] args);
         double CallStaticDoubleMethod(IntPtr classP, IntPtr methodId, params JValue[] args);
         void CallStaticVoidMethod(IntPtr classP, IntPtr methodId, params JValue[] args);
-        /// <summary>
-        /// Note the casing differs from GetFieldID and GetStaticMethodID.
-        /// </summary>
-        IntPtr GetStaticFieldId(IntPtr classP, String fieldName, String fieldSignature);
+        IntPtr GetStaticFieldID(IntPtr classP, String fieldName, String fieldSignature);
         IntPtr GetStaticObjectField(IntPtr classP, IntPtr fieldId);
         bool GetStaticBooleanField(IntPtr classP, IntPtr fieldID);
         byte GetStaticByteField(IntPtr classP, IntPtr fieldID);

@@ -161,7 +161,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         #region IJniWrapper
 
-        public IntPtr GetStaticFieldId(IntPtr classP, string fieldName, string fieldSignature) => ExceptionCheckedJniCall<IntPtr, string, string, IntPtr>(_env.GetDelegate<GetStaticFieldID>().Invoke, classP, fieldName, fieldSignature);
+        public IntPtr GetStaticFieldID(IntPtr classP, string fieldName, string fieldSignature) => ExceptionCheckedJniCall<IntPtr, string, string, IntPtr>(_env.GetDelegate<GetStaticFieldID>().Invoke, classP, fieldName, fieldSignature);
 
         /// <summary>
         /// With setGlobal true, the returned class is a global reference that the caller must
