@@ -466,7 +466,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     }
                     else if (memberAsClass.IsAssignableFrom(_vm.GetClassByName(@"java/lang/Object")))
                     {
-                        List<IJavaObject> stringOut = new List<IJavaObject>();
+                        List<IJavaObject> objectOut = new List<IJavaObject>();
                         IntPtr[] array = null;
                         try
                         {
@@ -477,10 +477,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                                 // Each wrapper takes its own reference, so the elements can be
                                 // released in the finally block.
                                 JavaObject element = new JavaObject(_vm, objPtr, true);
-                                stringOut.Add(element);
+                                objectOut.Add(element);
                             }
 
-                            ret = stringOut.ToArray();
+                            ret = objectOut.ToArray();
                         }
                         finally
                         {
@@ -519,7 +519,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             {
                 array = vm.GetArray(arrayPointer);
 
-                T[] boxed = new T[array.Length];
+                T[] unboxed = new T[array.Length];
 
                 for (int i = 0; (i < array.Length); i++)
                 {
@@ -529,7 +529,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     if (jObj.JVMType != null)
                     {
                         T a = (T)jObj.ToPrimitive();
-                        boxed[i] = a;
+                        unboxed[i] = a;
                     }
                     else
                     {
@@ -544,13 +544,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         }
                         finally
                         {
-                            boxed[i] = a;
+                            unboxed[i] = a;
                         }
                     }
                 }
 
                 // A fresh copy of the filled array is returned.
-                return boxed.ToArray();
+                return unboxed.ToArray();
             }
             finally
             {
