@@ -574,28 +574,28 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             switch (memberAsPrimitive.Kind)
             {
                 case PrimitiveType.PrimitiveTypeKind.Boolean:
-                    retArray = this._vm.GetBooleanArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetBooleanArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Byte:
-                    retArray = this._vm.GetByteArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetByteArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Char:
-                    retArray = this._vm.GetCharArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetCharArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Double:
-                    retArray = this._vm.GetDoubleArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetDoubleArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Float:
-                    retArray = this._vm.GetFloatArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetFloatArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Int:
-                    retArray = this._vm.GetIntArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetIntArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Long:
-                    retArray = this._vm.GetLongArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetLongArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 case PrimitiveType.PrimitiveTypeKind.Short:
-                    retArray = this._vm.GetShortArray(this._arrayPtr).Select(b => boxClass.Box((JVMInterop.JniInterface.JValue)b, memberAsPrimitive).ToIntPtr()).ToArray();
+                    retArray = this._vm.GetShortArray(this._arrayPtr).Select(b => boxClass.Box(b, memberAsPrimitive).ToIntPtr()).ToArray();
                     break;
                 default:
                     throw new InvalidOperationException(@"Unknown primitive kind: " + memberAsPrimitive.Kind);
