@@ -283,14 +283,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                                 throw new InvalidOperationException(@"Unknown primitive kind: " + memberAsPrimitive.Kind);
                         }
                     }
-                    else if ((this._arrayType.MemberType is ArrayType) && (value is JavaArray))
+                    else if ((this._arrayType.MemberType is ArrayType) && (value is JavaArray jArray))
                     {
-                        JavaArray jArray = (value as JavaArray);
                         this._vm.SetArray(this._arrayPtr, index, jArray.Pointer);
                     }
-                    else if (value is JavaObject)
+                    else if (value is JavaObject jObject)
                     {
-                        JavaObject jObject = (value as JavaObject);
                         this._vm.SetArray(this._arrayPtr, index, jObject.Pointer);
                     }
                     else
@@ -528,8 +526,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     JavaObject jObj = new JavaObject(vm, ptr, false);
                     if (jObj.JVMType != null)
                     {
-                        T a = (T)jObj.ToPrimitive();
-                        unboxed[i] = a;
+                        unboxed[i] = (T)jObj.ToPrimitive();
                     }
                     else
                     {

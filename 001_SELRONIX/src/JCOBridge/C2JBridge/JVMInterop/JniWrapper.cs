@@ -763,8 +763,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             try
             {
                 exceptionClass = JObjectClass.GetClass(exception);
-                string exceptionClassName = JClassClass.GetName(exceptionClass);
-                return exceptionClassName;
+                return JClassClass.GetName(exceptionClass);
             }
             finally
             {
