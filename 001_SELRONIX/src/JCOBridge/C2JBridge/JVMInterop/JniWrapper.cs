@@ -359,7 +359,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
             // The buffer is pinned only for the duration of the call. NewString copies the
             // characters into the Java string.
             fixed (byte* p = bytes)
-                return ExceptionCheckedJniCall<IntPtr, int, IntPtr>(_env.GetDelegate<NewString>().Invoke, (IntPtr)p, bytes.Length / 2);
+                return ExceptionCheckedJniCall<IntPtr, int, IntPtr>(_env.GetDelegate<NewString>().Invoke, (IntPtr)p, bytes.Length / UnicodeEncoding.CharSize);
         }
 
         public byte CallStaticByteMethod(IntPtr classP, IntPtr methodId, params JValue[] args) => ExceptionCheckedJniCall<IntPtr, IntPtr, JValue[], byte>(_env.GetDelegate<CallStaticByteMethodA>().Invoke, classP, methodId, args);
