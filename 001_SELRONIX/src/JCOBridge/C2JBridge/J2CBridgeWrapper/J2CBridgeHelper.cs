@@ -228,8 +228,6 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
         public static object[] Buildparam(object[] param, ref bool hasRefOut)
         {
-            bool bertrue = true;
-
             if (!JVMWrapperInternal.Initialized) throw new InvalidOperationException("Library was not initialized.");
 
             List<object> outParams = new List<object>();
@@ -243,7 +241,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
                 if ((refObj = obj as JCRefOut) != null)
                 {
-                    hasRefOut |= bertrue;
+                    hasRefOut = true;
                     usedObj = refObj.MyRefOutObj;
                     // A JCObject held in a ref/out slot is unwrapped to its inner reference.
                     if (usedObj is JCObject) { usedObj = (usedObj as JCObject).MyObjectRef; }
