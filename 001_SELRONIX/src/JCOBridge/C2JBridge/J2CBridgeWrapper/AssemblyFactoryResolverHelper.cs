@@ -32,7 +32,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         static Dictionary<string, Type> InternalTypeCache = new Dictionary<string, Type>();
 
-        static bool resolverInitialiazed = false;
+        static bool resolverInitialized = false;
 
         /// <summary>
         /// The hooks are installed before anything is added to the caches, so lookups started by
@@ -60,7 +60,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         public static void InitResolve(bool initResolve)
         {
-            if (!resolverInitialiazed && initResolve)
+            if (!resolverInitialized && initResolve)
             {
                 AssemblyLoadContext.Default.Resolving += OnAssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += AppDomainAssemblyResolve;
@@ -68,7 +68,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 AppDomain.CurrentDomain.TypeResolve += TypeResolve;
                 AppDomain.CurrentDomain.ResourceResolve += ResourceResolve;
 
-                resolverInitialiazed = true;
+                resolverInitialized = true;
             }
         }
 
@@ -291,11 +291,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 Monitor.Enter(InternalAssemblyCache);
                 if (InternalAssemblyCache.ContainsKey(assName)) return InternalAssemblyCache[assName];
 
-                foreach (var assemblyName in InternalAssemblyCache.Values)
+                foreach (var cachedAssembly in InternalAssemblyCache.Values)
                 {
-                    if (assemblyName.GetName().Name == correctedName)
+                    if (cachedAssembly.GetName().Name == correctedName)
                     {
-                        return assemblyName;
+                        return cachedAssembly;
                     }
                 }
 
@@ -314,11 +314,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     // assembly called "foo".
                     correctedName = correctedName.ToLowerInvariant();
 
-                    foreach (var assemblyName in InternalAssemblyCache.Values)
+                    foreach (var cachedAssembly in InternalAssemblyCache.Values)
                     {
-                        if (assemblyName.GetName().Name.ToLowerInvariant() == correctedName)
+                        if (cachedAssembly.GetName().Name.ToLowerInvariant() == correctedName)
                         {
-                            return assemblyName;
+                            return cachedAssembly;
                         }
                     }
 
@@ -415,9 +415,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
         public static Assembly Load(string filePath)
         {
-            var file = AssemblyLoadContext.Default.LoadFromAssemblyPath(filePath);
-            Add(file);
-            return file;
+            var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(filePath);
+            Add(assembly);
+            return assembly;
         }
 
         #endregion

@@ -232,17 +232,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         protected JCType addTypeReference(Type obj)
         {
             long reference = Interlocked.Increment(ref typeReferenceCounter);
-            JCType jco = new JCType(m_myRef, reference, obj);
+            JCType jct = new JCType(m_myRef, reference, obj);
             try
             {
                 Monitor.Enter(typesReferences);
-                typesReferences.Add(reference, jco);
+                typesReferences.Add(reference, jct);
             }
             finally
             {
                 Monitor.Exit(typesReferences);
             }
-            return jco;
+            return jct;
         }
 
         protected void releaseTypeReference(long reference)
@@ -443,8 +443,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             List<object> newParam = new List<object>();
             foreach (var obj in objs)
             {
-                object boxed = UnboxIfNeeded(obj);
-                newParam.Add(boxed);
+                object unboxed = UnboxIfNeeded(obj);
+                newParam.Add(unboxed);
             }
             return newParam.ToArray();
         }

@@ -386,7 +386,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         public long CreateEnumerator()
         {
-            long enumerConut;
+            long enumRef;
             IEnumerator enumerator;
             try
             {
@@ -396,8 +396,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (enumerable == null) enumerable = new List<object>();
 
                 enumerator = enumerable.GetEnumerator();
-                enumerConut = Interlocked.Increment(ref m_internalCounter);
-                m_enumerators.Add(enumerConut, enumerator);
+                enumRef = Interlocked.Increment(ref m_internalCounter);
+                m_enumerators.Add(enumRef, enumerator);
                 // A new enumerator already stands before its first element, so one that cannot
                 // Reset (an iterator method, a query) is used as it is.
                 try { enumerator.Reset(); } catch (NotSupportedException) { }
@@ -406,7 +406,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 Monitor.Exit(m_lock);
             }
-            return enumerConut;
+            return enumRef;
         }
 
         /// <summary>

@@ -8,21 +8,21 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
     /// </summary>
     internal class JCRefOut
     {
-        object m_refRefOut;
+        object m_refOutObj;
         IJavaObject m_jRefOutObj;
         IJavaObject m_jReflectedObj;
 
         internal JCRefOut(object refObj, IJavaObject jReflectedObj, IJavaObject jRefObj)
         {
-            m_refRefOut = refObj;
+            m_refOutObj = refObj;
             m_jReflectedObj = jReflectedObj;
             m_jRefOutObj = jRefObj;
         }
 
         public object MyRefOutObj
         {
-            get { return m_refRefOut; }
-            set { m_refRefOut = value; }
+            get { return m_refOutObj; }
+            set { m_refOutObj = value; }
         }
         public IJavaObject MyJRefOutObj { get { return m_jRefOutObj; } }
         public IJavaObject MyJReflectedObj { get { return m_jReflectedObj; } }
