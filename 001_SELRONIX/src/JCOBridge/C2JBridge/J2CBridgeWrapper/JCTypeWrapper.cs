@@ -100,19 +100,19 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         static private int Java_org_selronix_jcobridge_JCType_hashCodeNativeHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 objectRef)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
                 // The env is bound before any conversion helper runs, since those helpers work
                 // through the bridge's current JNI env.
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
-                var typeFromReference = theProxy.GetType(objectRef);
+                var typeFromReference = bridge.GetType(objectRef);
 
                 // The hash comes from the wrapped type reference, not from the wrapper object.
                 return typeFromReference.MyTypeRef.GetHashCode();
@@ -125,9 +125,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
             // Reached only after an exception; 0 is a dummy value.
@@ -135,19 +135,19 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
         static private IntPtr Java_org_selronix_jcobridge_JCType_toStringNativeHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 objectRef)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
-                var typeFromReference = theProxy.GetType(objectRef);
+                var typeFromReference = bridge.GetType(objectRef);
 
-                return J2CBridgeHelper.ToJNINative(theProxy, typeFromReference.MyTypeRef.ToString());
+                return J2CBridgeHelper.ToJNINative(bridge, typeFromReference.MyTypeRef.ToString());
             }
             catch (Exception ex)
             {
@@ -155,9 +155,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
 
@@ -166,22 +166,22 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
         static private IntPtr Java_org_selronix_jcobridge_JCType_newObjectHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 typeRef, System.IntPtr jparams)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
                 // The fetched type is never used; NewObject resolves typeRef by itself.
-                var typeFromReference = theProxy.GetType(typeRef);
+                var typeFromReference = bridge.GetType(typeRef);
 
-                var res = theProxy.NewObject(typeRef, jparams);
+                var res = bridge.NewObject(typeRef, jparams);
 
-                return J2CBridgeHelper.ToJNINative(theProxy, res);
+                return J2CBridgeHelper.ToJNINative(bridge, res);
             }
             catch (Exception ex)
             {
@@ -189,9 +189,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
 
@@ -199,27 +199,27 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
         static private IntPtr Java_org_selronix_jcobridge_JCType_invokeHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 typeRef, System.Boolean jonType, System.IntPtr jmethodName, System.IntPtr jparams)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
                 // The method name and parameters are converted before the type lookup, all while
                 // the env is bound.
-                var methodName = J2CBridgeHelper.FromJNINativeString(theProxy, jmethodName);
-                var parameters = J2CBridgeHelper.FromJNINativeArray(theProxy, jparams);
-                var typeWrapper = theProxy.GetType(typeRef);
+                var methodName = J2CBridgeHelper.FromJNINativeString(bridge, jmethodName);
+                var parameters = J2CBridgeHelper.FromJNINativeArray(bridge, jparams);
+                var typeWrapper = bridge.GetType(typeRef);
 
                 // jonType is passed through unchanged to select a call on the type or on an
                 // instance.
                 var res = typeWrapper.Invoke(jonType, methodName, parameters);
 
-                return J2CBridgeHelper.ToJNINative(theProxy, res);
+                return J2CBridgeHelper.ToJNINative(bridge, res);
             }
             catch (Exception ex)
             {
@@ -227,9 +227,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
 
@@ -238,24 +238,24 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
         static private IntPtr Java_org_selronix_jcobridge_JCType_getHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 typeRef, System.Boolean jonField, System.Boolean jonType, System.IntPtr jfieldName)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
-                var fieldName = J2CBridgeHelper.FromJNINativeString(theProxy, jfieldName);
-                var typeWrapper = theProxy.GetType(typeRef);
+                var fieldName = J2CBridgeHelper.FromJNINativeString(bridge, jfieldName);
+                var typeWrapper = bridge.GetType(typeRef);
 
                 // jonField and jonType are passed through to choose between field and property
                 // access and between static and instance members.
                 var res = typeWrapper.Get(jonField, jonType, fieldName);
 
-                return J2CBridgeHelper.ToJNINative(theProxy, res);
+                return J2CBridgeHelper.ToJNINative(bridge, res);
             }
             catch (Exception ex)
             {
@@ -263,9 +263,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
 
@@ -274,19 +274,19 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         }
         static private IntPtr Java_org_selronix_jcobridge_JCType_setHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 typeRef, System.Boolean jonField, System.Boolean jonType, System.IntPtr jfieldName, System.IntPtr jvalue)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
-                var fieldName = J2CBridgeHelper.FromJNINativeString(theProxy, jfieldName);
-                var value = J2CBridgeHelper.FromJNINative(theProxy, jvalue);
-                var typeWrapper = theProxy.GetType(typeRef);
+                var fieldName = J2CBridgeHelper.FromJNINativeString(bridge, jfieldName);
+                var value = J2CBridgeHelper.FromJNINative(bridge, jvalue);
+                var typeWrapper = bridge.GetType(typeRef);
 
                 typeWrapper.Set(jonField, jonType, fieldName, value);
 
@@ -300,9 +300,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
 
@@ -315,17 +315,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         static private void Java_org_selronix_jcobridge_JCType_releaseHandler(System.IntPtr env, System.IntPtr caller, Int64 bridgeRef, Int64 typeRef)
         {
-            J2CBridge theProxy = null;
+            J2CBridge bridge = null;
             try
             {
-                if ((theProxy = J2CBridgeHelper.Get(bridgeRef)) == null)
+                if ((bridge = J2CBridgeHelper.Get(bridgeRef)) == null)
                 {
                     return;
                 }
 
-                theProxy.SetJniEnv(env);
+                bridge.SetJniEnv(env);
 
-                theProxy.ReleaseType(typeRef);
+                bridge.ReleaseType(typeRef);
             }
             catch (Exception ex)
             {
@@ -333,9 +333,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                if (theProxy != null)
+                if (bridge != null)
                 {
-                    theProxy.ResetJniEnv();
+                    bridge.ResetJniEnv();
                 }
             }
         }
