@@ -364,7 +364,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 bridge.SetJniEnv(env);
                 // The string is read after SetJniEnv because the conversion goes through this
                 // bridge, which needs the current env.
-                string path = (string)J2CBridgeHelper.FromJNINativeString(bridge, jPath);
+                string path = J2CBridgeHelper.FromJNINativeString(bridge, jPath);
                 bridge.AddPath(path);
             }
             catch (Exception e)
@@ -387,7 +387,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (bridge == null)
                     throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
-                string assemblyName = (string)J2CBridgeHelper.FromJNINativeString(bridge, jAssemblyName);
+                string assemblyName = J2CBridgeHelper.FromJNINativeString(bridge, jAssemblyName);
                 // The assembly is returned to Java as a JNI value created through this bridge.
                 // IntPtr.Zero is returned only on failure.
                 var assembly = bridge.AddReference(assemblyName);
@@ -414,7 +414,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (bridge == null)
                     throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
-                string typeName = (string)J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
+                string typeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
                 var type = bridge.J2CGetType(typeName);
                 return J2CBridgeHelper.ToJNINative(bridge, type);
             }
@@ -445,7 +445,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (bridge == null)
                     throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
-                string typeName = (string)J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
+                string typeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
                 type = bridge.J2CGetType(typeName);
                 return J2CBridgeHelper.ToJNINative(bridge, type.MyTypeRef);
             }
@@ -477,7 +477,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (bridge == null)
                     throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
-                string objectName = (string)J2CBridgeHelper.FromJNINativeString(bridge, jobjectName);
+                string objectName = J2CBridgeHelper.FromJNINativeString(bridge, jobjectName);
                 // The Java Object[] arguments are converted before construction, so a conversion
                 // error fails the call before any object is created.
                 var paramsConverted = J2CBridgeHelper.FromJNINativeArray(bridge, jparams);

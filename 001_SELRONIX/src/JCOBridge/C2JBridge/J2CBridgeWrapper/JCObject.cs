@@ -591,7 +591,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                             //has null
                             foreach (object o in args)
                             {
-                                sb.AppendFormat("{0} ", o != null ? (object)o : (object)"null");
+                                sb.AppendFormat("{0} ", o != null ? o : "null");
                             }
                         }
                         else
@@ -623,7 +623,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     //has null
                     foreach (object o in args)
                     {
-                        sb.AppendFormat("{0} ", o != null ? (object)o : (object)"null");
+                        sb.AppendFormat("{0} ", o != null ? o : "null");
                     }
                 }
                 else

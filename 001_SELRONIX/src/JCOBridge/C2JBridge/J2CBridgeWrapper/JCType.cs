@@ -287,7 +287,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                             //has null
                             foreach (object o in args)
                             {
-                                sb.AppendFormat("{0} ", o != null ? (object)o : (object)"null");
+                                sb.AppendFormat("{0} ", o != null ? o : "null");
                             }
                         }
                         else
@@ -319,7 +319,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     //has null
                     foreach (object o in args)
                     {
-                        sb.AppendFormat("{0} ", o != null ? (object)o : (object)"null");
+                        sb.AppendFormat("{0} ", o != null ? o : "null");
                     }
                 }
                 else
