@@ -546,7 +546,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             finally
             {
                 if (bridge != null)
-                    if (bridge != null) bridge.ResetJniEnv();
+                    bridge.ResetJniEnv();
             }
         }
 
