@@ -351,9 +351,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 Monitor.Enter(InternalTypeCache);
                 if (InternalTypeCache.ContainsKey(typeName)) return InternalTypeCache[typeName].Assembly;
 
-                var assembly = checkTypeInMemory(typeName);
-
-                return assembly;
+                return checkTypeInMemory(typeName);
             }
             finally
             {

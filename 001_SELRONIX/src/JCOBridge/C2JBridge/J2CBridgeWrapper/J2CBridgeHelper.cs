@@ -199,10 +199,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             IntPtr[] innerParam = JVMWrapperInternalJni.JniWrapper.GetArray(param);
             for (int j = 0; j < length; j++)
             {
-                object outObj;
-                var elmt = innerParam[j];
-                outObj = J2CBridgeHelper.FromJNINative(bridge, elmt);
-                outArray.Add(outObj);
+                outArray.Add(J2CBridgeHelper.FromJNINative(bridge, innerParam[j]));
             }
             return outArray.ToArray();
         }
