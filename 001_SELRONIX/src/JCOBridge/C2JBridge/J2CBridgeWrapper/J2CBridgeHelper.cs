@@ -515,7 +515,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 outParams.Add(outObj);
             }
 
-            return ((IJVMWrapperDirect)(bridge.Wrapper)).NewArray("java/lang/Object", outParams.ToArray()).Pointer;
+            return bridge.Wrapper.NewArray("java/lang/Object", outParams.ToArray()).Pointer;
         }
 
         public static IntPtr ToJNINative(J2CBridge bridge, Type param)
@@ -576,7 +576,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         {
             IntPtr exClass;
             string name = "java/lang/NoClassDefFoundError";
-            exClass = ((IJniWrapperNative)JVMWrapperInternalJni.JniWrapper).FindClass(name, true);
+            exClass = JVMWrapperInternalJni.JniWrapper.FindClass(name, true);
 
             // If the error class itself can't be found, it retries with the class name as the
             // message. This recursion only ends once FindClass succeeds.
