@@ -108,7 +108,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             // With more than ten parameters no method of that name exists, GetMethod returns null,
             // and CreateDelegate then fails.
-            var invokeMethod = typeof(JCVoidDelegate).GetMethod(JCVoidDelegate.MethodFromParam((int)delegateParams.Length));
+            var invokeMethod = typeof(JCVoidDelegate).GetMethod(JCVoidDelegate.MethodFromParam(delegateParams.Length));
 
             // Binding works because every forwarder takes object parameters, which any
             // reference-typed delegate parameter can bind to.

@@ -67,7 +67,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             // A handler with more than ten parameters has no matching EmitEventN, so invokeMethod
             // is null and delegate creation fails.
-            var invokeMethod = typeof(JCVoidEventHandler).GetMethod(JCVoidEventHandler.MethodFromParam((int)eventParams.Length));
+            var invokeMethod = typeof(JCVoidEventHandler).GetMethod(JCVoidEventHandler.MethodFromParam(eventParams.Length));
 
             return Delegate.CreateDelegate(handlerType, target, invokeMethod);
         }
