@@ -91,7 +91,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         private static string MethodFromParam(int param)
         {
-            return $"EmitDelegateInvoked{param}"; ;
+            return $"EmitDelegateInvoked{param}";
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         private static string MethodFromParam(int param)
         {
-            return $"EmitEvent{param}"; ;
+            return $"EmitEvent{param}";
         }
 
         /// <summary>
