@@ -366,7 +366,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     // Convert.ToInt32 rounds half to even, so x=2.5 gives 2 and x=3.5 gives 4. A
                     // value outside the Int32 range throws OverflowException, which reaches Java
                     // through the catch below.
-                    ljUIObject.PositionAndResize(isShowing == true ? true : false, Convert.ToInt32(jx), Convert.ToInt32(jy), jwidth, jheight);
+                    ljUIObject.PositionAndResize(isShowing, Convert.ToInt32(jx), Convert.ToInt32(jy), jwidth, jheight);
                 }
                 finally
                 {
@@ -425,7 +425,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
                 var ljCommonContainerWrapper = currentBridge.GetObject(windowRef).MyObjectRef as IJCVisualWrapper;
-                return ljCommonContainerWrapper.IsWPF == true ? true : false;
+                return ljCommonContainerWrapper.IsWPF;
             }
             catch (Exception e)
             {

@@ -545,7 +545,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 var obj = bridge.GetObject(windowRef);
 
                 var ow = obj.MyObjectRef as IJCVisualWrapper;
-                return ow.IsWPF ? true : false;
+                return ow.IsWPF;
             }
             catch (Exception e)
             {
