@@ -469,11 +469,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 try
                 {
                     ow.Lock();
-                    bool cShowing = isShowing != false;
                     // The Java coordinates are doubles and are truncated toward zero, not rounded.
                     // For example, x=10.7 becomes 10 and y=-2.5 becomes -2. Width and height pass
                     // through unchanged.
-                    ow.PositionAndResize(cShowing, (int)jx, (int)jy, jwidth, jheight);
+                    ow.PositionAndResize(isShowing, (int)jx, (int)jy, jwidth, jheight);
                 }
                 finally
                 {

@@ -47,9 +47,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 // then resolves to a .NET type.
                 var handlerTypeRef = (long)(((IJavaObject)m_eventObjRef.Invoke("getDelegateType")).Invoke("getReference"));
 
-                var typeRef = handlerBridge.GetType(handlerTypeRef);
-
-                handlerType = typeRef.MyTypeRef;
+                handlerType = handlerBridge.GetType(handlerTypeRef).MyTypeRef;
             }
             // Both lookups can leave the type null, so construction fails rather than building a
             // delegate with no type.
