@@ -620,13 +620,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
                 string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
-                var jclass = currentBridge.GetType(objectRef);
+                var jtype = currentBridge.GetType(objectRef);
                 Object result = null;
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherGet fieldName={0}", fieldName));
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    result = IJCVisualWrapperHelper.DispatcherGet(jclass.MyTypeRef, null, fieldName);
+                    result = IJCVisualWrapperHelper.DispatcherGet(jtype.MyTypeRef, null, fieldName);
                     result = currentBridge.BoxIfNeeded(result);
                 }
                 finally
@@ -661,12 +661,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge.SetJniEnv(env);
                 string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
                 object fieldValue = J2CBridgeHelper.FromJNINative(currentBridge, jvalue);
-                var jclass = currentBridge.GetType(objectRef);
+                var jtype = currentBridge.GetType(objectRef);
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherSet fieldName={0} fieldValue={1}", fieldName, fieldValue));
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    IJCVisualWrapperHelper.DispatcherSet(jclass.MyTypeRef, null, fieldName, fieldValue);
+                    IJCVisualWrapperHelper.DispatcherSet(jtype.MyTypeRef, null, fieldName, fieldValue);
                 }
                 finally
                 {

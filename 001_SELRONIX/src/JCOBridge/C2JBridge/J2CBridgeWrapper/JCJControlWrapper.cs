@@ -725,7 +725,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
                 string methodName = J2CBridgeHelper.FromJNINativeString(bridge, jmethodName);
                 object[] param = J2CBridgeHelper.FromJNINativeArray(bridge, jparams);
-                var obj = bridge.GetType(objectRef);
+                var jtype = bridge.GetType(objectRef);
 
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherInvoke methodName={0}", methodName));
                 object result = null;
@@ -734,9 +734,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     bool changed = false;
                     var finalParam = J2CBridgeHelper.Buildparam(param, ref changed);
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    // A null instance argument is what selects the static member. Passing obj here
-                    // would mean a different lookup, since obj comes from GetType.
-                    result = IJCVisualWrapperHelper.DispatcherInvoke(obj.MyTypeRef, null, methodName, finalParam);
+                    // A null instance argument is what selects the static member. Passing jtype here
+                    // would mean a different lookup, since jtype comes from GetType.
+                    result = IJCVisualWrapperHelper.DispatcherInvoke(jtype.MyTypeRef, null, methodName, finalParam);
                     if (changed)
                     {
                         J2CBridgeHelper.Unbuildparam(param, finalParam);
@@ -777,7 +777,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 bridge.SetJniEnv(env);
 
                 string fieldName = J2CBridgeHelper.FromJNINativeString(bridge, jfieldName);
-                var obj = bridge.GetType(objectRef);
+                var jtype = bridge.GetType(objectRef);
 
                 object result = null;
 
@@ -785,7 +785,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    result = IJCVisualWrapperHelper.DispatcherGet(obj.MyTypeRef, null, fieldName);
+                    result = IJCVisualWrapperHelper.DispatcherGet(jtype.MyTypeRef, null, fieldName);
                     result = J2CBridgeHelper.Get(bridgeRef).BoxIfNeeded(result);
                 }
                 finally
@@ -824,13 +824,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 string fieldName = J2CBridgeHelper.FromJNINativeString(bridge, jfieldName);
                 var value = J2CBridgeHelper.FromJNINative(bridge, jvalue);
 
-                var obj = bridge.GetType(objectRef);
+                var jtype = bridge.GetType(objectRef);
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherSet fieldName={0} fieldValue={1}", fieldName, value));
 
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    IJCVisualWrapperHelper.DispatcherSet(obj.MyTypeRef, null, fieldName, value);
+                    IJCVisualWrapperHelper.DispatcherSet(jtype.MyTypeRef, null, fieldName, value);
                 }
                 finally
                 {
