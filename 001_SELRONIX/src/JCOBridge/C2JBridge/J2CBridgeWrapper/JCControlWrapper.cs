@@ -424,8 +424,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge = J2CBridgeHelper.Get(bridgeRef);
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
-                var ljCommonContainerWrapper = currentBridge.GetObject(windowRef).MyObjectRef as IJCVisualWrapper;
-                return ljCommonContainerWrapper.IsWPF;
+                var ljUIObject = currentBridge.GetObject(windowRef).MyObjectRef as IJCVisualWrapper;
+                return ljUIObject.IsWPF;
             }
             catch (Exception e)
             {
@@ -453,7 +453,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge.SetJniEnv(env);
                 string methodName = J2CBridgeHelper.FromJNINativeString(currentBridge, jmethodName);
                 object[] wrappedParams = J2CBridgeHelper.FromJNINativeArray(currentBridge, jparams);
-                var jclass = currentBridge.GetObject(objectRef);
+                var lobject = currentBridge.GetObject(objectRef);
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherInvoke methodName={0}", methodName));
                 Object result = null;
                 try
@@ -466,7 +466,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                     // The lock is taken after the parameters are built, and it is released in
                     // finally even if the dispatched call throws.
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    result = IJCVisualWrapperHelper.DispatcherInvoke(jclass.MyTypeRef, jclass.MyObjectRef, methodName, lparams);
+                    result = IJCVisualWrapperHelper.DispatcherInvoke(lobject.MyTypeRef, lobject.MyObjectRef, methodName, lparams);
                     if (checkBuildAtEnd) J2CBridgeHelper.Unbuildparam(wrappedParams, lparams);
                     result = currentBridge.BoxIfNeeded(result);
                 }
@@ -499,13 +499,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
                 string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
-                var jclass = currentBridge.GetObject(objectRef);
+                var lobject = currentBridge.GetObject(objectRef);
                 Object result = null;
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherGet fieldName={0}", fieldName));
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    result = IJCVisualWrapperHelper.DispatcherGet(jclass.MyTypeRef, jclass.MyObjectRef, fieldName);
+                    result = IJCVisualWrapperHelper.DispatcherGet(lobject.MyTypeRef, lobject.MyObjectRef, fieldName);
                     result = currentBridge.BoxIfNeeded(result);
                 }
                 finally
@@ -540,12 +540,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge.SetJniEnv(env);
                 string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
                 object fieldValue = J2CBridgeHelper.FromJNINative(currentBridge, jvalue);
-                var jclass = currentBridge.GetObject(objectRef);
+                var lobject = currentBridge.GetObject(objectRef);
                 if (JCLogger.CanLog) JCLogger.EmitEventLog(String.Format("JCControl Calling DispatcherSet fieldName={0} fieldValue={1}", fieldName, fieldValue));
                 try
                 {
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
-                    IJCVisualWrapperHelper.DispatcherSet(jclass.MyTypeRef, jclass.MyObjectRef, fieldName, fieldValue);
+                    IJCVisualWrapperHelper.DispatcherSet(lobject.MyTypeRef, lobject.MyObjectRef, fieldName, fieldValue);
                 }
                 finally
                 {

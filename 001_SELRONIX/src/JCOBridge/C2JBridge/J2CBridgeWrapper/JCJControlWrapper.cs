@@ -216,8 +216,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 }
                 bridge.SetJniEnv(env);
 
-                string jTypeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
-                var obj = bridge.NewVisualObject(jTypeName);
+                string typeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
+                var obj = bridge.NewVisualObject(typeName);
 
                 return obj.MyRef;
             }
