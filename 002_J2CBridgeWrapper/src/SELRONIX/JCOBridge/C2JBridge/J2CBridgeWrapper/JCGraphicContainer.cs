@@ -91,8 +91,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 else this.m_RemoteContainer.Invoke("initialize", hwndParent.Handle.ToInt32());
                 this.m_remoteManaged = (bool)this.m_RemoteContainer.Invoke("isRemoteManaged");
                 this.m_remoteMeasureOverride = (bool)this.m_RemoteContainer.Invoke("hasMeasureOverride");
-                long longHandle = (long)this.m_RemoteContainer.Invoke("getNativeWindowHandle");
-                IntPtr remoteHandle = new IntPtr(longHandle);
+                IntPtr remoteHandle = new IntPtr((long)this.m_RemoteContainer.Invoke("getNativeWindowHandle"));
                 this.m_RemoteWindow = remoteHandle;
                 // If the Java side does not manage the window, it is turned from a top-level frame
                 // into a child: frame styles are removed, WS_CHILD is added and it is reparented

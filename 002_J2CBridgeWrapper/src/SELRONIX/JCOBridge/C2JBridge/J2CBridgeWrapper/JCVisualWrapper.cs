@@ -269,8 +269,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         IntPtr ApplicationMessageFilter(IntPtr hwnd, int message, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            IntPtr retobj = IntPtr.Zero;
-            return retobj;
+            return IntPtr.Zero;
         }
 
         void ThreadEntryPoint()
