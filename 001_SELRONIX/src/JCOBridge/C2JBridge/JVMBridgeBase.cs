@@ -219,12 +219,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // ignored and Invoke<TReturn> converts the value.
             if (typeof(IJVMBridgeBase).IsAssignableFrom(typeof(TReturn)))
             {
-                // Raw result kept as object so that a non-IJavaObject value becomes null through
-                // the "as" cast below.
-                object retVal = IExecute(methodName, args);
                 // A null Java result is wrapped as default and still reaches the converter, which
                 // must accept that.
-                return new TConverter().Convert(Wraps<TNewClass>(retVal as IJavaObject));
+                return new TConverter().Convert(Wraps<TNewClass>(IExecute(methodName, args) as IJavaObject));
             }
             else return Instance.Invoke<TReturn>(methodName, args.ToNative());
         }
@@ -418,8 +415,6 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // constructors are not left skipping initialization.
                 try
                 {
-                    // Declared before the null check, which returns default(TNewClass) directly.
-                    TNewClass retVal;
                     // A missing or Java-null object yields default(TNewClass) with no wrapper
                     // created.
                     if (javaObject == null || (javaObject.IsNull == true)) return default;
@@ -433,11 +428,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
                         type = JCOBridge.GetWrapper(type);
                     }
                     // The cast throws InvalidCastException if the created wrapper is not a
-                    // TNewClass.
-                    retVal = (TNewClass)Wraps(type, javaObject);
-                    // Returned while the lock is still held; the finally then clears
+                    // TNewClass. Returned while the lock is still held; the finally then clears
                     // preparingClazz.
-                    return retVal;
+                    return (TNewClass)Wraps(type, javaObject);
                 }
                 finally
                 {
@@ -516,8 +509,6 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // The finally resets preparingClazz on every exit path.
                 try
                 {
-                    // Declared before the null check, which returns default(TReturn) directly.
-                    TReturn retVal;
                     // A missing or Java-null object yields default(TReturn).
                     if (javaObject == null || (javaObject.IsNull == true)) return default;
 
@@ -530,10 +521,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
                         type = JCOBridge.GetWrapper(type);
                     }
                     // The nested call performs creation, parent and instance setup under the same
-                    // lock.
-                    retVal = Wraps<TReturn>(type, javaObject);
-                    // Returned while the lock is still held.
-                    return retVal;
+                    // lock; its result is returned while the lock is still held.
+                    return Wraps<TReturn>(type, javaObject);
                 }
                 finally
                 {
@@ -559,8 +548,6 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // The finally resets preparingClazz on every exit path.
                 try
                 {
-                    // Declared before the null check, which returns default(TReturn) directly.
-                    TReturn retVal;
                     // The type is checked before the Java object, so a null type throws even when
                     // javaObject is null.
                     if (type == null) throw new ArgumentNullException(nameof(type));
@@ -586,11 +573,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     // constructor skipped.
                     wrappedContainer.SetInstance(javaObject);
 
-                    // Throws InvalidCastException if the created type is not a TReturn.
-                    retVal = (TReturn)wrapped;
-
-                    // Returned while the lock is still held.
-                    return retVal;
+                    // Throws InvalidCastException if the created type is not a TReturn. Returned
+                    // while the lock is still held.
+                    return (TReturn)wrapped;
                 }
                 finally
                 {
