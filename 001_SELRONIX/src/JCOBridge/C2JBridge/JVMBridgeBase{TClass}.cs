@@ -33,8 +33,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <returns>An TReturn as reurned by executed method, or null if nothing is returned.</returns>
         public static TReturn SExecute<TReturn>(string methodName, params object[] args)
         {
-            // Kept dynamic so the "as" cast and Convert below apply to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
+            object retVal = SExecute(methodName, args);
             // Wrapper return types get the Java result wrapped; any other type goes through
             // Convert<TReturn>.
             if (typeof(IJVMBridgeBase).IsAssignableFrom(typeof(TReturn)))
@@ -42,7 +41,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // A null result or a result that is not an IJavaObject becomes default(TReturn).
                 return Wraps<TReturn>(retVal as IJavaObject);
             }
-            else return ((object)retVal).Convert<TReturn>();
+            else return retVal.Convert<TReturn>();
         }
         /// <summary>
         /// Executes internally the static method <paramref name="methodName"/> on <see langword="class"/>.
@@ -55,10 +54,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));
-            // Kept dynamic so the "as" cast below applies to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
             // A null result or a result that is not an IJavaObject gives null.
-            return Wraps(type, retVal as IJavaObject);
+            return Wraps(type, SExecute(methodName, args) as IJavaObject);
         }
         /// <summary>
         /// Executes internally the static method <paramref name="methodName"/> on <see langword="class"/>.
@@ -70,11 +67,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <returns>An TReturn as reurned by executed method, or null if nothing is returned.</returns>
         public static TReturn SExecute<TNewClass, TReturn>(string methodName, params object[] args) where TNewClass : IJVMBridgeBase, TReturn
         {
-            // Kept dynamic so the "as" cast below applies to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
             // TNewClass is instantiated and returned as TReturn; interfaces are resolved through
             // JCOBridge.GetWrapper.
-            return Wraps<TNewClass, TReturn>(retVal as IJavaObject);
+            return Wraps<TNewClass, TReturn>(SExecute(methodName, args) as IJavaObject);
         }
         /// <summary>
         /// Executes internally the static method <paramref name="methodName"/> on <see langword="class"/>.
@@ -88,10 +83,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));
-            // Kept dynamic so the "as" cast below applies to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
             // A null result or a result that is not an IJavaObject gives default(TReturn).
-            return Wraps<TReturn>(type, retVal as IJavaObject);
+            return Wraps<TReturn>(type, SExecute(methodName, args) as IJavaObject);
         }
         /// <summary>
         /// Executes internally the static method <paramref name="methodName"/> on <see langword="class"/>.
@@ -104,10 +97,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <returns>An TReturn as reurned by executed method, or null if nothing is returned.</returns>
         public static TReturn SExecute<TNewClass, TReturn, TConverter>(string methodName, params object[] args) where TNewClass : IJVMBridgeBase where TConverter : IJVMBridgeBaseConvert<TNewClass, TReturn>, new()
         {
-            // Kept dynamic so the "as" cast below applies to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
             // A null Java result still reaches the converter as default(TNewClass).
-            return Wraps<TNewClass, TReturn, TConverter>(retVal as IJavaObject);
+            return Wraps<TNewClass, TReturn, TConverter>(SExecute(methodName, args) as IJavaObject);
         }
 
         /// <summary>
@@ -123,10 +114,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));
-            // Kept dynamic so the "as" cast below applies to the runtime type.
-            dynamic retVal = SExecute(methodName, args);
             // A null Java result still reaches the converter as null.
-            return Wraps<TReturn, TConverter>(type, retVal as IJavaObject);
+            return Wraps<TReturn, TConverter>(type, SExecute(methodName, args) as IJavaObject);
         }
         /// <summary>
         /// Retrieves the dynamic class to use statically
