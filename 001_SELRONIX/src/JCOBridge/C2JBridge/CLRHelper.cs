@@ -322,7 +322,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // same key.
             listenerWrapper = new CLRListenerWrapper(this);
             Wrapper.RegisterCLRGlobal(key, listenerWrapper);
-            Instance = (Wrapper as IJVMWrapperDirect).New(ClassName, key) as IJavaObject;
+            Instance = Wrapper.New(ClassName, key) as IJavaObject;
             _Initialized = true;
         }
 

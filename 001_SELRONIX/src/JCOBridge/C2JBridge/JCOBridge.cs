@@ -235,10 +235,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
         public static void Globalize<TClass>()
             where TClass : SetupJVMWrapper
         {
-            // TClass needs a public parameterless constructor and must implement IJVMBridgeCore,
-            // or the cast throws. The instance is created before checking for an existing global,
-            // and a second call throws.
-            var wrapper = (IJVMBridgeCore)(TClass)Activator.CreateInstance(typeof(TClass));
+            // TClass needs a public parameterless constructor. The instance is created before
+            // checking for an existing global, and a second call throws.
+            var wrapper = (TClass)Activator.CreateInstance(typeof(TClass));
             Globalize(wrapper, true);
         }
 

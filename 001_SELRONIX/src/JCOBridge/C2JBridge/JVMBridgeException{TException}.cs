@@ -41,8 +41,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
 
             // The message and stack trace are copied onto the base fields so the .NET exception
             // reports the Java text instead of its own.
-            JVMBridgeException jvmException = result as JVMBridgeException;
-            jvmException._message = jException.Message;
+            result._message = jException.Message;
 
             StringBuilder sb = new StringBuilder();
             // Each Java frame becomes one line, so the stored trace keeps the Java frame order.
@@ -51,7 +50,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 sb.AppendLine(line);
             }
 
-            jvmException._StackTrace = sb.ToString();
+            result._StackTrace = sb.ToString();
 
             return result;
         }

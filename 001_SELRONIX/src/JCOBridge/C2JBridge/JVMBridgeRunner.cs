@@ -17,7 +17,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // Requires a public parameterless constructor; a TClass that is not a JVMBridgeBase
             // gives null and fails on the next line.
-            JVMBridgeBase instance = (TClass)Activator.CreateInstance(typeof(TClass)) as JVMBridgeBase;
+            JVMBridgeBase instance = Activator.CreateInstance(typeof(TClass)) as JVMBridgeBase;
             // Execute decides how the class is run.
             instance.Execute<T>(args);
         }
@@ -32,7 +32,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         {
             // Requires a public constructor taking a string and a bool; any other shape throws
             // MissingMethodException.
-            JVMBridgeBase instance = (TClass)Activator.CreateInstance(typeof(TClass), className, staticClass) as JVMBridgeBase;
+            JVMBridgeBase instance = Activator.CreateInstance(typeof(TClass), className, staticClass) as JVMBridgeBase;
             // Execute decides how the class is run.
             instance.Execute<T>(args);
         }
