@@ -43,7 +43,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // each preceded by the separator.
                 if (classpathElement.Contains(WildCard.ToString()))
                 {
-                    cp += expandWildCharElement(classpathElement);
+                    cp += expandWildCardElement(classpathElement);
                 } 
                 else 
                 {
@@ -68,7 +68,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// </summary>
         public static readonly char PathSeparator = (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX) ? ':' : ';';
 
-        private string expandWildCharElement(string classpathElement)
+        private string expandWildCardElement(string classpathElement)
         {
             string element = string.Empty;
             // An element without a folder, such as "*.jar", is looked up in the current folder.

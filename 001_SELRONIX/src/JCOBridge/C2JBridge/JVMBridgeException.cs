@@ -98,12 +98,12 @@ namespace SELRONIX.JCOBridge.C2JBridge
             if (javaObject == null || (javaObject.IsNull == true)) return null;
 
             // Looks up a registered .NET exception type by the Java class name.
-            Type exObj = JCOBridge.GetException(javaObject.JniClassName);
+            Type exceptionType = JCOBridge.GetException(javaObject.JniClassName);
             // Unknown Java classes fall back to this base type.
-            if (exObj == null) exObj = typeof(JVMBridgeException);
+            if (exceptionType == null) exceptionType = typeof(JVMBridgeException);
             // A registered type must derive from JVMBridgeException and have a parameterless
             // constructor; otherwise retVal is null and the next line fails.
-            JVMBridgeException retVal = Activator.CreateInstance(exObj) as JVMBridgeException;
+            JVMBridgeException retVal = Activator.CreateInstance(exceptionType) as JVMBridgeException;
             (retVal as ISetupJVMBridgeContainer).SetParent(JCOBridge.Global);
             (retVal as ISetupJVMBridgeContainer).SetInstance(javaObject);
 
@@ -113,9 +113,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // One line per Java stack frame.
             StringBuilder sb = new StringBuilder();
             // A non-array result gives null and makes the loop throw.
-            IJavaArray exceptionOutput = javaObject.Invoke("getStackTrace") as IJavaArray;
+            IJavaArray stackTrace = javaObject.Invoke("getStackTrace") as IJavaArray;
             // Frames are kept in Java order, innermost call first.
-            foreach (object str in exceptionOutput)
+            foreach (object str in stackTrace)
             {
                 // Each frame is rendered through its .NET ToString.
                 sb.AppendLine(str.ToString());

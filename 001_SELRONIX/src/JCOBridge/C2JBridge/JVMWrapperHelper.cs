@@ -29,13 +29,13 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <summary>
         /// Creates a Java Virtual Machine and return a <see cref="IJVMWrapper"/> instance
         /// </summary>
-        /// <param name="jvmDllPath">A <see cref="ISetupJVMWrapper"/> containing information to be used to start a new JVM</param>
+        /// <param name="setup">A <see cref="ISetupJVMWrapper"/> containing information to be used to start a new JVM</param>
         /// <param name="attemptVmReuse"><see langword="true"/> if it is required to reuse an existing JVM</param>
         /// <param name="useCache">Enable any cache implementation <see langword="true"/> to activate it. Reserved for internal usage.</param>
         /// <param name="options">An instance of <see cref="IEnumerable{T}"/> of <see cref="JavaOption"/> to be passed to JVM</param>
         /// <param name="demonized">Not used by this method</param>
         /// <returns>An instance of <see cref="IJVMWrapper"/></returns>
-        public static IJVMWrapper CreateVm(ISetupJVMWrapper jvmDllPath = default, bool attemptVmReuse = false, bool useCache = false, IEnumerable<JavaOption> options = default, bool demonized = false)
+        public static IJVMWrapper CreateVm(ISetupJVMWrapper setup = default, bool attemptVmReuse = false, bool useCache = false, IEnumerable<JavaOption> options = default, bool demonized = false)
         {
             // Only the first caller creates the JVM. Later calls return the same wrapper whatever
             // arguments they pass, and demonized is never used.
@@ -43,7 +43,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
             {
                 if (globalWrapper == null)
                 {
-                    globalWrapper = new JVMWrapper(jvmDllPath, attemptVmReuse: attemptVmReuse, useCache: useCache, options, attachToCurrent: false);
+                    globalWrapper = new JVMWrapper(setup, attemptVmReuse: attemptVmReuse, useCache: useCache, options, attachToCurrent: false);
                 }
 
                 return globalWrapper;

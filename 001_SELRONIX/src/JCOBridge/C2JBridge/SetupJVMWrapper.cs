@@ -68,10 +68,10 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// </summary>
         internal void AttachThread(bool demonized)
         {
-            IJVMWrapperInternalJni canDetach = wrapper as IJVMWrapperInternalJni;
-            // wrapper must implement IJVMWrapperInternalJni; otherwise canDetach is null and this
+            IJVMWrapperInternalJni internalJni = wrapper as IJVMWrapperInternalJni;
+            // wrapper must implement IJVMWrapperInternalJni; otherwise internalJni is null and this
             // throws NullReferenceException.
-            JVMWrapperHelper.AttachThread(this, ref wrapper, canDetach.JniWrapper.JavaVM, true, demonized);
+            JVMWrapperHelper.AttachThread(this, ref wrapper, internalJni.JniWrapper.JavaVM, true, demonized);
             wrapperDirect = wrapper;
             wrapperManagement = wrapper;
         }
@@ -273,28 +273,28 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 }
                 else if (arg.ToLowerInvariant().StartsWith(JVMKVOptionString.ToLowerInvariant()))
                 {
-                    var args = arg.Remove(0, JVMKVOptionString.Length);
+                    var option = arg.Remove(0, JVMKVOptionString.Length);
                     // Splits at the first '=': "a=b=c" gives key "a" and value "b=c". Text with no
                     // '=' becomes a key with a null value. A repeated key keeps the last value.
-                    int indexOfAssign = args.IndexOf('=');
+                    int indexOfAssign = option.IndexOf('=');
                     if (indexOfAssign < 0)
                     {
-                        jvmKVOptions[args] = null;
+                        jvmKVOptions[option] = null;
                     }
                     else
                     { 
-                        string key = args.Substring(0, indexOfAssign);
-                        string value = args.Remove(0, indexOfAssign + 1);
+                        string key = option.Substring(0, indexOfAssign);
+                        string value = option.Remove(0, indexOfAssign + 1);
                         jvmKVOptions[key] = value;
                     }
                     commandLineArgs.Remove(arg);
                 }
                 else if (arg.ToLowerInvariant().StartsWith(JVMOptionString.ToLowerInvariant()))
                 {
-                    var args = arg.Remove(0, JVMOptionString.Length);
+                    var option = arg.Remove(0, JVMOptionString.Length);
                     // Plain options share the dictionary as keys with null values; a repeated
                     // option is kept once.
-                    jvmKVOptions[args] = null;
+                    jvmKVOptions[option] = null;
                     commandLineArgs.Remove(arg);
                 }
             }
