@@ -730,11 +730,9 @@ namespace SELRONIX.JCOBridge.C2JBridge
         [Obsolete("Use IExecute instead", true)]
         public TReturn New<TNewClass, TReturn, TConverter>(string methodName, params object[] args) where TNewClass : IJVMBridgeBase where TConverter : IJVMBridgeBaseConvert<TNewClass, TReturn>, new()
         {
-            // The Java result is fetched before wrapping and is not converted.
-            var instanceObject = IExecute<IJavaObject>(methodName, args);
             // The Java object is wrapped as TNewClass before the converter sees it; a null result
             // reaches Convert as default.
-            return new TConverter().Convert(Wraps<TNewClass>(instanceObject));
+            return new TConverter().Convert(Wraps<TNewClass>(IExecute<IJavaObject>(methodName, args)));
         }
     }
 }

@@ -301,8 +301,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // four known ones; an Arm64 process gives "J2CBridge_Arm64".
             var arch = Environment.Is64BitProcess ? "x64" : "x86";
 
-            var processArchitecture = RuntimeInformation.ProcessArchitecture;
-            switch (processArchitecture)
+            switch (RuntimeInformation.ProcessArchitecture)
             {
                 case Architecture.X86: arch = "x86"; break;
                 case Architecture.X64: arch = "x64"; break;

@@ -267,8 +267,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     // A repeated switch replaces the list instead of adding to it.
                     // "java.lang,java.util" gives two entries.
-                    var args = arg.Remove(0, JVMPackagesString.Length).Split(',');
-                    _JVMPackages = args;
+                    _JVMPackages = arg.Remove(0, JVMPackagesString.Length).Split(',');
                     commandLineArgs.Remove(arg);
                 }
                 else if (arg.ToLowerInvariant().StartsWith(JVMKVOptionString.ToLowerInvariant()))
