@@ -283,7 +283,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 if (!clrType.CheckForPrimitive() || !from.IsPrimitiveConvertible)
                     throw new ArgumentException($"{returnType.GetType()} is not an array");
 
-                return (TReturn)(jArr as IJavaObjectBase).ToPrimitive();
+                return (TReturn)jArr.ToPrimitive();
             }
             else
             {
