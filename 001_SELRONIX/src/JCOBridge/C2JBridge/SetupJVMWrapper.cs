@@ -601,18 +601,18 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // by name on the new T instance, not on the delegate's own target.
                 if (handler.Method.IsGenericMethod || handler.Method.IsAbstract || handler.Method.IsStatic) throw new InvalidOperationException("Method cannot be used.");
                 using ManualResetEvent waitCreation = new ManualResetEvent(false);
-                Thread wrapped = new Thread(Unwrap);
+                Thread thdUnwrap = new Thread(Unwrap);
 #pragma warning disable CA1416 // 'Thread.SetApartmentState(ApartmentState)' is unsupported on: 'linux', 'macOS/OSX'
                 // SetApartmentState is supported only on Windows; elsewhere the apartment argument
                 // is ignored.
                 if (OperatingSystem.IsWindows())
                 {
-                    wrapped.SetApartmentState(apartment);
+                    thdUnwrap.SetApartmentState(apartment);
                 }
 #pragma warning restore CA1416
 
                 wrappedException = null;
-                wrapped.Start(new object[] { typeof(T), waitCreation, demonized, handler, arg });
+                thdUnwrap.Start(new object[] { typeof(T), waitCreation, demonized, handler, arg });
                 // Blocks until the worker has created and attached the instance, so
                 // wrappedInstance is set before it is read, or has failed, which is thrown here.
                 waitCreation.WaitOne();
@@ -676,8 +676,8 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 // detaching are discarded too.
                 try
                 {
-                    IJVMWrapperLow unWrapper = instance.JVM as IJVMWrapperLow;
-                    if (unWrapper != null) unWrapper.DetachThread();
+                    IJVMWrapperLow jvm = instance.JVM as IJVMWrapperLow;
+                    if (jvm != null) jvm.DetachThread();
                 }
                 catch
                 {
