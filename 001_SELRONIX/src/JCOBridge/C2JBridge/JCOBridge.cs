@@ -487,24 +487,24 @@ namespace SELRONIX.JCOBridge.C2JBridge
         }
 
         /// <summary>
-        /// Copies the message and the Java stack trace (one line per frame) into parent. Only a
+        /// Copies the message and the Java stack trace (one line per frame) into exception. Only a
         /// JavaException inner exception is converted, recursively. When called from Convert this
         /// re-enters exceptionsManagedLock on the same thread, which Monitor locks allow.
         /// </summary>
-        static Exception createException(JVMBridgeException parent, JavaException jException)
+        static Exception createException(JVMBridgeException exception, JavaException jException)
         {
-            parent._message = jException.Message;
-            StringBuilder innerStackTrace = new StringBuilder();
+            exception._message = jException.Message;
+            StringBuilder stackTrace = new StringBuilder();
             foreach (var item in jException.JavaStackTrace)
             {
-                innerStackTrace.AppendLine(item);
+                stackTrace.AppendLine(item);
             }
-            parent._StackTrace = innerStackTrace.ToString();
+            exception._StackTrace = stackTrace.ToString();
 
             if (jException.InnerException is JavaException)
-                parent._InnerException = Convert(jException.InnerException as JavaException);
+                exception._InnerException = Convert(jException.InnerException as JavaException);
 
-            return parent;
+            return exception;
         }
     }
 }

@@ -115,10 +115,10 @@ namespace SELRONIX.JCOBridge.C2JBridge
             // A non-array result gives null and makes the loop throw.
             IJavaArray stackTrace = javaObject.Invoke("getStackTrace") as IJavaArray;
             // Frames are kept in Java order, innermost call first.
-            foreach (object str in stackTrace)
+            foreach (object frame in stackTrace)
             {
                 // Each frame is rendered through its .NET ToString.
-                sb.AppendLine(str.ToString());
+                sb.AppendLine(frame.ToString());
             }
             // Replaces the .NET stack trace, because StackTrace returns this text.
             retVal._StackTrace = sb.ToString();
