@@ -14,7 +14,7 @@ namespace C2JBridge.Tests
         public void Dispose() => Directory.Delete(dir, true);
 
         /// <summary>The output folder of C2JBridge (also with --artifacts-path): C2JBridge.dll, its runtimeconfig, JCOBridge.jar, the native library</summary>
-        static readonly string Library = Programs.Output("001_SELRONIX/C2JBridge");
+        static readonly string Library = Programs.Output("SELRONIX/C2JBridge");
 
         /// <summary>Runs the example with the single-file source launcher of the JDK in the temp folder; gives its exit code and output (stdout then stderr)</summary>
         (int code, string output) Run(string jar) => Programs.Run("java", dir, new[] { "-cp", jar, Path.Combine(Programs.Root, "examples", "J2CExample", "J2CExample.java") });
