@@ -27,7 +27,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         private readonly ISetupJVMWrapper _ISetupJVMWrapper;
 
-        private readonly System.Threading.ThreadLocal<IntPtr> _currentThreadEnv;
+        private readonly ThreadLocal<IntPtr> _currentThreadEnv;
 
         /// <summary>
         /// This is JNI_VERSION_1_6.
@@ -240,7 +240,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         public IntPtr NewObjectV(IntPtr clazz, IntPtr methodID, IntPtr args) => ExceptionCheckedJniCall<IntPtr, IntPtr, IntPtr, IntPtr>(_env.GetDelegate<NewObjectV>().Invoke, clazz, methodID, args);
 
-        public IntPtr NewObjectA(IntPtr clazz, IntPtr methodID, JniInterface.JValue[] args) => ExceptionCheckedJniCall<IntPtr, IntPtr, JValue[], IntPtr>(_env.GetDelegate<NewObjectA>().Invoke, clazz, methodID, args);
+        public IntPtr NewObjectA(IntPtr clazz, IntPtr methodID, JValue[] args) => ExceptionCheckedJniCall<IntPtr, IntPtr, JValue[], IntPtr>(_env.GetDelegate<NewObjectA>().Invoke, clazz, methodID, args);
 
         public IntPtr GetObjectClass(IntPtr obj) => ExceptionCheckedJniCall<IntPtr, IntPtr>(_env.GetDelegate<GetObjectClass>().Invoke, obj);
 
@@ -644,7 +644,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         public long GetDirectBufferCapacity(IntPtr buf) => ExceptionCheckedJniCall<IntPtr, long>(_env.GetDelegate<GetDirectBufferCapacity>().Invoke, buf);
 
-        public JniInterface.jobjectRefType GetObjectRefType(IntPtr obj) => ExceptionCheckedJniCall<IntPtr, JniInterface.jobjectRefType>(_env.GetDelegate<GetObjectRefType>().Invoke, obj);
+        public jobjectRefType GetObjectRefType(IntPtr obj) => ExceptionCheckedJniCall<IntPtr, jobjectRefType>(_env.GetDelegate<GetObjectRefType>().Invoke, obj);
 
         public bool IsExternalEnvironment => _ISetupJVMWrapper == null;
 
