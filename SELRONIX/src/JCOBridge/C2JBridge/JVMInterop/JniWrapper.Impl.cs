@@ -17,7 +17,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         /// </summary>
         public unsafe JniWrapper(ISetupJVMWrapper setupJVMWrapper, string vmDll, bool vmReuse, bool useCache, IEnumerable<JavaOption> options)
         {
-            _ISetupJVMWrapper = setupJVMWrapper;
+            _setupJVMWrapper = setupJVMWrapper;
             _vmDll = vmDll;
             _vmReuse = vmReuse;
             _useCache = useCache;

@@ -25,7 +25,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
         private readonly bool _vmReuse;
         private readonly bool _useCache;
 
-        private readonly ISetupJVMWrapper _ISetupJVMWrapper;
+        private readonly ISetupJVMWrapper _setupJVMWrapper;
 
         private readonly ThreadLocal<IntPtr> _currentThreadEnv;
 
@@ -646,9 +646,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
         public jobjectRefType GetObjectRefType(IntPtr obj) => ExceptionCheckedJniCall<IntPtr, jobjectRefType>(_env.GetDelegate<GetObjectRefType>().Invoke, obj);
 
-        public bool IsExternalEnvironment => _ISetupJVMWrapper == null;
+        public bool IsExternalEnvironment => _setupJVMWrapper == null;
 
-        public ISetupJVMWrapper SetupJVMWrapper => _ISetupJVMWrapper;
+        public ISetupJVMWrapper SetupJVMWrapper => _setupJVMWrapper;
 
         // Exception-catching wrapper 
 
