@@ -530,10 +530,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     }
                     else
                     {
-                        T a = default(T);
+                        T parsed = default(T);
                         try
                         {
-                            a = (T)t.InvokeMember(@"Parse", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Public, null, null, new object[] { ptr.ToString() });
+                            parsed = (T)t.InvokeMember(@"Parse", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Public, null, null, new object[] { ptr.ToString() });
                         }
                         catch
                         {
@@ -541,7 +541,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         }
                         finally
                         {
-                            unboxed[i] = a;
+                            unboxed[i] = parsed;
                         }
                     }
                 }
