@@ -459,7 +459,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                         }
                         else
                         {
-                            throw new InvalidOperationException($@"Cannot convert {memberAsClass?.JniClassName}");
+                            throw new InvalidOperationException($@"Cannot convert {memberAsClass.JniClassName}");
                         }
                     }
                     else if (memberAsClass.IsAssignableFrom(_vm.GetClassByName(@"java/lang/Object")))
@@ -490,7 +490,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                     }
                     else
                     {
-                        throw new InvalidOperationException($@"Cannot convert {memberAsClass?.JniClassName}");
+                        throw new InvalidOperationException($@"Cannot convert {memberAsClass.JniClassName}");
                     }
                 }
                 else
