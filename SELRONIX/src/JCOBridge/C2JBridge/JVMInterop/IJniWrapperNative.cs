@@ -1,4 +1,3 @@
-using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 using SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface;
 using System;
 

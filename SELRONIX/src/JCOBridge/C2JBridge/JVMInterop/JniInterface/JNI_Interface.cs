@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using SELRONIX.JCOBridge.C2JBridge.JVMInterop;
 
 namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop.JniInterface
 {
