@@ -441,8 +441,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
 
                                 foreach (IntPtr objPtr in array)
                                 {
-                                    string element = objPtr == IntPtr.Zero ? null : _vm.GetString(objPtr);
-                                    stringOut.Add(element);
+                                    stringOut.Add(objPtr == IntPtr.Zero ? null : _vm.GetString(objPtr));
                                 }
 
                                 ret = stringOut.ToArray();
@@ -474,8 +473,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.JVMInterop
                             {
                                 // Each wrapper takes its own reference, so the elements can be
                                 // released in the finally block.
-                                JavaObject element = new JavaObject(_vm, objPtr, true);
-                                objectOut.Add(element);
+                                objectOut.Add(new JavaObject(_vm, objPtr, true));
                             }
 
                             ret = objectOut.ToArray();
