@@ -582,17 +582,17 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 object result = null;
                 try
                 {
-                    bool changed = false;
-                    // Buildparam may produce a different parameter array and sets changed when it
-                    // does. Only then are the values written back into the original array after
-                    // the call, so by-ref results reach param.
-                    var finalParam = J2CBridgeHelper.Buildparam(param, ref changed);
+                    bool hasRefOut = false;
+                    // Buildparam sets hasRefOut when a parameter is a by-ref or out holder. Only
+                    // then are the values written back into the original array after the call, so
+                    // by-ref results reach param.
+                    var finalParam = J2CBridgeHelper.Buildparam(param, ref hasRefOut);
                     // The dispatcher exception lock is taken after the parameters are built. A
                     // failure in Buildparam still reaches the finally block, so
                     // DispatcherExceptionUnlock runs even when the lock was never taken.
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
                     result = IJCVisualWrapperHelper.DispatcherInvoke(obj.MyTypeRef, obj.MyObjectRef, methodName, finalParam);
-                    if (changed)
+                    if (hasRefOut)
                     {
                         J2CBridgeHelper.Unbuildparam(param, finalParam);
                     }
@@ -731,13 +731,13 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 object result = null;
                 try
                 {
-                    bool changed = false;
-                    var finalParam = J2CBridgeHelper.Buildparam(param, ref changed);
+                    bool hasRefOut = false;
+                    var finalParam = J2CBridgeHelper.Buildparam(param, ref hasRefOut);
                     IJCVisualWrapperHelper.DispatcherExceptionLock();
                     // A null instance argument is what selects the static member. Passing jtype here
                     // would mean a different lookup, since jtype comes from GetType.
                     result = IJCVisualWrapperHelper.DispatcherInvoke(jtype.MyTypeRef, null, methodName, finalParam);
-                    if (changed)
+                    if (hasRefOut)
                     {
                         J2CBridgeHelper.Unbuildparam(param, finalParam);
                     }

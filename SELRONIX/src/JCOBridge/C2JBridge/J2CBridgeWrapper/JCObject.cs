@@ -84,10 +84,10 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             JCLogger.EmitEventLog(String.Format("Invoke instance method {0} on {1}", methodName, this.m_typeRef));
 
-            bool hasHandledAttributes = false;
-            // o is the argument array passed to reflection; hasHandledAttributes tells whether
+            bool hasRefOut = false;
+            // o is the argument array passed to reflection; hasRefOut tells whether
             // some entries need writing back after the call.
-            object[] o = J2CBridgeHelper.Buildparam(param, ref hasHandledAttributes);
+            object[] o = J2CBridgeHelper.Buildparam(param, ref hasRefOut);
             object ret = null;
 
             try
@@ -169,7 +169,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             // Runs only after a successful call, so ref and out values are not copied back when
             // the invocation throws.
-            if (hasHandledAttributes)
+            if (hasRefOut)
             {
                 J2CBridgeHelper.Unbuildparam(param, o);
             }

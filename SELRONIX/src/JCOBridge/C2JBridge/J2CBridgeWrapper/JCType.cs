@@ -35,8 +35,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             JCLogger.EmitEventLog(String.Format("Invoke {0} method {1} on {2}", onType ? "Type" : "static", methodName, m_typeRef));
 
-            bool hasHandledAttributes = false;
-            object[] o = J2CBridgeHelper.Buildparam(param, ref hasHandledAttributes);
+            bool hasRefOut = false;
+            object[] o = J2CBridgeHelper.Buildparam(param, ref hasRefOut);
             object ret = null;
 
             try
@@ -117,7 +117,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
 
             // By-ref values are copied back only after a successful call.
-            if (hasHandledAttributes) J2CBridgeHelper.Unbuildparam(param, o);
+            if (hasRefOut) J2CBridgeHelper.Unbuildparam(param, o);
 
             var bridge = J2CBridgeHelper.Get(this.MyBridgeRef);
             return bridge.BoxIfNeeded(ret);
