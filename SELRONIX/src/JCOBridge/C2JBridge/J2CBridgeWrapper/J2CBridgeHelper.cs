@@ -35,7 +35,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         private static long instanceCounter = 0;
         private static Dictionary<long, object> bridgesMapper = new Dictionary<long, object>();
         internal static string slicencePath = null;
-        internal static J2CBridge sLastWrapper = null;
+        internal static J2CBridge sLastBridge = null;
 
         public static IJVMWrapper Wrapper { get; private set; }
 
@@ -111,14 +111,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             // never get the same value; zero is never handed out.
             long iRef = System.Threading.Interlocked.Increment(ref instanceCounter);
 
-            // sLastWrapper is a plain static write outside the lock, so with concurrent callers it
+            // sLastBridge is a plain static write outside the lock, so with concurrent callers it
             // holds whichever bridge was assigned last.
-            sLastWrapper = new J2CBridge(J2CBridgeHelper.Wrapper, iRef, caller);
+            sLastBridge = new J2CBridge(J2CBridgeHelper.Wrapper, iRef, caller);
 
             try
             {
                 System.Threading.Monitor.Enter(bridgesMapper);
-                bridgesMapper.Add(iRef, sLastWrapper);
+                bridgesMapper.Add(iRef, sLastBridge);
             }
             finally
             {
