@@ -89,12 +89,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                         // The handler detaches itself during the fallback load, so a miss inside
                         // LoadFromAssemblyName cannot come back here again; finally puts it back
                         // even if loading throws.
-                        System.Runtime.Loader.AssemblyLoadContext.Default.Resolving -= OnAssemblyResolve;
+                        AssemblyLoadContext.Default.Resolving -= OnAssemblyResolve;
                         assembly = assemblyLoadContext.LoadFromAssemblyName(assemblyName);
                     }
                     finally
                     {
-                        System.Runtime.Loader.AssemblyLoadContext.Default.Resolving += OnAssemblyResolve;
+                        AssemblyLoadContext.Default.Resolving += OnAssemblyResolve;
                     }
                 }
 
@@ -117,7 +117,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 // requested.
                 if (InternalAssemblyCache.ContainsKey(assemblyName.Name)) return InternalAssemblyCache[assemblyName.Name];
 
-                return Add(System.Reflection.Assembly.Load(assemblyName));
+                return Add(Assembly.Load(assemblyName));
             }
             finally
             {
@@ -130,7 +130,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             try
             {
                 Monitor.Enter(repositoryListLock);
-                path = System.IO.Path.GetFullPath(path);
+                path = Path.GetFullPath(path);
                 if (!repositoryPathList.Contains(path))
                 {
                     repositoryPathList.Add(path);
@@ -469,7 +469,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 JCLogger.EmitFusionLog($"Trying Path {path} for assembly with name {assName}.");
 
                 string fileName = Path.Combine(path, assName);
-                if (!string.IsNullOrEmpty(fileName) && System.IO.File.Exists(fileName))
+                if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
                 {
                     return Load(fileName);
                 }

@@ -88,22 +88,22 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             // library.
             switch (RuntimeInformation.ProcessArchitecture)
             {
-                case System.Runtime.InteropServices.Architecture.X86:
+                case Architecture.X86:
                 {
                     J2CBridge_x86_initCallback(p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13, p14);
                     break;
                 }
-                case System.Runtime.InteropServices.Architecture.X64:
+                case Architecture.X64:
                 {
                     J2CBridge_x64_initCallback(p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13, p14);
                     break;
                 }
-                case System.Runtime.InteropServices.Architecture.Arm:
+                case Architecture.Arm:
                 {
                     J2CBridge_Arm_initCallback(p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13, p14);
                     break;
                 }
-                case System.Runtime.InteropServices.Architecture.Arm64:
+                case Architecture.Arm64:
                 {
                     J2CBridge_Arm64_initCallback(p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13, p14);
                     break;
@@ -136,7 +136,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 // The JNI environment is only valid on this thread for this call. It is set before
                 // any string or object conversion, because those conversions use it.
                 currentBridge.SetJniEnv(env);
-                System.String ltypeName = J2CBridgeHelper.FromJNINativeString(currentBridge, jtypeName);
+                string ltypeName = J2CBridgeHelper.FromJNINativeString(currentBridge, jtypeName);
                 var result = currentBridge.NewVisualObject(ltypeName);
                 return result.MyRef;
             }
@@ -210,7 +210,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge = J2CBridgeHelper.Get(bridgeRef);
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
-                System.String methodName = J2CBridgeHelper.FromJNINativeString(currentBridge, jmethodName);
+                string methodName = J2CBridgeHelper.FromJNINativeString(currentBridge, jmethodName);
                 object[] lparams = J2CBridgeHelper.FromJNINativeArray(currentBridge, jparams);
                 var lobject = currentBridge.GetObject(objectRef);
                 var ljUIObject = lobject.MyObjectRef as IJCVisualWrapper;
@@ -256,7 +256,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge = J2CBridgeHelper.Get(bridgeRef);
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
-                System.String fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
+                string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
                 var lobject = currentBridge.GetObject(objectRef);
                 var ljUIObject = lobject.MyObjectRef as IJCVisualWrapper;
 
@@ -297,7 +297,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 currentBridge = J2CBridgeHelper.Get(bridgeRef);
                 if (currentBridge == null) throw new InvalidOperationException(String.Format("Unknown reference bridge instance number {0}. Maybe it was removed from the garbage collector, revise your code.", bridgeRef));
                 currentBridge.SetJniEnv(env);
-                System.String fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
+                string fieldName = J2CBridgeHelper.FromJNINativeString(currentBridge, jfieldName);
                 object fieldValue = J2CBridgeHelper.FromJNINative(currentBridge, jvalue);
                 var lobject = currentBridge.GetObject(objectRef);
                 var ljUIObject = lobject.MyObjectRef as IJCVisualWrapper;

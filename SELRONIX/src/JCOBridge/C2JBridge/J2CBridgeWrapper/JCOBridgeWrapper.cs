@@ -336,7 +336,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 // A reference that is unknown or has already been released gives null here. The
                 // handler throws so that Java sees a clear error instead of a crash.
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
 
                 bridge.RegisterLogger(jlogger);
@@ -360,7 +360,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 // The string is read after SetJniEnv because the conversion goes through this
                 // bridge, which needs the current env.
@@ -385,7 +385,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 string assemblyName = J2CBridgeHelper.FromJNINativeString(bridge, jAssemblyName);
                 // The assembly is returned to Java as a JNI value created through this bridge.
@@ -412,7 +412,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 string typeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
                 var type = bridge.J2CGetType(typeName);
@@ -443,7 +443,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 string typeName = J2CBridgeHelper.FromJNINativeString(bridge, jtypeName);
                 type = bridge.J2CGetType(typeName);
@@ -475,7 +475,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 string objectName = J2CBridgeHelper.FromJNINativeString(bridge, jobjectName);
                 // The Java Object[] arguments are converted before construction, so a conversion
@@ -503,7 +503,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 // The Java value must map back to a System.Type. Anything else raises
                 // InvalidCastException, which is reported to Java.
@@ -535,7 +535,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 bridge = J2CBridgeHelper.Get(bridgeRef);
                 if (bridge == null)
-                    throw new global::System.InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
+                    throw new InvalidOperationException($"Unknown reference bridge instance number {bridgeRef}. Maybe it was removed from the garbage collector, revise your code.");
                 bridge.SetJniEnv(env);
                 bridge.ReleaseObject(objRef);
             }
