@@ -176,9 +176,6 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
                 bridge.SetJniEnv(env);
 
-                // The fetched type is never used; NewObject resolves typeRef by itself.
-                var typeFromReference = bridge.GetType(typeRef);
-
                 var res = bridge.NewObject(typeRef, jparams);
 
                 return J2CBridgeHelper.ToJNINative(bridge, res);
