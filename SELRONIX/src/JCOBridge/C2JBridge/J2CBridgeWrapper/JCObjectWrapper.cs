@@ -303,8 +303,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 var target = bridge.GetObject(objectRef);
 				// The Java emitter is wrapped as a .NET object so the .NET event can call back
 				// into it; if the result is not an IJavaObject, null is registered.
-				var retObj = bridge.Wrapper.GetObject(jtargetValue, true);
-                target.RegisterVoidEvent(eventName, retObj as IJavaObject);
+				var emitter = bridge.Wrapper.GetObject(jtargetValue, true);
+                target.RegisterVoidEvent(eventName, emitter as IJavaObject);
             }
             catch (Exception ex)
             {
@@ -327,8 +327,8 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 				bridge.SetJniEnv(env);
 				var eventName = J2CBridgeHelper.FromJNINativeString(bridge, jeventName);
                 var target = bridge.GetObject(objectRef);
-				var retObj = bridge.Wrapper.GetObject(jtargetValue, true);
-                target.RegisterEvent(eventName, retObj as IJavaObject);
+				var emitter = bridge.Wrapper.GetObject(jtargetValue, true);
+                target.RegisterEvent(eventName, emitter as IJavaObject);
             }
             catch (Exception ex)
             {
