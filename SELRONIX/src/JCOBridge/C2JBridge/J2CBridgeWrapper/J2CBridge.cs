@@ -458,7 +458,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             if (objectType == typeof(Boolean) || objectType == typeof(Byte) ||
                 objectType == typeof(Char) ||
                 objectType == typeof(Int16) || objectType == typeof(Int32) ||
-                objectType == typeof(Int64) || objectType == typeof(Int64) ||
+                objectType == typeof(Int64) ||
                 objectType == typeof(Single) ||
                 objectType == typeof(Double) ||
                 objectType == typeof(String))
@@ -499,7 +499,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             if (objectType == typeof(Boolean) || objectType == typeof(Byte) ||
                 objectType == typeof(Char) ||
                 objectType == typeof(Int16) || objectType == typeof(Int32) ||
-                objectType == typeof(Int64) || objectType == typeof(Int64) ||
+                objectType == typeof(Int64) ||
                 objectType == typeof(Single) ||
                 objectType == typeof(Double) ||
                 objectType == typeof(String))
