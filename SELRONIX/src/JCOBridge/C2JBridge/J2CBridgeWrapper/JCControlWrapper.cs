@@ -58,7 +58,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         private static extern void J2CBridge_Arm64_initCallback(Java_org_selronix_jcobridge_JCControl_allocateRemote p1, Java_org_selronix_jcobridge_JCControl_release p2, Java_org_selronix_jcobridge_JCControl_invoke p3, Java_org_selronix_jcobridge_JCControl_get p4, Java_org_selronix_jcobridge_JCControl_set p5, Java_org_selronix_jcobridge_JCControl_executePaint p6, Java_org_selronix_jcobridge_JCControl_getReferenceObject p7, Java_org_selronix_jcobridge_JCControl_getIsWPF p8, Java_org_selronix_jcobridge_JCControl_dispatcherinvokeobject p9, Java_org_selronix_jcobridge_JCControl_dispatchergetobject p10, Java_org_selronix_jcobridge_JCControl_dispatchersetobject p11, Java_org_selronix_jcobridge_JCControl_dispatcherinvoketype p12, Java_org_selronix_jcobridge_JCControl_dispatchergettype p13, Java_org_selronix_jcobridge_JCControl_dispatchersettype p14);
 
         /// <summary>
-        /// Is implicitly called by call by the class loaded from JVM spec to instantiate the assembly
+        /// Is implicitly called by the class loaded from JVM spec to instantiate the assembly
         /// </summary>
         /// <param name="wrapper"></param>
         public static void CallbackInitializer(IJVMWrapper wrapper)

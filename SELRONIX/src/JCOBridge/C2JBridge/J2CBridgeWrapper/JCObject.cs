@@ -596,7 +596,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                         }
                         else
                         {
-                            //all know types
+                            //all known types
                             foreach (Type t in argTypes)
                             {
                                 sb.AppendFormat("{0} ", t);
@@ -628,7 +628,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 }
                 else
                 {
-                    //all know types
+                    //all known types
                     foreach (Type t in argTypes)
                     {
                         sb.AppendFormat("{0} ", t);

@@ -292,7 +292,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                         }
                         else
                         {
-                            //all know types
+                            //all known types
                             foreach (Type t in argTypes)
                             {
                                 sb.AppendFormat("{0} ", t);
@@ -324,7 +324,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 }
                 else
                 {
-                    //all know types
+                    //all known types
                     foreach (Type t in argTypes)
                     {
                         sb.AppendFormat("{0} ", t);

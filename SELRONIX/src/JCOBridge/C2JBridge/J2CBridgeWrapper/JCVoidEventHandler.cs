@@ -31,7 +31,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             try
             {
                 J2CBridge bridge = J2CBridgeHelper.Get(m_bridgeRef);
-                // handler can accepts boxed types as child of object type (so all), this methods boxes if and only if members are not serializable
+                // handler can accept boxed types as child of object type (so all), this method boxes if and only if members are not serializable
                 var boxedParam = bridge.BoxIfNeeded(param);
                 // now call the helper to transform bridged object to JNI bridge types
                 var primitiveParam = J2CBridgeHelper.ToJNIBridge(bridge, boxedParam);
