@@ -417,7 +417,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     // A missing or Java-null object yields default(TNewClass) with no wrapper
                     // created.
-                    if (javaObject == null || (javaObject.IsNull == true)) return default;
+                    if (javaObject == null || javaObject.IsNull) return default;
 
                     // Interfaces cannot be instantiated, so they are swapped for the wrapper class
                     // that JCOBridge.GetWrapper returns.
@@ -460,7 +460,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     // javaObject is null.
                     if (type == null) throw new ArgumentNullException(nameof(type));
                     // A missing or Java-null object returns null without creating anything.
-                    if (javaObject == null || (javaObject.IsNull == true)) return null;
+                    if (javaObject == null || javaObject.IsNull) return null;
                     // An interface is swapped for the wrapper class registered for it.
                     if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 
@@ -510,7 +510,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 try
                 {
                     // A missing or Java-null object yields default(TReturn).
-                    if (javaObject == null || (javaObject.IsNull == true)) return default;
+                    if (javaObject == null || javaObject.IsNull) return default;
 
                     // TNewClass chooses the class to create; TReturn is only the type the result
                     // is cast to.
@@ -552,7 +552,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     // javaObject is null.
                     if (type == null) throw new ArgumentNullException(nameof(type));
                     // A missing or Java-null object yields default(TReturn).
-                    if (javaObject == null || (javaObject.IsNull == true)) return default;
+                    if (javaObject == null || javaObject.IsNull) return default;
                     // An interface is swapped for the wrapper class registered for it.
                     if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 
@@ -605,7 +605,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                 {
                     // A null or Java-null object does not skip the converter: Convert receives
                     // default(TNewClass) and decides the result.
-                    if (javaObject == null || (javaObject.IsNull == true)) return new TConverter().Convert(default);
+                    if (javaObject == null || javaObject.IsNull) return new TConverter().Convert(default);
 
                     // Must be set before CreateInstance so the JVMBridgeBase<TClass> constructor
                     // skips creating its own Java object.
@@ -664,7 +664,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     if (type == null) throw new ArgumentNullException(nameof(type));
                     // A null or Java-null object still goes through the converter, which then
                     // receives null.
-                    if (javaObject == null || (javaObject.IsNull == true)) return new TConverter().Convert(null);
+                    if (javaObject == null || javaObject.IsNull) return new TConverter().Convert(null);
                     // An interface is swapped for the wrapper class registered for it.
                     if (type.IsInterface) type = JCOBridge.GetWrapper(type);
 

@@ -95,7 +95,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         public static JVMBridgeException New(IJavaObject javaObject)
         {
             // Returns null instead of throwing for a missing or Java-null exception.
-            if (javaObject == null || (javaObject.IsNull == true)) return null;
+            if (javaObject == null || javaObject.IsNull) return null;
 
             // Looks up a registered .NET exception type by the Java class name.
             Type exceptionType = JCOBridge.GetException(javaObject.JniClassName);
