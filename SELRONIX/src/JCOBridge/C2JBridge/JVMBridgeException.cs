@@ -124,13 +124,13 @@ namespace SELRONIX.JCOBridge.C2JBridge
             retVal._StackTrace = sb.ToString();
             // getCause may return a non-IJavaObject for Java null, which the "as" cast turns into
             // null.
-            var obj = javaObject.Invoke("getCause") as IJavaObject;
+            var cause = javaObject.Invoke("getCause") as IJavaObject;
             // With no cause InnerException stays null.
-            if (obj != null)
+            if (cause != null)
             {
                 // Recurses along the cause chain; each cause becomes the InnerException of the one
                 // before it.
-                retVal._InnerException = New(obj);
+                retVal._InnerException = New(cause);
             }
 
             // Returned, not thrown; the caller decides whether to throw.

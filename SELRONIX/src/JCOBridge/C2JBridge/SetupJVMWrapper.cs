@@ -553,11 +553,11 @@ namespace SELRONIX.JCOBridge.C2JBridge
                     // becomes fifth.
                     if (exceptionsQueue.Count >= queueLength)
                     {
-                        var buffBind = exceptionsQueue.ToArray();
+                        var heldExceptions = exceptionsQueue.ToArray();
                         exceptionsQueue.Clear();
                         for (int i = 1; i < queueLength; i++)
                         {
-                            exceptionsQueue.Enqueue(buffBind[i]);
+                            exceptionsQueue.Enqueue(heldExceptions[i]);
                         }
                     }
                     exceptionsQueue.Enqueue(value);
