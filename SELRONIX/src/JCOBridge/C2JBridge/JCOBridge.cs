@@ -332,7 +332,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// </summary>
         /// <param name="tInterface">The <see langword="type"/> inherithed from <see cref="IJVMBridgeBase"/></param>
         /// <param name="tWrapper">The <see langword="type"/> derived from <paramref name="tInterface"/></param>
-        public static void RegisterWrapper(System.Type tInterface, System.Type tWrapper)
+        public static void RegisterWrapper(Type tInterface, Type tWrapper)
         {
             if (tInterface == null) throw new ArgumentNullException(nameof(tInterface));
             if (tWrapper == null) throw new ArgumentNullException(nameof(tWrapper));
@@ -352,7 +352,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <param name="tInterface">The interface key to search</param>
         /// <returns>The <see cref="Type"/> instance associated to the tInterface key</returns>
         /// <exception cref="InvalidOperationException"/>
-        internal static System.Type GetWrapper(Type tInterface)
+        internal static Type GetWrapper(Type tInterface)
         {
             lock (wrappersLock)
             {

@@ -232,7 +232,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// Sealed so derived wrappers cannot change how the dynamic binder resolves members.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public sealed override System.Collections.Generic.IEnumerable<string> GetDynamicMemberNames()
+        public sealed override IEnumerable<string> GetDynamicMemberNames()
         {
             // The base DynamicObject implementation is kept, so no Java member names are
             // enumerated.
@@ -446,7 +446,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <param name="type">The new <see langword="class"/> of return object, it can be an <see langword="interface"/> too</param>
         /// <param name="javaObject">The instance of <see cref="IJavaObject"/> to be used to create the class</param>
         /// <returns>An instance of <typeparamref name="TNewClass"/> if the conversion is possible, otherwise <see langword="null"/>. An exception is thrown in case <paramref name="type"/> is <see langword="null"/>  or <see cref="IJVMBridgeBase"/> is no more supported</returns>
-        public static IJVMBridgeBase Wraps(System.Type type, IJavaObject javaObject)
+        public static IJVMBridgeBase Wraps(Type type, IJavaObject javaObject)
         {
             // Serialized with class preparation so preparingClazz cannot be seen by the wrong
             // constructor.

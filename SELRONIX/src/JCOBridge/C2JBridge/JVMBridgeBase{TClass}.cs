@@ -50,7 +50,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <param name="methodName">The method name to be executed statically</param>
         /// <param name="args">An array of parameters to be passed to method</param>
         /// <returns>An <see cref="IJVMBridgeBase"/> as reurned by executed method, or null if nothing is returned.</returns>
-        public static IJVMBridgeBase SExecute(System.Type type, string methodName, params object[] args)
+        public static IJVMBridgeBase SExecute(Type type, string methodName, params object[] args)
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));
@@ -79,7 +79,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <param name="methodName">The method name to be executed statically</param>
         /// <param name="args">An array of parameters to be passed to method</param>
         /// <returns>An TReturn as reurned by executed method, or null if nothing is returned.</returns>
-        public static TReturn SExecute<TReturn>(System.Type type, string methodName, params object[] args)
+        public static TReturn SExecute<TReturn>(Type type, string methodName, params object[] args)
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));
@@ -110,7 +110,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// <param name="methodName">The method name to be executed statically</param>
         /// <param name="args">An array of parameters to be passed to method</param>
         /// <returns>An TReturn as reurned by executed method, or null if nothing is returned.</returns>
-        public static TReturn SExecute<TReturn, TConverter>(System.Type type, string methodName, params object[] args) where TConverter : IJVMBridgeBaseConvert<object, TReturn>, new()
+        public static TReturn SExecute<TReturn, TConverter>(Type type, string methodName, params object[] args) where TConverter : IJVMBridgeBaseConvert<object, TReturn>, new()
         {
             // The type is checked before the Java method runs, so a null type causes no JVM call.
             if (type == null) throw new ArgumentNullException(nameof(type));

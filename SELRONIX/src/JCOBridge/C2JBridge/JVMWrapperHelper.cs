@@ -195,7 +195,7 @@ namespace SELRONIX.JCOBridge.C2JBridge
         /// </summary>
         /// <param name="wrapper">The <see cref="IJniWrapper"/> used during operation</param>
         /// <param name="e">A <see cref="Exception"/> to be stored</param>
-        public static void StoreException(this IJniWrapper wrapper, System.Exception e)
+        public static void StoreException(this IJniWrapper wrapper, Exception e)
         {
             // Java exceptions are mapped to registered managed types before storing. Without a
             // SetupJVMWrapper, nothing is stored.
