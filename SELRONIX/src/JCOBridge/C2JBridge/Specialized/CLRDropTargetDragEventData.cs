@@ -38,11 +38,11 @@ namespace SELRONIX.JCOBridge.C2JBridge.Specialized
         /// <summary>
         /// Value of javadoc getter for property CurrentDataFlavors
         /// </summary>
-        public new object CurrentDataFlavors { get { return DynEventData.getCurrentDataFlavors(); } }
+        public object CurrentDataFlavors { get { return DynEventData.getCurrentDataFlavors(); } }
         /// <summary>
         /// Value of javadoc getter for property CurrentDataFlavorsAsList
         /// </summary>
-        public new object CurrentDataFlavorsAsList { get { return DynEventData.getCurrentDataFlavorsAsList(); } }
+        public object CurrentDataFlavorsAsList { get { return DynEventData.getCurrentDataFlavorsAsList(); } }
         /// <summary>
         /// Value of javadoc getter for property DropAction
         /// </summary>
@@ -50,7 +50,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.Specialized
         /// <summary>
         /// Value of javadoc getter for property Location
         /// </summary>
-        public new object Location { get { return DynEventData.getLocation(); } }
+        public object Location { get { return DynEventData.getLocation(); } }
         /// <summary>
         /// Value of javadoc getter for property SourceActions
         /// </summary>
@@ -58,14 +58,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.Specialized
         /// <summary>
         /// Value of javadoc getter for property Transferable
         /// </summary>
-        public new object Transferable { get { return DynEventData.getTransferable(); } }
+        public object Transferable { get { return DynEventData.getTransferable(); } }
 
         /// <summary>
         ///  see Javadoc for original method here:
         ///  <br/>
         ///  <see href="https://docs.oracle.com/en/java/javase/11/docs/api/java.desktop/java/awt/dnd/DropTargetDragEvent.html#isDataFlavorSupported(java.awt.datatransfer.DataFlavor)"/>
         /// </summary>
-        public new bool IsDataFlavorSupported(object df)
+        public bool IsDataFlavorSupported(object df)
         {
             // df is passed through as is, so it must be a Java DataFlavor object, such as one
             // taken from CurrentDataFlavors.

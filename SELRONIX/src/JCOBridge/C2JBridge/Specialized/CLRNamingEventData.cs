@@ -37,11 +37,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.Specialized
                 return DynEventData.getEventContext();
             }
         }
-        /// <summary>
-        /// The new modifier hides the inherited Type instead of overriding it. A caller holding
-        /// this object through the base class gets the base member, not this int.
-        /// </summary>
-        public new int Type
+        public int Type
         {
             get
             {
