@@ -221,33 +221,33 @@ namespace SELRONIX.JCOBridge.C2JBridge
         const string JVMHelperDllEmbeddedResource = "J2CBridge_{0}.dll";
         /// <summary>
         /// This method allows to release (that is, remove) the jars/dlls embedded in the jcobridge package
-        /// into some <code>tmpPath</code>
+        /// into some <code>destinationPath</code>
         /// </summary>
-        /// <param name="tmpPath">The folder where to store jars/dlls</param>
+        /// <param name="destinationPath">The folder where to store jars/dlls</param>
         /// <param name="checkExistence"><see langword="true"/> to force save only if previous file does not exist</param>
-        static void SaveResources(this ISetupJVMWrapper executor, string tmpPath, bool checkExistence = false)
+        static void SaveResources(this ISetupJVMWrapper executor, string destinationPath, bool checkExistence = false)
         {
-            SaveResource(executor, tmpPath, JVMHelperJarEmbeddedResource, checkExistence);
+            SaveResource(executor, destinationPath, JVMHelperJarEmbeddedResource, checkExistence);
             // The DLL is picked by bitness only, for example J2CBridge_x64.dll. Unlike
             // getLibraryName, Arm is not distinguished here.
             var dllToSave = string.Format(JVMHelperDllEmbeddedResource, Environment.Is64BitProcess ? "x64" : "x86");
-            SaveResource(executor, tmpPath, dllToSave, checkExistence, dllToSave);
+            SaveResource(executor, destinationPath, dllToSave, checkExistence, dllToSave);
         }
         /// <summary>
-        /// Utility to copy a resource to a <code>tmpPath</code>
+        /// Utility to copy a resource to a <code>destinationPath</code>
         /// </summary>
-        /// <param name="tmpPath">The folder where to copy the resource</param>
+        /// <param name="destinationPath">The folder where to copy the resource</param>
         /// <param name="resource">The path of the resource</param>
         /// <param name="checkExistence"><see langword="true"/> true to force save only if file does not exist</param>
-        /// <param name="file">The path where to copy the file, <see langword="null"/> to copy in the same folder of tmpPath</param>
-        static void SaveResource(this ISetupJVMWrapper executor, string tmpPath, string resource, bool checkExistence, string file = null)
+        /// <param name="file">The path where to copy the file, <see langword="null"/> to copy in the same folder of destinationPath</param>
+        static void SaveResource(this ISetupJVMWrapper executor, string destinationPath, string resource, bool checkExistence, string file = null)
         {
-            if (!Directory.Exists(tmpPath))
+            if (!Directory.Exists(destinationPath))
             {
-                Directory.CreateDirectory(tmpPath);
+                Directory.CreateDirectory(destinationPath);
             }
 
-            var dest = Path.Combine(tmpPath, string.IsNullOrEmpty(file) ? resource : file);
+            var dest = Path.Combine(destinationPath, string.IsNullOrEmpty(file) ? resource : file);
             bool exists = false;
 
             // With checkExistence, an existing file is kept even if its content differs; otherwise
