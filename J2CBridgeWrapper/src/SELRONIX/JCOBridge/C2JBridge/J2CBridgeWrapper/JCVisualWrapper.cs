@@ -158,7 +158,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                         // Reflection wraps the control's own exception in
                         // TargetInvocationException; the inner exception is rethrown so callers
                         // see the real error.
-                        if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                        if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                         throw this.m_lastException;
                     }
@@ -247,7 +247,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 {
                     try
                     {
-                        if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                        if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                         throw this.m_lastException;
                     }
@@ -409,7 +409,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw this.m_lastException;
                 }
@@ -483,7 +483,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw this.m_lastException;
                 }
@@ -515,7 +515,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (s_dispatcherException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (s_dispatcherException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw s_dispatcherException;
                 }
@@ -575,7 +575,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw this.m_lastException;
                 }
@@ -603,7 +603,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (s_dispatcherException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (s_dispatcherException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw s_dispatcherException;
                 }
@@ -658,7 +658,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (this.m_lastException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (this.m_lastException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw this.m_lastException;
                 }
@@ -683,7 +683,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    if (s_dispatcherException is TargetInvocationException tae && tae.InnerException != null) throw tae.InnerException;
+                    if (s_dispatcherException is TargetInvocationException tie && tie.InnerException != null) throw tie.InnerException;
 
                     throw s_dispatcherException;
                 }
