@@ -34,7 +34,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// Incremented when a control is created and decremented when its window is released, so it
         /// counts the live wrapped controls.
         /// </summary>
-        static long s_countingObject = 0;
+        static long s_objectCount = 0;
 
         /// <summary>
         /// Returns true if current thread is the dispatcher thread
@@ -228,7 +228,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 wrapper.m_FrameworkElement = null;
                 // A wrapper whose window was never created has no HwndSource.
                 if (wrapper.m_HwndSource != null) wrapper.m_HwndSource.RootVisual = null;
-                Interlocked.Decrement(ref s_countingObject);
+                Interlocked.Decrement(ref s_objectCount);
             }
             catch (Exception e)
             {
@@ -321,7 +321,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
                 
                 wrapper.m_FrameworkElement = wrapper.m_WpfControl;
 
-                Interlocked.Increment(ref s_countingObject);
+                Interlocked.Increment(ref s_objectCount);
             }
             catch (Exception e)
             {
