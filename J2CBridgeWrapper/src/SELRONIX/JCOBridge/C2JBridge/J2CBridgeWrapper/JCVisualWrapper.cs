@@ -45,14 +45,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    System.Threading.Monitor.Enter(s_globalLock);
+                    Monitor.Enter(s_globalLock);
                     // s_threadStarted is checked first so that s_Application is not touched before
                     // the thread has created it.
                     return s_threadStarted && s_Application.Dispatcher.CheckAccess();
                 }
                 finally
                 {
-                    System.Threading.Monitor.Exit(s_globalLock);
+                    Monitor.Exit(s_globalLock);
                 }
             }
         }
@@ -65,12 +65,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    System.Threading.Monitor.Enter(s_globalLock);
+                    Monitor.Enter(s_globalLock);
                     return s_threadStarted;
                 }
                 finally
                 {
-                    System.Threading.Monitor.Exit(s_globalLock);
+                    Monitor.Exit(s_globalLock);
                 }
             }
         }
@@ -83,12 +83,12 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             {
                 try
                 {
-                    System.Threading.Monitor.Enter(s_globalLock);
+                    Monitor.Enter(s_globalLock);
                     return s_Application;
                 }
                 finally
                 {
-                    System.Threading.Monitor.Exit(s_globalLock);
+                    Monitor.Exit(s_globalLock);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             try
             {
-                System.Threading.Monitor.Enter(s_globalLock);
+                Monitor.Enter(s_globalLock);
                 // The control has to be created on the dispatcher thread, because WPF objects
                 // belong to the thread that made them.
                 s_Application.Dispatcher.Invoke(new Action<JCVisualWrapper>(this.CreateObject), this);
@@ -171,7 +171,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                System.Threading.Monitor.Exit(s_globalLock);
+                Monitor.Exit(s_globalLock);
             }
         }
     #endregion
@@ -190,7 +190,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             // Returns without locking on the dispatcher thread, so code already running there
             // cannot block itself; Unlock must then be called from the same kind of thread so that
             // the calls pair up.
-            if (!IsDispatcherThread) System.Threading.Monitor.Enter(m_innerLock);
+            if (!IsDispatcherThread) Monitor.Enter(m_innerLock);
         }
 
         /// <summary>
@@ -198,14 +198,14 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         public static void DispatcherExceptionLock()
         {
-            System.Threading.Monitor.Enter(s_dispatcherExceptionLock);
+            Monitor.Enter(s_dispatcherExceptionLock);
         }
         /// <summary>
         /// Unock the object against concurrent operations, if run from Dispatcher thread returns directly
         /// </summary>
         public void Unlock()
         {
-            if (!IsDispatcherThread) System.Threading.Monitor.Exit(m_innerLock);
+            if (!IsDispatcherThread) Monitor.Exit(m_innerLock);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         /// </summary>
         public static void DispatcherExceptionUnlock()
         {
-            System.Threading.Monitor.Exit(s_dispatcherExceptionLock);
+            Monitor.Exit(s_dispatcherExceptionLock);
         }
         #region support methods for unmanaged section
         /// <summary>
@@ -239,7 +239,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
         {
             try
             {
-                System.Threading.Monitor.Enter(s_globalLock);
+                Monitor.Enter(s_globalLock);
                 // Releasing has to run on the dispatcher thread because HwndSource and the control
                 // belong to it.
                 s_Application.Dispatcher.Invoke(new Action<JCVisualWrapper>(this.ReleaseWindow), this);
@@ -259,7 +259,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             }
             finally
             {
-                System.Threading.Monitor.Exit(s_globalLock);
+                Monitor.Exit(s_globalLock);
             }
         }
         #endregion
