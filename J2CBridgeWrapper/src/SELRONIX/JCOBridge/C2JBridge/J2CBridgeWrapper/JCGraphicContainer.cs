@@ -74,9 +74,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
             bool m_remoteMeasureOverride = false;
 
-            public WPFHost(IJavaObject remoteHost)
+            public WPFHost(IJavaObject remoteContainer)
             {
-                this.m_RemoteContainer = remoteHost;
+                this.m_RemoteContainer = remoteContainer;
             }
 
             protected override HandleRef BuildWindowCore(HandleRef hwndParent)
@@ -167,9 +167,9 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
 
         class WinformsHost : ElementHost
         {
-            public WinformsHost(HwndHost remoteHost)
+            public WinformsHost(HwndHost wpfHost)
             {
-                this.Child = remoteHost;
+                this.Child = wpfHost;
             }
         }
     }
