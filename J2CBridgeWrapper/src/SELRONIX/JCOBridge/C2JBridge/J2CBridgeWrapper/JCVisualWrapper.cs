@@ -201,7 +201,7 @@ namespace SELRONIX.JCOBridge.C2JBridge.J2CBridgeWrapper
             Monitor.Enter(s_dispatcherExceptionLock);
         }
         /// <summary>
-        /// Unock the object against concurrent operations, if run from Dispatcher thread returns directly
+        /// Unlocks the object against concurrent operations, if run from Dispatcher thread returns directly
         /// </summary>
         public void Unlock()
         {
