@@ -43,9 +43,9 @@ int J2CBridge_startDotnet(JNIEnv *env, jstring licencePath)
         || !(jvmModule = dlopen(jvm.dli_fname, RTLD_NOW | RTLD_NOLOAD)))
         return failed(env, "dladdr", 0);
     const char *slash = strrchr(self.dli_fname, '/');
-    int dir = slash ? (int)(slash - self.dli_fname + 1) : 0;
-    snprintf(config, sizeof config, "%.*sC2JBridge.runtimeconfig.json", dir, self.dli_fname);
-    snprintf(assembly, sizeof assembly, "%.*sC2JBridge.dll", dir, self.dli_fname);
+    int dir_length = slash ? (int)(slash - self.dli_fname + 1) : 0;
+    snprintf(config, sizeof config, "%.*sC2JBridge.runtimeconfig.json", dir_length, self.dli_fname);
+    snprintf(assembly, sizeof assembly, "%.*sC2JBridge.dll", dir_length, self.dli_fname);
 
     /* The JVM's SIGSEGV handler would turn a NullReferenceException into an abort. */
     setenv("DOTNET_EnableAlternateStackCheck", "1", 0);
