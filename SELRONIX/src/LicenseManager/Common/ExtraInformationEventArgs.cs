@@ -17,7 +17,7 @@ namespace SELRONIX.LicenseManager.Common
         /// </summary>
         public bool DeleteFile { get; set; }
         /// <summary>
-        /// Indicated if extra information was aborted by user input
+        /// Indicates if extra information was aborted by user input
         /// </summary>
         public bool Aborted { get; set; }
     }    

@@ -10,8 +10,8 @@ namespace SELRONIX.LicenseManager.Common
     {
         /// <summary>
         /// If a file containing ExtraData option was selected if <see langword="true"/> it will publish <see cref="ExtraInformationEventArgs.ExtraDataFilePath"/>.<br/>
-        /// So the extra data will be send in license request file signed using card id information and contained in the license file. 
-        /// So is appears from the license itself that it has been logically binded to the extra data.
+        /// So the extra data will be sent in license request file signed using card id information and contained in the license file. 
+        /// So it appears from the license itself that it has been logically bound to the extra data.
         /// </summary>  
         public static readonly bool AcceptExtraInfo = false;
         /// <summary>

@@ -8,12 +8,12 @@ namespace SELRONIX.LicenseManager.Common
     internal static class LicenseManagerUIConfiguration
     {
         /// <summary>
-        /// Initilizes value for LicenseManagerUI.DataGridView_IPAddresses
+        /// Initializes value for LicenseManagerUI.DataGridView_IPAddresses
         /// </summary>
         public static readonly bool LicenseManagerUIShowPathGrid = false;
 
         /// <summary>
-        /// If <see langword="true"/> the license will be bound to IP addres, if not the license will depend also on machine information.
+        /// If <see langword="true"/> the license will be bound to IP address, if not the license will depend also on machine information.
         /// </summary>
         public static readonly bool UseOnlyIPAddress = false;
 
@@ -23,7 +23,7 @@ namespace SELRONIX.LicenseManager.Common
         public static readonly bool UseOnlyMachineInformation = false;
 
         /// <summary>
-        /// If <see langword="true"/> and <paramref name="pathToExtraData"/> is not empty, <see cref="ExtraInformationEventArgs.ExtraDataFilePath"/> will contains the <paramref name="pathToExtraData"/> 
+        /// If <see langword="true"/> and <paramref name="pathToExtraData"/> is not empty, <see cref="ExtraInformationEventArgs.ExtraDataFilePath"/> will contain the <paramref name="pathToExtraData"/> 
         /// </summary>
         public static readonly bool AcceptExtraInfo = false;
 
@@ -33,7 +33,7 @@ namespace SELRONIX.LicenseManager.Common
         public static readonly string LicenseRequestPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
         /// <summary>
-        /// Initializes the path to search for license file. At start it is initialized wuth the curren directory
+        /// Initializes the path to search for license file. At start it is initialized with the current directory
         /// </summary>
         public static readonly string LicenseInstallationPath = Environment.CurrentDirectory;
     }

@@ -14,7 +14,7 @@ namespace SELRONIX.LicenseManager.Common
         /// <param name="expirationDateTime"></param>
         public ShowExtraInformationEventArgs(DateTime expirationDateTime, DataLicenseType licenseType) { ExpirationDateTime = expirationDateTime; LicenseType = licenseType; }
         /// <summary>
-        /// The expaination date for the current license
+        /// The expiration date for the current license
         /// </summary>
         public DateTime ExpirationDateTime { get; private set; }
         /// <summary>
