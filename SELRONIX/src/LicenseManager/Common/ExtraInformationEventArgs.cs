@@ -3,7 +3,7 @@ using System;
 namespace SELRONIX.LicenseManager.Common
 {
     /// <summary>
-    /// EventArgs used on <see cref="LicenseExtraInformation"/> events
+    /// EventArgs used on <see cref="ILicenseManagementControl.PrepareExtraInformationHandler"/> events
     /// </summary>
     [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
     public class ExtraInformationEventArgs : EventArgs

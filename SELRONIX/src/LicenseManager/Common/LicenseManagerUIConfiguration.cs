@@ -8,7 +8,7 @@ namespace SELRONIX.LicenseManager.Common
     internal static class LicenseManagerUIConfiguration
     {
         /// <summary>
-        /// Initializes value for LicenseManagerUI.DataGridView_IPAddresses
+        /// Initializes value for LicenseManagerUI's MainWindow.LicenseManagerUIShowPathGrid
         /// </summary>
         public static readonly bool LicenseManagerUIShowPathGrid = false;
 
