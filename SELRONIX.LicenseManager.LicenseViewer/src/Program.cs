@@ -59,9 +59,9 @@ namespace SELRONIX.LicenseManager.LicenseViewer
                         }
                     }
                 }
-                catch (MissingLicenseFileException ext)
+                catch (MissingLicenseFileException ex)
                 {
-                    Console.WriteLine("LICENSE FILE NOT FOUND IN {0}", ext.LicensePath);
+                    Console.WriteLine("LICENSE FILE NOT FOUND IN {0}", ex.LicensePath);
                 }
                 catch (CorruptedLicenseFileException)
                 {
@@ -71,29 +71,29 @@ namespace SELRONIX.LicenseManager.LicenseViewer
                     string failureReason = CheckLicenseInformation.TestLicenseFailReason(pathToCheck, out invalidReason);
                     Console.WriteLine("INVALID LICENSE FILE: {0}", failureReason);
                 }
-                catch (ExpiredLicenseException eext)
+                catch (ExpiredLicenseException ex)
                 {
-                    Console.WriteLine("EXPIRED LICENSE FILE ON {0}", eext.ExprirationDate);
+                    Console.WriteLine("EXPIRED LICENSE FILE ON {0}", ex.ExprirationDate);
                 }
                 catch (SecurityException)
                 {
                     Console.WriteLine("INVALID LICENSE FILE");
                 }
-                catch (Exception ext)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("ERROR OCCURRED: {0}", ext.Message);
+                    Console.WriteLine("ERROR OCCURRED: {0}", ex.Message);
                 }
             }
-            catch (TypeInitializationException ext)
+            catch (TypeInitializationException tie)
             {
                 // A failure inside a static initializer, such as reading the configuration,
                 // arrives wrapped in TypeInitializationException. The inner message says what
                 // actually went wrong, so it is preferred when present.
-                Console.WriteLine("A problem occurred: {0}", ext.InnerException != null ? ext.InnerException.Message : ext.Message);
+                Console.WriteLine("A problem occurred: {0}", tie.InnerException != null ? tie.InnerException.Message : tie.Message);
             }
-            catch (Exception ext)
+            catch (Exception ex)
             {
-                Console.WriteLine("A problem occurred: {0}", ext.Message);
+                Console.WriteLine("A problem occurred: {0}", ex.Message);
             }
         }
     }
