@@ -350,14 +350,14 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
         /// The licence and request file names are fixed by the library. Only the folder varies, so
         /// callers pass a directory, not a file path.
         /// </summary>
-        private string licenseFilename(string filePath)
+        private string licenseFilename(string folderPath)
         {
-            return Path.Combine(filePath, LicenseManagerWrapper.LicenseFilename);
+            return Path.Combine(folderPath, LicenseManagerWrapper.LicenseFilename);
         }
 
-        private string licenseRequestFilename(string filePath)
+        private string licenseRequestFilename(string folderPath)
         {
-            return Path.Combine(filePath, LicenseManagerWrapper.LicenseRequestFilename);
+            return Path.Combine(folderPath, LicenseManagerWrapper.LicenseRequestFilename);
         }
 
         public bool CheckLicense(string filePath = null)
