@@ -636,14 +636,14 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
 
             if (ofd.ShowDialog() == true)
             {
-                OpenFileDialog ext = new OpenFileDialog()
+                OpenFileDialog extraDataDialog = new OpenFileDialog()
                 {
                     InitialDirectory = LicenseRequestPath,
                     Filter = $"Extra data (*.*)| *.*",
                     CheckFileExists = true,
                 };
 
-                if (ext.ShowDialog() == true)
+                if (extraDataDialog.ShowDialog() == true)
                 {
                     try
                     {
@@ -652,13 +652,13 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
                         // with overwrite. The outer catch reports failures from either attempt.
                         try
                         {
-                            LicenseManagerWrapper.AddExtraData(ofd.FileName, ext.FileName, false);
+                            LicenseManagerWrapper.AddExtraData(ofd.FileName, extraDataDialog.FileName, false);
                         }
                         catch (InvalidOperationException ex)
                         {
                             if (MessageBox.Show("Overwrite?", ex.Message, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                             {
-                                LicenseManagerWrapper.AddExtraData(ofd.FileName, ext.FileName, true);
+                                LicenseManagerWrapper.AddExtraData(ofd.FileName, extraDataDialog.FileName, true);
                             }
                         }
                     }
