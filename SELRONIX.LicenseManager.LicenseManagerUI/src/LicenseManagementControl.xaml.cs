@@ -639,7 +639,7 @@ namespace SELRONIX.LicenseManager.LicenseManagerUI
                 OpenFileDialog extraDataDialog = new OpenFileDialog()
                 {
                     InitialDirectory = LicenseRequestPath,
-                    Filter = $"Extra data (*.*)| *.*",
+                    Filter = "Extra data (*.*)| *.*",
                     CheckFileExists = true,
                 };
 
